@@ -1,0 +1,172 @@
+using System;
+using System.Linq;
+using Xamarin.Forms;
+using JalnoTo.ViewModels;
+using Xamarin.Forms.Xaml;
+using JalnoTo.Models;
+using JalnoTo.Properties;
+using JalnoTo.Helpers;
+using JalnoTo.Helpers.Styles;
+using JalnoTo.Xamls.Templates.Views;
+
+namespace JalnoTo.Xamls.Pages.Results
+{
+    /// <summary>
+    /// Page for one race's times, switching between the results list and the statistics panel; the
+    /// two panels are kept mutually exclusive by the tap handlers.
+    /// </summary>
+    public class ResultsTimesViewPage : ContentPage
+    {
+        private StackLayout GeneralStack;
+        private StackLayout Header;
+        private ListPicker YearsPicker;
+        private ImageAndLabel ResultsButton;
+        private ImageAndLabel StatisticsButton;
+        private StackLayout ContentList;
+        private ListView ResultsListView;
+        private ScrollView ContentStatistics;
+        private StackLayout Statistics;
+        private StackLayout BestTime;
+        private StackLayout LastTime;
+        private StackLayout MeanTime;
+        private StackLayout MedianTime;
+        private StackLayout GraphContent;
+        private StackLayout TitleGraph;
+        private PercentChart Graph;
+        private ChartCaption GraphDetails;
+        private StackLayout Footer;
+
+        /// <summary>
+        /// Null until the constructor sets the binding context, and whenever the context is not a
+        /// ResultsTimesViewModel.
+        /// </summary>
+        private ResultsTimesViewModel Vm => BindingContext as ResultsTimesViewModel;
+
+        void InitializeComponent()
+        {
+            global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::JalnoTo.Xamls.Pages.Results.ResultsTimesViewPage));
+            this.GeneralStack = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "GeneralStack");
+            this.Header = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Header");
+            this.YearsPicker = (global::JalnoTo.Helpers.ListPicker)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "YearsPicker");
+            this.ResultsButton = (global::JalnoTo.Helpers.Styles.ImageAndLabel)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ResultsButton");
+            this.StatisticsButton = (global::JalnoTo.Helpers.Styles.ImageAndLabel)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "StatisticsButton");
+            this.ContentList = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ContentList");
+            this.ResultsListView = (global::Xamarin.Forms.ListView)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ResultsListView");
+            this.ContentStatistics = (global::Xamarin.Forms.ScrollView)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ContentStatistics");
+            this.Statistics = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Statistics");
+            this.BestTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "BestTime");
+            this.LastTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "LastTime");
+            this.MeanTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "MeanTime");
+            this.MedianTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "MedianTime");
+            this.GraphContent = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "GraphContent");
+            this.TitleGraph = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "TitleGraph");
+            this.Graph = (global::JalnoTo.Helpers.PercentChart)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Graph");
+            this.GraphDetails = (global::JalnoTo.Helpers.ChartCaption)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "GraphDetails");
+            this.Footer = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Footer");
+        }
+
+        public ResultsTimesViewPage(RaceModel race)
+        {
+            // Must run before any named control is touched, since the fields are only filled by
+            // this call.
+            InitializeComponent();
+            Title = global::JalnoTo.Properties.Resources.Results;
+            this.BindingContext = new ResultsTimesViewModel()
+            {
+                Race = race
+            };
+        }
+
+        /// <summary>
+        /// Shows the list and hides statistics, then sets the button colours so the highlighted
+        /// button matches the visible panel.
+        /// </summary>
+        public async void OnTapGestureResults(object sender, EventArgs e)
+        {
+            ContentStatistics.IsVisible = false;
+            ContentList.IsVisible = true;
+            ChangeColorsButtons(Selected.Races);
+        }
+
+        public async void OnTapGestureStatistics(object sender, EventArgs e)
+        {
+            ContentList.IsVisible = false;
+            ContentStatistics.IsVisible = true;
+            ChangeColorsButtons(Selected.Statistics);
+        }
+
+        private enum Selected
+        {
+            Races,
+            Statistics
+        }
+
+        /// <summary>
+        /// Highlights exactly one of the two buttons in accent and greys the other; Windows Phone
+        /// images sit under a Resources folder.
+        /// </summary>
+        private void ChangeColorsButtons(Selected sel)
+        {
+            switch (sel)
+            {
+                case Selected.Races:
+                    ResultsButton.Label.TextColor = PrinotorBaseColors.Accent;
+                    ResultsButton.Image.Source = Device.OnPlatform(
+                        iOS: "ClasificationOn.png",
+                        Android: "ClasificationOn.png",
+                        WinPhone: "Resources/ClasificationOn.png");
+                    StatisticsButton.Label.TextColor = PrinotorBaseColors.DarkGrey;
+                    StatisticsButton.Image.Source = Device.OnPlatform(
+                        iOS: "stadisticasOff.png",
+                        Android: "stadisticasOff.png",
+                        WinPhone: "Resources/stadisticasOff.png");
+                    break;
+                case Selected.Statistics:
+                    ResultsButton.Label.TextColor = PrinotorBaseColors.DarkGrey;
+                    ResultsButton.Image.Source = Device.OnPlatform(
+                        iOS: "ClasificationOff.png",
+                        Android: "ClasificationOff.png",
+                        WinPhone: "Resources/ClasificationOff.png");
+                    StatisticsButton.Label.TextColor = PrinotorBaseColors.Accent;
+                    StatisticsButton.Image.Source = Device.OnPlatform(
+                        iOS: "stadisticasON.png",
+                        Android: "stadisticasON.png",
+                        WinPhone: "Resources/stadisticasON.png");
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Picking a year always returns to the results list, so the statistics panel is never left
+        /// showing.
+        /// </summary>
+        public void OnYearPickerSelected(object sender, EventArgs e)
+        {
+            ChangeColorsButtons(Selected.Races);
+            this.ContentStatistics.IsVisible = false;
+            this.ContentList.IsVisible = true;
+        }
+
+        public async void OnRaceListViewItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            ResultsListView.SelectedItem = -1;
+        }
+
+        public async void OnRaceListViewItemAppearing(object sender, ItemVisibilityEventArgs e)
+        {
+            // Skips silently when the binding context is not the view model or the item is not a
+            // ResultModel.
+            if (Vm is { } vm && e.Item is ResultModel item)
+            {
+                // Last throws on an empty sequence; an item appearing implies at least one result
+                // is present.
+                var sticky = vm.ResultsTimes.Last();
+                // Reference comparison: only the final loaded row triggers loading the next page.
+                if (sticky == item)
+                {
+                    vm.NextPage.Execute(0);
+                }
+            }
+        }
+    }
+}

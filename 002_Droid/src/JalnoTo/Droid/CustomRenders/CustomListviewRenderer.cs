@@ -1,0 +1,26 @@
+using Android.Content;
+using Android.Widget;
+using JalnoTo.Controls;
+using JalnoTo.Droid.CustomRenders;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+[assembly: ExportRenderer(typeof(TouchableCarListView), typeof(CustomListviewRenderer))]
+
+namespace JalnoTo.Droid.CustomRenders
+{
+    public class CustomListviewRenderer : ViewRenderer<Xamarin.Forms.ListView, Android.Widget.ListView>
+    {
+        protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
+        {
+            base.OnElementChanged(e);
+            var carlist = Control;
+            // Create the native list only when none exists yet, so repeated element changes reuse
+            // the same Android ListView.
+            if (carlist == null)
+            {
+                carlist = new Android.Widget.ListView(Context);
+                SetNativeControl(carlist);
+            }          
+        }
+    }
+}

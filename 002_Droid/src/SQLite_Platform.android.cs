@@ -1,0 +1,29 @@
+using Android;
+using System;
+using SQLite.Net;
+using Xamarin.Forms;
+using Runedia.Core.Interfaces;
+using System.IO;
+using SQLite.Net.Platform.XamarinAndroid;
+
+public class SQLite_Android : ISQLite
+{
+    public SQLite_Android() { }
+    /// <summary>
+    /// Each call opens a new connection to the same file in the app's private Personal folder. The
+    /// caller owns the connection and should dispose it.
+    /// </summary>
+    public SQLiteConnection GetConnection()
+    {
+        var sqliteFilename = "MasterDB.db3";
+        string documentsPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+        var path = Path.Combine(documentsPath, sqliteFilename);
+
+        var platform = new SQLitePlatformAndroid();
+        var connection = new SQLite.Net.SQLiteConnection(platform, path);
+
+        // Return the database connection 
+        
+        return connection;
+    }
+}
