@@ -149,7 +149,7 @@ namespace JalnoTo.Helpers
             {
                 Children.Add(new Label
                 {
-                    Text = variable.From + Resources.Space + Resources.Dash + Resources.Space + variable.To,
+                    Text = variable.From + Properties.Resources.Space + Properties.Resources.Dash + Properties.Resources.Space + variable.To,
                     TextColor = TextColorGeneral,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     FontSize = fontSize
@@ -165,7 +165,7 @@ namespace JalnoTo.Helpers
                     Children =
                         {
                             new Label {Text = variable.Number.ToString(), TextColor = TextColorGeneral, FontSize =fontSize,HorizontalOptions = LayoutOptions.EndAndExpand},
-                            new Label {Text = Resources.Runners,FontSize=Device.GetNamedSize(NamedSize.Micro,typeof(Label)), TextColor = TextColorGeneral,HorizontalOptions =LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand}
+                            new Label {Text = Properties.Resources.Runners,FontSize=Device.GetNamedSize(NamedSize.Micro,typeof(Label)), TextColor = TextColorGeneral,HorizontalOptions =LayoutOptions.EndAndExpand, VerticalOptions = LayoutOptions.CenterAndExpand}
                         }
                 }, 2, 3, row, row + 1);
 
@@ -190,7 +190,7 @@ namespace JalnoTo.Helpers
                     Padding = Device.OnPlatform(new Thickness(4,1,4,1),new Thickness(9,1,9,1),new Thickness(9,1,9,1)),
                     Children =
                     {
-                        new Label {Text = valuepercent + Resources.StatisticsGraphPercent,HorizontalOptions = LayoutOptions.CenterAndExpand, FontSize = fontSize, TextColor = TextColorTitles}
+                        new Label {Text = valuepercent + Properties.Resources.StatisticsGraphPercent,HorizontalOptions = LayoutOptions.CenterAndExpand, FontSize = fontSize, TextColor = TextColorTitles}
                     },
                     BackgroundColor = variable.Color
                 }, 0, 1, row, row + 1);

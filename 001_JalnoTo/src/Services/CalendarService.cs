@@ -1,3 +1,4 @@
+[assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Services.CalendarService))]
 namespace JalnoTo.Services
 {
     using Dralelor.Core.Interfaces;

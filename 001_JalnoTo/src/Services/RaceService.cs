@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Services.RaceService))]
 namespace JalnoTo.Services
 {
     public class RaceService : RestServiceBase, IRaceService, IAuthService

@@ -9,7 +9,7 @@ namespace JalnoTo.Services
     public class RestServiceBase
     {
 
-        protected const string BaseUrl = "http://203.0.113.10/runedia/api/";
+        protected static string BaseUrl => Environment.GetEnvironmentVariable("JALNOTO_API_URL") ?? "http://203.0.113.10/runedia/api/";
         protected string Token { get; set; }
 
         public void AddAccessToken(HttpClient client)

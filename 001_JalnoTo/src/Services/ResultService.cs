@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Dralelor.Core.Interfaces;
 using Dralelor.Core.Interfaces.Models;
 
+[assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Services.ResultService))]
 namespace JalnoTo.Services
 {
 	/// <summary>

@@ -1,6 +1,7 @@
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using System.Threading.Tasks;
 
+[assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Services.RunnerService))]
 namespace JalnoTo.Services
 {
 public class RunnerService : RestServiceBase , IRunnerService, IAuthService

@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using JalnoTo.Models;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Services.UserService))]
 namespace JalnoTo.Services
 {
 	public class UserService : RestServiceBase, IUserService, IAuthService
@@ -54,7 +55,7 @@ namespace JalnoTo.Services
                 // The body is a form-style key=value string even though the declared media type is
                 // JSON; the token endpoint must accept it as sent.
                 var content = new StringContent(values, Encoding.UTF8, "application/json");
-                var reply = await client.PostAsync(url + "token", content);
+                var reply = await client.PostAsync(BaseUrl + "token", content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await reply.Content.ReadAsStringAsync();
@@ -92,7 +93,7 @@ namespace JalnoTo.Services
                 AddAccessToken(client);
                 var content = new StringContent(JsonConvert.SerializeObject(profile), Encoding.UTF8, "application/json");
 
-                var reply = await client.PostAsync(url + "user", content);
+                var reply = await client.PostAsync(BaseUrl + "user", content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await reply.Content.ReadAsStringAsync();
@@ -110,7 +111,7 @@ namespace JalnoTo.Services
                 // The race id travels in the path, so the body is empty.
                 var content = new StringContent("", Encoding.UTF8, "application/json");
 
-                var reply = await client.PostAsync(url + "user/agenda/" + id, content);
+                var reply = await client.PostAsync(BaseUrl + "user/agenda/" + id, content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await reply.Content.ReadAsStringAsync();
@@ -135,7 +136,7 @@ namespace JalnoTo.Services
             using (var client = new HttpClient())
             {
                 var content = new StringContent(JsonConvert.SerializeObject(user), Encoding.UTF8, "application/json");
-                var reply = await client.PostAsync(url + "user/add", content);
+                var reply = await client.PostAsync(BaseUrl + "user/add", content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
                     var json = await reply.Content.ReadAsStringAsync();
@@ -154,7 +155,7 @@ namespace JalnoTo.Services
                 AddAccessToken(client);
                 var content = new StringContent(JsonConvert.SerializeObject(result), Encoding.UTF8, "application/json");
 
-                var reply = await client.PostAsync(url + "User/Result", content);
+                var reply = await client.PostAsync(BaseUrl + "User/Result", content);
                 // Unlike the other posts here, any 2xx status counts as success, not only 200.
                 if (reply.IsSuccessStatusCode == true)
                 {
@@ -185,7 +186,7 @@ namespace JalnoTo.Services
 
                 // The password is sent as the raw text/plain body, with no JSON wrapping.
                 var content = new StringContent(password, Encoding.UTF8, "text/plain");
-                var reply = await client.PostAsync(url + "User/Password", content);
+                var reply = await client.PostAsync(BaseUrl + "User/Password", content);
                 response = reply.StatusCode == HttpStatusCode.OK;
             }
             return response;
@@ -200,7 +201,7 @@ namespace JalnoTo.Services
             using (var client = new HttpClient())
             {
                 var content = new StringContent(user, Encoding.UTF8, "text/plain");
-                var reply = await client.PostAsync(url + "user", content);
+                var reply = await client.PostAsync(BaseUrl + "user", content);
                 exists = reply.StatusCode == HttpStatusCode.OK;
             }
             return exists; 
@@ -214,7 +215,7 @@ namespace JalnoTo.Services
                 // url, so no token or base path applies.
                 var content = new StringContent("signup_email=" + WebUtility.UrlEncode(email) + "&tipus=1", Encoding.UTF8, "application/x-www-form-urlencoded");
 
-                var reply = await client.PostAsync("http://www.race-portal.example/funcs/f-auth-recovery.php", content);
+                var reply = await client.PostAsync(Environment.GetEnvironmentVariable("JALNOTO_RECOVERY_URL") ?? "http://www.race-portal.example/funcs/f-auth-recovery.php", content);
                 sended = reply.StatusCode == HttpStatusCode.OK;
             }
             return sended;

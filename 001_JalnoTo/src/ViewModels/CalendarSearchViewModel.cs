@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Helpers;
 using JalnoTo.Properties;
 using JalnoTo.Services;
@@ -17,7 +17,7 @@ namespace JalnoTo.ViewModels
     {
         private readonly ICalendarService _restService;
 
-        private RunediaDatabase _database;
+        private DralelorDatabase _database;
         string _countrySelected;
         string _ccaaSelected;
         string _provinceSelected;
@@ -43,7 +43,7 @@ namespace JalnoTo.ViewModels
             // Set before any list exists, so the country filter starts on the shared "all" entry
             // that LoadCountriesPicker places at index 0.
             CountrySelected = Resources.All;
-            _database = new RunediaDatabase();
+            _database = new DralelorDatabase();
 
             LoadCountriesPicker();
 

@@ -1,5 +1,4 @@
-using Runedia.Core.Interfaces;
-using Runedia.Core.Interfaces.Models;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Helpers;
 using JalnoTo.Models;
 using JalnoTo.Services;
@@ -21,7 +20,7 @@ namespace JalnoTo.ViewModels
     {
         readonly ICalendarService _restService;
         private ObservableCollection<RaceModel> _races;
-        public RunediaDatabase Database;
+        public DralelorDatabase Database;
         string _filtersText;
         bool _filterSearch;
 
@@ -96,7 +95,7 @@ namespace JalnoTo.ViewModels
         {
             Races = new ObservableCollection<RaceModel>();
             _restService = DependencyService.Get<ICalendarService>();
-            Database = new RunediaDatabase();
+            Database = new DralelorDatabase();
             var user = UserModel.Instance.User.id;
             this.Filter = Database.GetFilterToUser(UserModel.Instance.UserName);
             this.FilterSearch = false;

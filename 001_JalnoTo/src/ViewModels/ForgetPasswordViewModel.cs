@@ -1,5 +1,5 @@
 using System;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Properties;
 using JalnoTo.Services;
 using Xamarin.Forms;

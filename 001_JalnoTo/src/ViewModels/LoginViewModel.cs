@@ -5,7 +5,7 @@ using JalnoTo.Services;
 using JalnoTo.Services.Social;
 using System;
 using System.Threading.Tasks;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 
 namespace JalnoTo.ViewModels
 {

@@ -1,7 +1,7 @@
 using JalnoTo.Models;
 using JalnoTo.Services;
 using JalnoTo.Services.Social;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -14,7 +14,7 @@ namespace JalnoTo.ViewModels
     /// </summary>
     public class MenuViewModel : BaseViewModel
     {
-        private RunediaDatabase _database;
+        private DralelorDatabase _database;
 
         private int _notification;
         private readonly IUserService _restUserService;
@@ -30,7 +30,7 @@ namespace JalnoTo.ViewModels
         /// </summary>
         public MenuViewModel()
         {
-            _database = new RunediaDatabase();
+            _database = new DralelorDatabase();
 
             _restUserService = DependencyService.Get<IUserService>();
             _restUserService.SetToken(UserModel.Instance.User.AccessToken);

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Models;
 using Xamarin.Forms;
 

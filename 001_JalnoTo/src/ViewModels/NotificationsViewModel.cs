@@ -6,7 +6,6 @@ using JalnoTo.Models;
 using JalnoTo.Views;
 using System.Collections.Generic;
 using Dralelor.Core.Interfaces;
-using Dralelor.Core.Services;
 using JalnoTo.Helpers;
 using System.Linq;
 using JalnoTo.Properties;

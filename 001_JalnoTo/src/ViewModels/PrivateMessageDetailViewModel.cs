@@ -7,7 +7,6 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using JalnoTo.Helpers;
 using Dralelor.Core.Interfaces;
-using Dralelor.Core.Services;
 using JalnoTo.Properties;
 
 namespace JalnoTo.ViewModels

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Models;
 using JalnoTo.Properties;
 using JalnoTo.Services;
@@ -307,6 +307,12 @@ namespace JalnoTo.ViewModels
         {
             return _profileData;
         }
+
+        public ProfileModel Profile => GetProfile();
+
+        DralelorDatabase _database;
+
+        public DralelorDatabase Database => _database ?? (_database = new DralelorDatabase());
 
 
         public Command LoadResults

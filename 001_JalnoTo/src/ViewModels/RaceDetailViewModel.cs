@@ -5,13 +5,10 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Dralelor.Core.Interfaces;
 using JalnoTo.Models;
-using Dralelor.Core;
 using System.Net.Http;
 using Newtonsoft.Json;
-using Dralelor.Core.POCOs;
 using JalnoTo.Helpers;
 using JalnoTo.Services.Social;
-using JalnoTo.Services.UserSettings;
 
 namespace JalnoTo.ViewModels
 {
@@ -22,7 +19,7 @@ namespace JalnoTo.ViewModels
     {
         private readonly IRaceService _restService;
         private readonly IUserService _userService;
-        RaceDetailModel _raceDetail;
+        RaceModel _raceDetail;
         string _title;  
         bool _isScheduler;
         bool _isCalendar;
@@ -40,7 +37,7 @@ namespace JalnoTo.ViewModels
         /// </summary>
         public RaceDetailViewModel()
         {
-            _raceDetail = new RaceDetailModel();
+            _raceDetail = new RaceModel();
             _restService = DependencyService.Get<IRaceService>();
             _userService = DependencyService.Get<IUserService>();
             ComoLlegarExist = false;
@@ -374,8 +371,8 @@ namespace JalnoTo.ViewModels
                 {
                     try
                     {
-                        var results = await _restService.GetRace<RaceDetailModel>(Id);
-                        var raceDetail = results as RaceDetailModel;
+                        var results = await _restService.GetRace<RaceModel>(Id);
+                        var raceDetail = results as RaceModel;
                         if (raceDetail != null)
                         {
                             // The fetched model replaces the backing object first, so the setters

@@ -2,7 +2,6 @@ namespace JalnoTo.ViewModels
 {
     using Newtonsoft.Json;
     using JalnoTo.Models;
-    using JalnoTo.Pages;
     using JalnoTo.Services;
     using System;
     using System.Text.RegularExpressions;

@@ -8,7 +8,6 @@ using JalnoTo.Views.Pages.Runners;
 using JalnoTo.Views.Pages.Scheduler;
 using JalnoTo.Xamls.Pages.Menu;
 using Xamarin.Forms;
-using Resources = JalnoTo.Properties.Resources;
 
 namespace JalnoTo.Views.Pages {
     public class IndexPage : TabbedPage
@@ -137,30 +136,30 @@ namespace JalnoTo.Views.Pages {
             // created.
             BackgroundColor = PrinotorBaseColors.Accent;
             Padding = new Thickness(0, 0, 0, 0);
-            Title = Device.OnPlatform(Resources.Back, Resources.Blank, Resources.Blank);
+            Title = Device.OnPlatform(Properties.Resources.Back, Properties.Resources.Blank, Properties.Resources.Blank);
             NavigationPage.SetHasNavigationBar(this, false);
 
             _calendarTab = new CalendarPage
             {
-                Title = Device.OnPlatform(Resources.Calendar, Resources.Calendar, Resources.Calendar),
+                Title = Device.OnPlatform(Properties.Resources.Calendar, Properties.Resources.Calendar, Properties.Resources.Calendar),
                 Icon = (FileImageSource)Device.OnPlatform("TabIcons/calendar_normal.png", "calendar_normal.png", "Resources/calendar_normal.png")
             };
 
             _schedulerTab = new SchedulerPage
             {
-                Title = Device.OnPlatform(Resources.Scheduler, Resources.Scheduler, Resources.Scheduler),
+                Title = Device.OnPlatform(Properties.Resources.Scheduler, Properties.Resources.Scheduler, Properties.Resources.Scheduler),
                 Icon = (FileImageSource)Device.OnPlatform("TabIcons/dashboard_normal.png", "dashboard_normal.png", "Resources/dashboard_normal.png")
             };
 
             _resultsTab = new ResultsRacesPage
             {
-                Title = Device.OnPlatform(Resources.Results, Resources.Results, Resources.Results),
+                Title = Device.OnPlatform(Properties.Resources.Results, Properties.Resources.Results, Properties.Resources.Results),
                 Icon = (FileImageSource)Device.OnPlatform("TabIcons/resultados_normal.png", "resultados_normal.png", "Resources/resultados_normal.png")
             };
 
             _runnersTab = new ResultsRunnersPage
             {
-                Title = Device.OnPlatform(Resources.Runners, Resources.Runners, Resources.Runners),
+                Title = Device.OnPlatform(Properties.Resources.Runners, Properties.Resources.Runners, Properties.Resources.Runners),
                 Icon = (FileImageSource)Device.OnPlatform("TabIcons/corredores_normal.png", "corredores_normal.png", "Resources/corredores_normal.png")
             };
 

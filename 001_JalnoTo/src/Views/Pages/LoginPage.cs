@@ -8,9 +8,6 @@ using JalnoTo.Helpers;
 using Xamarin.Forms;
 using JalnoTo.Xamls.Pages.Login;
 using JalnoTo.Xamls.Pages;
-using JalnoTo.Application.Libraries.Logger;
-
-using JalnoTo.Helpers.General;
 
 
 namespace JalnoTo.Views.Pages

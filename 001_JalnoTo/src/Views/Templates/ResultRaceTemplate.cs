@@ -1,10 +1,10 @@
 using System;
 using Xamarin.Forms;
 using JalnoTo.Views;
-using JalnoTo.Traducciones;
 using System.Collections.Generic;
 using JalnoTo.Models;
 using JalnoTo.Helpers;
+using Styles = JalnoTo.Helpers.Styles;
 
 namespace JalnoTo.Views.Templates
 {
@@ -76,9 +76,9 @@ namespace JalnoTo.Views.Templates
 			space.Children.Add (Icons);
 			// Only Windows Phone gets this 2-unit grey divider under the row.
 			Device.OnPlatform (WinPhone: () => {
-				space.Children.Add(new BoxView(){ Color = Styles.RuneciaBaseColors.GrisClaro, HeightRequest = 2 });
+				space.Children.Add(new BoxView(){ Color = Styles.PrinotorBaseColors.GrisClaro, HeightRequest = 2 });
 			});
-			space.Padding = Styles.TemplateRunedia.PaddingGeneralCelda;
+			space.Padding = Styles.TemplateDralelor.PaddingGeneralCelda;
 			this.View = space;
 		}
 

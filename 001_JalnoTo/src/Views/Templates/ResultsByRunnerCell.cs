@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 using JalnoTo.Views;
-using JalnoTo.Traducciones;
 using JalnoTo.Helpers;
+using Styles = JalnoTo.Helpers.Styles;
 
 namespace JalnoTo.Views.Templates
 {
@@ -56,7 +56,7 @@ namespace JalnoTo.Views.Templates
 			FinalGrid.Children.Add (rightLayout, 1, 2, 0, 1);
 
 			StackLayout StackLayout = new StackLayout();
-			StackLayout.Padding = Styles.TemplateRunedia.PaddingGeneralCelda;
+			StackLayout.Padding = Styles.TemplateDralelor.PaddingGeneralCelda;
 			StackLayout.Orientation = StackOrientation.Vertical;
 			StackLayout.VerticalOptions = LayoutOptions.CenterAndExpand;
 			// Zero spacing keeps the race line tight under the runner row; the only gap is the
@@ -67,7 +67,7 @@ namespace JalnoTo.Views.Templates
 
 			// Added last so the divider always sits below the race line.
 			Device.OnPlatform (WinPhone: () => {
-				StackLayout.Children.Add(new BoxView(){ Color = Styles.RuneciaBaseColors.GrisClaro, HeightRequest = 2 });
+				StackLayout.Children.Add(new BoxView(){ Color = Styles.PrinotorBaseColors.GrisClaro, HeightRequest = 2 });
 			});
 			//View
 			this.View = StackLayout;

@@ -1,6 +1,5 @@
 using JalnoTo.Helpers;
 using JalnoTo.Helpers.Styles;
-using JalnoTo.Helpers.UI;
 using JalnoTo.Models;
 using JalnoTo.ViewModels;
 using JalnoTo.Views.Pages;

@@ -63,14 +63,14 @@ namespace JalnoTo.Views.Pages.Login
             // whitespace-only text passes.
             if (string.IsNullOrEmpty(_emailEntry.Text) || string.IsNullOrEmpty(_temporalPassword.Text) || string.IsNullOrEmpty(_newPassword.Text) || string.IsNullOrEmpty(_confirmNewPassword.Text))
             {
-                MostrarError(Resources.AllFields);
+                MostrarError(Properties.Resources.AllFields);
                 return;
             }
             // Ordinal, case-sensitive comparison; the view model is called only when both new
             // passwords match exactly.
             if (_newPassword.Text != _confirmNewPassword.Text)
             {
-                MostrarError(Resources.PassMatch);
+                MostrarError(Properties.Resources.PassMatch);
                 return;
             }
             var result = await ViewModel.ModifyPassowrd();
@@ -105,35 +105,35 @@ namespace JalnoTo.Views.Pages.Login
             _progress.SetBinding(Xamarin.Forms.ActivityIndicator.IsRunningProperty, nameof(ViewModel.IsBusy));
 
 
-            _title = new Title(Resources.ForgetPassword) { Font = Font.SystemFontOfSize(NamedSize.Large, FontAttributes.Bold), HorizontalOptions = LayoutOptions.Start };
+            _title = new Title(Properties.Resources.ForgetPassword) { Font = Font.SystemFontOfSize(NamedSize.Large, FontAttributes.Bold), HorizontalOptions = LayoutOptions.Start };
 
 
             // Must run before the main stack is built, because _errorMessageStack is one of its
             // children.
             LoadMessageErrorDisplays();
 
-            _emailLabel = new Label() { Text = Resources.Email + Resources.Asterisk, TextColor = _labelColor };
-            _emailEntry = new Entry() { Placeholder = Resources.Email, HorizontalOptions = LayoutOptions.Fill };
+            _emailLabel = new Label() { Text = Properties.Resources.Email + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _emailEntry = new Entry() { Placeholder = Properties.Resources.Email, HorizontalOptions = LayoutOptions.Fill };
             _emailEntry.SetBinding(Entry.TextProperty, nameof(ViewModel.Email));
 
-            _temporalPasswordLabel = new Label() { Text = Resources.TemporaryPassword + Resources.Asterisk, TextColor = _labelColor };
-            _temporalPassword = new Entry() { Placeholder = Resources.TemporaryPassword, HorizontalOptions = LayoutOptions.Fill, IsPassword = true };
+            _temporalPasswordLabel = new Label() { Text = Properties.Resources.TemporaryPassword + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _temporalPassword = new Entry() { Placeholder = Properties.Resources.TemporaryPassword, HorizontalOptions = LayoutOptions.Fill, IsPassword = true };
             _temporalPassword.SetBinding(Entry.TextProperty, nameof(ViewModel.TemporaryPassword));
 
-            _newPasswordLabel = new Label() { Text = Resources.NewPassword + Resources.Asterisk, TextColor = _labelColor };
-            _newPassword = new Entry() { Placeholder = Resources.NewPassword, HorizontalOptions = LayoutOptions.Fill, IsPassword = true };
+            _newPasswordLabel = new Label() { Text = Properties.Resources.NewPassword + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _newPassword = new Entry() { Placeholder = Properties.Resources.NewPassword, HorizontalOptions = LayoutOptions.Fill, IsPassword = true };
             _newPassword.SetBinding(Entry.TextProperty, nameof(ViewModel.NewPassword));
 
             // The confirm field deliberately reuses the NewPassword text for its label and
             // placeholder.
-            _confirmNewPasswordLabel = new Label() { Text = Resources.NewPassword + Resources.Asterisk, TextColor = _labelColor };
-            _confirmNewPassword = new Entry() { Placeholder = Resources.NewPassword, HorizontalOptions = LayoutOptions.Fill, IsPassword = true };
+            _confirmNewPasswordLabel = new Label() { Text = Properties.Resources.NewPassword + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _confirmNewPassword = new Entry() { Placeholder = Properties.Resources.NewPassword, HorizontalOptions = LayoutOptions.Fill, IsPassword = true };
             _confirmNewPassword.SetBinding(Entry.TextProperty, nameof(ViewModel.ConfirmNewPassword));
 
-            var botonAceptarRecuperarClave = new ButtonResaltado(Resources.Save);
+            var botonAceptarRecuperarClave = new ButtonResaltado(Properties.Resources.Save);
             _changePassword = botonAceptarRecuperarClave.botonButton;
 
-            var backToLoginPasswordStackLayout = new ButtonNoResaltado(Resources.Cancel);
+            var backToLoginPasswordStackLayout = new ButtonNoResaltado(Properties.Resources.Cancel);
             _backToLogin = backToLoginPasswordStackLayout.botonButton;
 
             var buttonsStackLayout = new StackLayout
@@ -170,7 +170,7 @@ namespace JalnoTo.Views.Pages.Login
             Device.OnPlatform(WinPhone: () =>
             {
                 buttonsStackLayout.HorizontalOptions = LayoutOptions.Center;
-                var cancel = new ToolbarItem(Resources.Cancel, "Resources/atras.png", BackToLogin);
+                var cancel = new ToolbarItem(Properties.Resources.Cancel, "Resources/atras.png", BackToLogin);
                 ToolbarItems.Add(cancel);
             }, Default: () =>
             {

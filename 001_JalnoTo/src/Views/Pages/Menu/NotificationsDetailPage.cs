@@ -4,8 +4,6 @@ using JalnoTo.ViewModels;
 using JalnoTo.Helpers.Styles;
 using JalnoTo.Models;
 using Xamarin.Forms.Xaml;
-using JalnoTo.Helpers.Data;
-using JalnoTo.Helpers.Analitycs;
 
 namespace JalnoTo.Views.Pages.Menu {
     class NotificationsDetailPage:PageBase<NotificationsDetailViewModel> {

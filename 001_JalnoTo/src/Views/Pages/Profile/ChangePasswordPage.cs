@@ -6,7 +6,6 @@ using JalnoTo.Helpers.Styles;
 using JalnoTo.Helpers;
 using JalnoTo.Properties;
 using JalnoTo.ViewModels;
-using JalnoTo.Layouts;
 
 namespace JalnoTo.Views.Pages.Profile
 {
@@ -25,7 +24,7 @@ namespace JalnoTo.Views.Pages.Profile
 		public ChangePasswordPage()
 		{
 			BackgroundColor = Color.White;
-			Title = Resources.Runatar;
+			Title = Properties.Resources.Runatar;
 			// Controls must exist before SetEvents attaches handlers to the buttons and the eye
 			// image.
 			LoadControls();
@@ -34,7 +33,7 @@ namespace JalnoTo.Views.Pages.Profile
 
 		void LoadControls()
 		{
-			_title = new Title(Resources.ChangePassword)
+			_title = new Title(Properties.Resources.ChangePassword)
 			{
 				Font = Font.SystemFontOfSize(NamedSize.Large, FontAttributes.Bold),
 				HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -69,24 +68,24 @@ namespace JalnoTo.Views.Pages.Profile
 			_newpassEntry = new Entry
 			{
 				IsPassword = true,
-				Placeholder = Resources.PutNewPassword,
+				Placeholder = Properties.Resources.PutNewPassword,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				BackgroundColor = Color.White
 			};
-			_newpass = LabelAndEntry(Resources.NewPassword, _newpassEntry);
+			_newpass = LabelAndEntry(Properties.Resources.NewPassword, _newpassEntry);
 			_repeatEntry = new Entry
 			{
 				IsPassword = true,
-				Placeholder = Resources.PutRepeatPassword,
+				Placeholder = Properties.Resources.PutRepeatPassword,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				BackgroundColor = Color.White
 			};
-			_repeat = LabelAndEntry(Resources.RepeatPass, _repeatEntry);
+			_repeat = LabelAndEntry(Properties.Resources.RepeatPass, _repeatEntry);
 
-			var confirmarStackLayout = new ButtonResaltado(Resources.Ok);
+			var confirmarStackLayout = new ButtonResaltado(Properties.Resources.Ok);
 			_confirmar = confirmarStackLayout.botonButton;
 
-			var cancelarStackLayout = new ButtonNoResaltado(Resources.Cancel);
+			var cancelarStackLayout = new ButtonNoResaltado(Properties.Resources.Cancel);
 			_cancelar = cancelarStackLayout.botonButton;
 
 			var detail = new StackLayout
@@ -109,7 +108,7 @@ namespace JalnoTo.Views.Pages.Profile
 					// On WinPhone saving goes through this toolbar item and the Ok/Cancel buttons
 					// are never added to the page, although their Clicked handlers are still
 					// wired.
-					ToolbarItems.Add(new ToolbarItem(Resources.Save, "Resources/save.png", SavePassword));
+					ToolbarItems.Add(new ToolbarItem(Properties.Resources.Save, "Resources/save.png", SavePassword));
 				},
 				Default: () =>
 				{
@@ -154,7 +153,7 @@ namespace JalnoTo.Views.Pages.Profile
 			// nothing was typed.
 			if (string.IsNullOrEmpty(password) || string.IsNullOrEmpty(passwordConfirmation))
 			{
-				ViewModel.MostrarErrorView(Resources.AllFields);
+				ViewModel.MostrarErrorView(Properties.Resources.AllFields);
 				return;
 			}
 
@@ -162,7 +161,7 @@ namespace JalnoTo.Views.Pages.Profile
 			// equal to it. A five-character "abcde" is rejected.
 			if (password.Length < 6)
 			{
-				ViewModel.MostrarErrorView(Resources.ShortPass);
+				ViewModel.MostrarErrorView(Properties.Resources.ShortPass);
 				return;
 			}
 
@@ -170,7 +169,7 @@ namespace JalnoTo.Views.Pages.Profile
 			// match.
 			if (password != passwordConfirmation)
 			{
-				ViewModel.MostrarErrorView(Resources.PassMatch);
+				ViewModel.MostrarErrorView(Properties.Resources.PassMatch);
 				return;
 			}
 

@@ -13,7 +13,7 @@ namespace JalnoTo.Views.Pages.Profile
     /// Profile edit form. It is filled from the profile handed to the constructor, and on save it
     /// builds a new ProfileModel from the controls and hands it to the view model.
     /// </summary>
-    internal class ProfileEditionPage : PageBase<ProfileEditionViewModel>
+    internal class ProfileEditionPage : PageBase<ProfileDetailsViewModel>
     {
         #region Declaration
 
@@ -24,7 +24,7 @@ namespace JalnoTo.Views.Pages.Profile
         /// Pickers get a light gray background only on Windows Phone, and stay transparent on iOS
         /// and Android.
         /// </summary>
-        private readonly Color _pickerColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+        private readonly Color _pickerColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
 
         private Label _displayNameLabel;
         private Entry _displayName;
@@ -73,7 +73,7 @@ namespace JalnoTo.Views.Pages.Profile
         {
             BackgroundColor = Color.White;
 
-            Title = Resources.Runatar;
+            Title = Properties.Resources.Runatar;
 
             // The profile must be set before LoadControls, because every control reads its initial
             // value from ViewModel.Profile.
@@ -91,64 +91,64 @@ namespace JalnoTo.Views.Pages.Profile
             _progress.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
 
             //Title Bar
-            var lblTitle = new Header(Resources.ProfileEdit);
+            var lblTitle = new Header(Properties.Resources.ProfileEdit);
 
             // Display Name
-            _displayNameLabel = new Label { Text = Resources.Username + Resources.Asterisk, TextColor = _labelColor };
-            _displayName = new Entry { Placeholder = Resources.Username, Text = ViewModel.Profile.DisplayName };
+            _displayNameLabel = new Label { Text = Properties.Resources.Username + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _displayName = new Entry { Placeholder = Properties.Resources.Username, Text = ViewModel.Profile.DisplayName };
 
             //Name
-            _nameLabel = new Label { Text = Resources.Name + Resources.Asterisk, TextColor = _labelColor };
-            _name = new Entry { Placeholder = Resources.Name, Text = ViewModel.Profile.Name };
+            _nameLabel = new Label { Text = Properties.Resources.Name + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _name = new Entry { Placeholder = Properties.Resources.Name, Text = ViewModel.Profile.Name };
 
             //Second Name
-            _secondNameLabel = new Label { Text = Resources.Surname, TextColor = _labelColor };
-            _secondName = new Entry { Placeholder = Resources.Surname, Text = ViewModel.Profile.SecondName };
+            _secondNameLabel = new Label { Text = Properties.Resources.Surname, TextColor = _labelColor };
+            _secondName = new Entry { Placeholder = Properties.Resources.Surname, Text = ViewModel.Profile.SecondName };
 
             //Email
-            _emailLabel = new Label { Text = Resources.Email + Resources.Asterisk, TextColor = _labelColor };
-            _email = new Entry { Placeholder = Resources.Email, Text = ViewModel.Profile.Email };
+            _emailLabel = new Label { Text = Properties.Resources.Email + Properties.Resources.Asterisk, TextColor = _labelColor };
+            _email = new Entry { Placeholder = Properties.Resources.Email, Text = ViewModel.Profile.Email };
 
             //Club
-            _clubLabel = new Label { Text = Resources.Club, TextColor = _labelColor };
-            _club = new Entry { Placeholder = Resources.Club, Text = ViewModel.Profile.Club };
+            _clubLabel = new Label { Text = Properties.Resources.Club, TextColor = _labelColor };
+            _club = new Entry { Placeholder = Properties.Resources.Club, Text = ViewModel.Profile.Club };
 
             //Gender
-            _genderLabel = new Label { Text = Resources.Gender, TextColor = _labelColor };
+            _genderLabel = new Label { Text = Properties.Resources.Gender, TextColor = _labelColor };
             _gender = new Picker { BackgroundColor = _pickerColor };
             LoadPickerGender();
 
             //Nif
-            _nifLabel = new Label { Text = Resources.Nif, TextColor = _labelColor };
-            _nif = new Entry { Placeholder = Resources.Nif, Text = ViewModel.Profile.Nif };
+            _nifLabel = new Label { Text = Properties.Resources.Nif, TextColor = _labelColor };
+            _nif = new Entry { Placeholder = Properties.Resources.Nif, Text = ViewModel.Profile.Nif };
 
             //Country
-            _countryLabel = new Label { Text = Resources.Country, TextColor = _labelColor };
+            _countryLabel = new Label { Text = Properties.Resources.Country, TextColor = _labelColor };
             _countryPicker = new Picker { BackgroundColor = _pickerColor };
             LoadPickerCountries();
 
             //Address
-            _addressLabel = new Label { Text = Resources.Adress, TextColor = _labelColor };
-            _address = new Entry { Placeholder = Resources.Adress, Text = ViewModel.Profile.Address };
+            _addressLabel = new Label { Text = Properties.Resources.Adress, TextColor = _labelColor };
+            _address = new Entry { Placeholder = Properties.Resources.Adress, Text = ViewModel.Profile.Address };
 
             //City
-            _cityLabel = new Label { Text = Resources.City, TextColor = _labelColor };
-            _city = new Entry { Placeholder = Resources.City, Text = ViewModel.Profile.City };
+            _cityLabel = new Label { Text = Properties.Resources.City, TextColor = _labelColor };
+            _city = new Entry { Placeholder = Properties.Resources.City, Text = ViewModel.Profile.City };
 
             //CP
-            _cpLabel = new Label { Text = Resources.CP, TextColor = _labelColor };
-            _cp = new Entry { Placeholder = Resources.CP, Text = ViewModel.Profile.Cp };
+            _cpLabel = new Label { Text = Properties.Resources.CP, TextColor = _labelColor };
+            _cp = new Entry { Placeholder = Properties.Resources.CP, Text = ViewModel.Profile.Cp };
 
             //XIP
-            _xipLabel = new Label { Text = Resources.Chip, TextColor = _labelColor };
-            _xip = new Entry { Placeholder = Resources.Chip, Text = ViewModel.Profile.Xip };
+            _xipLabel = new Label { Text = Properties.Resources.Chip, TextColor = _labelColor };
+            _xip = new Entry { Placeholder = Properties.Resources.Chip, Text = ViewModel.Profile.Xip };
 
             //Privacity
-            _privacyLabel = new Label { Text = Resources.ProfilePrivacyTitle, TextColor = _labelColor };
+            _privacyLabel = new Label { Text = Properties.Resources.ProfilePrivacyTitle, TextColor = _labelColor };
             _privacy = new Picker { BackgroundColor = _pickerColor };
-            _privacy.Items.Add(Resources.PrivacyPublic);
-            _privacy.Items.Add(Resources.PrivacyFriends);
-            _privacy.Items.Add(Resources.PrivacyPrivate);
+            _privacy.Items.Add(Properties.Resources.PrivacyPublic);
+            _privacy.Items.Add(Properties.Resources.PrivacyFriends);
+            _privacy.Items.Add(Properties.Resources.PrivacyPrivate);
             // Picker items are added in the order Public, Friends, Private, and the ProfilePrivacy
             // values are one higher than the picker index. A privacy value of 1 selects index 0
             // (Public). Guardar reverses this with index + 1, so adding or reordering items here
@@ -172,7 +172,7 @@ namespace JalnoTo.Views.Pages.Profile
             var stackPrivacity = Contenido(_privacyLabel, _privacy, LayoutOptions.FillAndExpand);
 
             //Buttons
-            var buttonSave = new ButtonRunedia(Resources.Save);
+            var buttonSave = new ButtonDralelor(Properties.Resources.Save);
             buttonSave.Clicked += (sender, args) => Guardar();
             var buttonStack = new StackLayout { Children = { buttonSave }, Padding = new Thickness(10, 0, 10, 10) };
 
@@ -205,7 +205,7 @@ namespace JalnoTo.Views.Pages.Profile
             {
                 // Windows Phone saves through this toolbar item, which calls the same Guardar
                 // method as the button.
-                var save = new ToolbarItem(Resources.Save, "Resources/save.png", Guardar);
+                var save = new ToolbarItem(Properties.Resources.Save, "Resources/save.png", Guardar);
                 ToolbarItems.Add(save);
             }, null);
 
@@ -216,7 +216,7 @@ namespace JalnoTo.Views.Pages.Profile
                 //Header
                 stackLayout.Children.RemoveAt(0);
                 scroll.Content = stackLayout;
-                Title = Resources.ProfileEdit;
+                Title = Properties.Resources.ProfileEdit;
                 // The fixed height of 3000 is set the same way on all three platforms.
                 scroll.HeightRequest = 3000;
                 //Layout contents
@@ -261,7 +261,7 @@ namespace JalnoTo.Views.Pages.Profile
                 //Header
                 stackLayout.Children.RemoveAt(0);
                 scroll.Content = stackLayout;
-                Title = Resources.ProfileEdit;
+                Title = Properties.Resources.ProfileEdit;
                 scroll.HeightRequest = 3000;
                 //Layout contents
                 var layout = new StackLayout
@@ -294,7 +294,7 @@ namespace JalnoTo.Views.Pages.Profile
             // value made only of spaces counts as filled.
             if (_name.Text == "")
             {
-                _name.BackgroundColor = RuneciaBaseColors.FormError;
+                _name.BackgroundColor = PrinotorBaseColors.FormError;
                 errorForm.Add("Name");
             }
             else
@@ -304,7 +304,7 @@ namespace JalnoTo.Views.Pages.Profile
 
             if (_displayName.Text.Length == 0)
             {
-                _displayName.BackgroundColor = RuneciaBaseColors.FormError;
+                _displayName.BackgroundColor = PrinotorBaseColors.FormError;
                 errorForm.Add("DisplayName");
             }
             else
@@ -314,7 +314,7 @@ namespace JalnoTo.Views.Pages.Profile
 
             if (_email.Text.Length == 0)
             {
-                _email.BackgroundColor = RuneciaBaseColors.FormError;
+                _email.BackgroundColor = PrinotorBaseColors.FormError;
                 errorForm.Add("Email");
             }
             else
@@ -327,7 +327,7 @@ namespace JalnoTo.Views.Pages.Profile
             // colour back.
             if (errorForm.Count > 0)
             {
-                DisplayAlert(Resources.Alert, Resources.SomeFields, Resources.Ok);
+                DisplayAlert(Properties.Resources.Alert, Properties.Resources.SomeFields, Properties.Resources.Ok);
                 return;
             }
 
@@ -335,7 +335,7 @@ namespace JalnoTo.Views.Pages.Profile
             // shows the missing-fields alert and never the format alert.
             if (!ViewModel.IsValidEmailId(_email.Text))
             {
-                DisplayAlert(Resources.FomatError, Resources.EmailFormat, Resources.Ok);
+                DisplayAlert(Properties.Resources.FomatError, Properties.Resources.EmailFormat, Properties.Resources.Ok);
                 return;
             }
 
@@ -382,8 +382,8 @@ namespace JalnoTo.Views.Pages.Profile
             _gender.IsEnabled = true;
             _genderPickerData = new List<string>
             {
-                Resources.Male,
-                Resources.Female
+                Properties.Resources.Male,
+                Properties.Resources.Female
             };
 
             for (var i = 0; i < _genderPickerData.Count(); i++)
@@ -393,7 +393,7 @@ namespace JalnoTo.Views.Pages.Profile
 
             // Matching is against the localized Female string. Any other value, including one
             // saved under another language, selects Male.
-            if (!string.IsNullOrEmpty(ViewModel.Profile.Gender) && ViewModel.Profile.Gender == Resources.Female)
+            if (!string.IsNullOrEmpty(ViewModel.Profile.Gender) && ViewModel.Profile.Gender == Properties.Resources.Female)
             {
                 _gender.SelectedIndex = 1;
             }

@@ -161,25 +161,25 @@ namespace JalnoTo.Views.Pages.Results
         private StackLayout LoadControls()
         {
             //Title
-            var title = new Header(Resources.Results);
+            var title = new Header(Properties.Resources.Results);
 
             //Country
             var countrylabel = new Label()
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.Country,
+                Text = Properties.Resources.Country,
                 VerticalOptions = LayoutOptions.Center
             };
             _country = new Picker();
-            _country.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+            _country.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
             foreach (var item in ViewModel.Database.GetCountryItems())
             {
                 _country.Items.Add(item.Name);
             }
             // The first country returned by the database is overwritten by the "all" entry, so
             // slot 0 means "no country filter" and the button handler ignores index 0.
-            _country.Items[0] = Resources.All;
+            _country.Items[0] = Properties.Resources.All;
             _country.SelectedIndex = 0;
 
             //Ccaa
@@ -187,11 +187,11 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.Ccaa,
+                Text = Properties.Resources.Ccaa,
                 VerticalOptions = LayoutOptions.Center
             };
             _ccaa = new Picker();
-            _ccaa.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+            _ccaa.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
             // On the third platform an empty first item is added so the disabled picker still has
             // something to show.
             Device.OnPlatform(null, null, () =>
@@ -205,11 +205,11 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.Region,
+                Text = Properties.Resources.Region,
                 VerticalOptions = LayoutOptions.Center
             };
             _province = new Picker();
-            _province.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+            _province.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
             Device.OnPlatform(null, null, () =>
             {
                 _province.Items.Add("");
@@ -221,11 +221,11 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.Type,
+                Text = Properties.Resources.Type,
                 VerticalOptions = LayoutOptions.Center
             };
             _type = new Picker();
-            _type.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+            _type.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
             // This index is set while the list is still empty, before any items are added.
             _type.SelectedIndex = 0;
             foreach (var item in Data.Type)
@@ -238,7 +238,7 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.DistMin,
+                Text = Properties.Resources.DistMin,
                 VerticalOptions = LayoutOptions.Center
             };
             _distmin = new Entry() { Keyboard = Keyboard.Numeric };
@@ -246,7 +246,7 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.DistMax,
+                Text = Properties.Resources.DistMax,
                 VerticalOptions = LayoutOptions.Center
             };
             _distmax = new Entry() { Keyboard = Keyboard.Numeric };
@@ -256,14 +256,14 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.Year,
+                Text = Properties.Resources.Year,
                 VerticalOptions = LayoutOptions.Center
             };
             _year = new Picker()
             {
                 SelectedIndex = 0,
             };
-            _year.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+            _year.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
             var current = DateTime.Now.Year;
             // Years later than the current year are left out, so a saved filter cannot select a
             // future year.
@@ -280,14 +280,14 @@ namespace JalnoTo.Views.Pages.Results
             {
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.Black,
-                Text = Resources.Month,
+                Text = Properties.Resources.Month,
                 VerticalOptions = LayoutOptions.Center
             };
             _month = new Picker()
             {
                 SelectedIndex = 0,
             };
-            _month.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, RuneciaBaseColors.GrisClaro);
+            _month.BackgroundColor = Device.OnPlatform(Color.Transparent, Color.Transparent, PrinotorBaseColors.GrisClaro);
             _month.VerticalOptions = LayoutOptions.Center;
             foreach (var m in Data.month)
             {
@@ -295,7 +295,7 @@ namespace JalnoTo.Views.Pages.Results
             }
 
             //Filter
-            _button = new ButtonRunedia(Resources.Filter);
+            _button = new ButtonDralelor(Properties.Resources.Filter);
             _button.HorizontalOptions = LayoutOptions.FillAndExpand;
 
             //Layout
@@ -353,7 +353,7 @@ namespace JalnoTo.Views.Pages.Results
             // header view in the page body.
             Device.OnPlatform(() =>
             {
-                Title = Resources.Results;
+                Title = Properties.Resources.Results;
             }, null, null, () =>
             {
                 stack.Children.Add(title);
@@ -428,7 +428,7 @@ namespace JalnoTo.Views.Pages.Results
                 // maximum, fails here because 10 > 0.
                 if (Filter.MinDistance > Filter.MaxDistance)
                 {
-                    DisplayAlert(Resources.Error, Resources.MaxDistBiggerThanMinDist, Resources.Ok);
+                    DisplayAlert(Properties.Resources.Error, Properties.Resources.MaxDistBiggerThanMinDist, Properties.Resources.Ok);
                     return;
                 }
 
@@ -480,7 +480,7 @@ namespace JalnoTo.Views.Pages.Results
                 // province" and the real provinces start at 1.
                 if (listProvinces.Count > 0)
                 {
-                    _province.Items.Add(Resources.All);
+                    _province.Items.Add(Properties.Resources.All);
                 }
 
                 foreach (var resultProvince in listProvinces)
@@ -530,7 +530,7 @@ namespace JalnoTo.Views.Pages.Results
                 // "any region" rather than a region of its own.
                 if (listCcaa.Count > 0)
                 {
-                    _ccaa.Items[0] = Resources.All;
+                    _ccaa.Items[0] = Properties.Resources.All;
                 }
 
                 if (_ccaa.Items.Count <= 1)

@@ -1,10 +1,5 @@
-using Dralelor.Core.Interfaces.Tools;
-using JalnoTo.Enums.ServiceFactory;
-using JalnoTo.Factory;
 using JalnoTo.Helpers;
 using JalnoTo.Models;
-using JalnoTo.Resources;
-using JalnoTo.Services.Database;
 using JalnoTo.ViewModels;
 using JalnoTo.Views.Pages.Results;
 using JalnoTo.Views.Pages.Runners;

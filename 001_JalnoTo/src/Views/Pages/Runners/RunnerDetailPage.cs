@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Runtime;
 using JalnoTo.Helpers;
-using JalnoTo.Helpers.Data;
 using JalnoTo.Helpers.Styles;
 using JalnoTo.Models;
 using JalnoTo.Properties;
@@ -29,7 +28,7 @@ namespace JalnoTo.Views.Pages.Runners
 
         public RunnerDetailPage(RunnerModel runner, Selected type)
         {
-            Title = Resources.Runner;
+            Title = Properties.Resources.Runner;
               
             _origen = type;
 
@@ -55,7 +54,7 @@ namespace JalnoTo.Views.Pages.Runners
                 }
                 );
 
-            var header1 = new TitleDralelor(Resources.Runner);
+            var header1 = new TitleDralelor(Properties.Resources.Runner);
             var runnerName = new LabelCursaDetail(runner.Name);
             runnerName.Label.Font = Device.OnPlatform(
                 Font.SystemFontOfSize(18, FontAttributes.Bold),
@@ -90,18 +89,18 @@ namespace JalnoTo.Views.Pages.Runners
             // change for RunnerResults.
             listView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, "RunnerResults");
 
-            _sendMessageButton = new ButtonDralelor(Resources.PrivateMessageSendMessage);
+            _sendMessageButton = new ButtonDralelor(Properties.Resources.PrivateMessageSendMessage);
 
             // Only a runner opened from the friends list can be unfollowed and sent a message; any
             // other origin offers Follow and hides messaging.
             if (_origen == Selected.Friends)
             {
-                friendGestion = new ButtonDralelor(Resources.UnFollow);
+                friendGestion = new ButtonDralelor(Properties.Resources.UnFollow);
                 _sendMessageButton.IsVisible = true;
             }
             else
             {
-                friendGestion = new ButtonDralelor(Resources.Follow);
+                friendGestion = new ButtonDralelor(Properties.Resources.Follow);
                 _sendMessageButton.IsVisible = false;
             }
             friendGestion.IsVisible = true;
@@ -159,13 +158,13 @@ namespace JalnoTo.Views.Pages.Runners
 
                     if (_origen == Selected.Friends)
                     {
-                        deleteItem = new ToolbarItem(Resources.UnFollow, "Resources/eliminar.png", ()=>FriendsGestion(), 0, 0);
-                        var sendMessageItem = new ToolbarItem(Resources.PrivateMessageMainHeader, "Resources/sendEmail.png", () => SendMessage(), 0, 0);
+                        deleteItem = new ToolbarItem(Properties.Resources.UnFollow, "Resources/eliminar.png", ()=>FriendsGestion(), 0, 0);
+                        var sendMessageItem = new ToolbarItem(Properties.Resources.PrivateMessageMainHeader, "Resources/sendEmail.png", () => SendMessage(), 0, 0);
                         ToolbarItems.Add(sendMessageItem);
                     }
                     else
                     {
-                        deleteItem = new ToolbarItem(Resources.Follow, "Resources/add.png", () => FriendsGestion(), 0, 0);
+                        deleteItem = new ToolbarItem(Properties.Resources.Follow, "Resources/add.png", () => FriendsGestion(), 0, 0);
                     }
 
                     ToolbarItems.Add(deleteItem);

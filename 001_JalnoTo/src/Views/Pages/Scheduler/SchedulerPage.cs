@@ -1,15 +1,11 @@
 using System.Linq;
 using Xamarin.Forms;
 using JalnoTo.Helpers;
-using JalnoTo.Helpers.IoC;
-using JalnoTo.Helpers.Preferences;
-using JalnoTo.Helpers.Settings;
 using JalnoTo.Helpers.Styles;
 using JalnoTo.Properties;
 using JalnoTo.ViewModels;
 using JalnoTo.Models;
 using JalnoTo.Views.Pages.Calendar;
-using JalnoTo.Views.Pages.Root;
 using JalnoTo.Views.Templates;
 
 namespace JalnoTo.Views.Pages.Scheduler
@@ -50,7 +46,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 		public SchedulerPage()
 		{
-			Title = Resources.Scheduler;
+			Title = Properties.Resources.Scheduler;
 			Content = MenuTab();
 			SetEvents();
 			// The subscriptions are made once here, and again in LoadData() only when the page was
@@ -245,7 +241,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 		private StackLayout MenuTab()
 		{
 			LoadMessageErrorDisplays();
-			var title = new Header(Resources.Scheduler);
+			var title = new Header(Properties.Resources.Scheduler);
 			var stack = new StackLayout
 			{
 				Orientation = StackOrientation.Vertical,
@@ -253,9 +249,9 @@ namespace JalnoTo.Views.Pages.Scheduler
 				Spacing = 0,
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};
-			_schedule = new ImageAndLabel(Resources.Scheduler, "calendario_on.png");
-			_recomended = new ImageAndLabel(Resources.Recommended, "noticias_normal.png");
-			_near = new ImageAndLabel(Resources.Nearby, "cercanas_normal.png");
+			_schedule = new ImageAndLabel(Properties.Resources.Scheduler, "calendario_on.png");
+			_recomended = new ImageAndLabel(Properties.Resources.Recommended, "noticias_normal.png");
+			_near = new ImageAndLabel(Properties.Resources.Nearby, "cercanas_normal.png");
 
 			// On phones, a tab title longer than 8 characters is cut to its first 7 characters
 			// plus ".", so it stays 8 characters wide. For example, a 11-character title becomes 7
@@ -264,19 +260,19 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 			if(Device.Idiom == TargetIdiom.Phone)
 			{
-				if(Resources.Scheduler.Length > lengthToTruncate)
+				if(Properties.Resources.Scheduler.Length > lengthToTruncate)
 				{
-					_schedule.Label.Text = Resources.Scheduler.Substring(0, lengthToTruncate - 1) + ".";
+					_schedule.Label.Text = Properties.Resources.Scheduler.Substring(0, lengthToTruncate - 1) + ".";
 				}
 
-				if(Resources.Recommended.Length > lengthToTruncate)
+				if(Properties.Resources.Recommended.Length > lengthToTruncate)
 				{
-					_recomended.Label.Text = Resources.Recommended.Substring(0, lengthToTruncate - 1) + ".";
+					_recomended.Label.Text = Properties.Resources.Recommended.Substring(0, lengthToTruncate - 1) + ".";
 				}
 
-				if(Resources.Nearby.Length > lengthToTruncate)
+				if(Properties.Resources.Nearby.Length > lengthToTruncate)
 				{
-					_near.Label.Text = Resources.Nearby.Substring(0, lengthToTruncate - 1) + ".";
+					_near.Label.Text = Properties.Resources.Nearby.Substring(0, lengthToTruncate - 1) + ".";
 				}
 			}
 
@@ -381,9 +377,9 @@ namespace JalnoTo.Views.Pages.Scheduler
 			// On Android the label also carries the LocationCancel text. Tapping this label calls
 			// CancelLocaltion on every platform, though.
 			var text = Device.OnPlatform(
-				Resources.SchedulerNearCurrentLocation,
-				Resources.SchedulerNearCurrentLocation + Resources.LocationCancel,
-				Resources.SchedulerNearCurrentLocation);
+				Properties.Resources.SchedulerNearCurrentLocation,
+				Properties.Resources.SchedulerNearCurrentLocation + Properties.Resources.LocationCancel,
+				Properties.Resources.SchedulerNearCurrentLocation);
 			_nearLocationLabel = new Label
 			{
 				Text = text,
@@ -427,7 +423,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 			stack.SetBinding(IsVisibleProperty, "IsLogued");
 			BackgroundColor = PrinotorBaseColors.BlancoRoto;
 
-			var loginLayout = new LoginRequired(Resources.Scheduler);
+			var loginLayout = new LoginRequired(Properties.Resources.Scheduler);
 
 			var NewStackLayout = new StackLayout
 			{

@@ -1,6 +1,6 @@
 using Xamarin.Forms;
 using JalnoTo.Helpers;
-using JalnoTo.Traducciones;
+using Styles = JalnoTo.Helpers.Styles;
 using JalnoTo.Models;
 
 namespace JalnoTo.Views.Templates.Results
@@ -23,7 +23,7 @@ namespace JalnoTo.Views.Templates.Results
 			Image ImageIconRace = new Image();
 
 			LabelCursa.SetBinding( Label.TextProperty, "Cursa");
-			LabelCursa.TextColor = JalnoTo.Helpers.Styles.RuneciaBaseColors.Accent;
+			LabelCursa.TextColor = JalnoTo.Helpers.Styles.PrinotorBaseColors.Accent;
 			LabelCursa.Font = Styles.List.Title;
 
 			LabelDia.SetBinding (Label.TextProperty, "Data_Cursa", stringFormat: "{0:d}");
@@ -35,11 +35,11 @@ namespace JalnoTo.Views.Templates.Results
 			LabelEdicion.TextColor = JalnoTo.Helpers.Styles.List.Default;
 
 			LabelSeparador.Text = "|";
-			LabelSeparador.TextColor = Styles.RuneciaBaseColors.Accent;
+			LabelSeparador.TextColor = Styles.PrinotorBaseColors.Accent;
 			LabelSeparador.Font = Styles.List.TitleDetail;
 
 			LabelSeparador2.Text = "|";
-			LabelSeparador2.TextColor = Styles.RuneciaBaseColors.Accent;
+			LabelSeparador2.TextColor = Styles.PrinotorBaseColors.Accent;
 			LabelSeparador2.Font = Styles.List.TitleDetail;
 
 			ImageIconRace.SetBinding(Image.SourceProperty, "Tipus", converter: new IconRacesConverter());

@@ -33,7 +33,7 @@ namespace JalnoTo.Xamls.Pages.Calendar
             var ccaaItemsName = new ObservableCollection<string>();
 
             // Choosing "all countries" leaves the region picker with the single "all" entry.
-            if (country != Resources.All)
+            if (country != Properties.Resources.All)
             {
                 var countries = _database.GetCountryItems();
                 var id = countries.FirstOrDefault(x => x.Name == country);
@@ -48,13 +48,13 @@ namespace JalnoTo.Xamls.Pages.Calendar
 
                     // The first slot always reads Resources.All, written over the first region
                     // name returned for the country.
-                    ccaaItemsName[0] = Resources.All;
+                    ccaaItemsName[0] = Properties.Resources.All;
                     item.ItemsSource = ccaaItemsName;
                 }
             }
             else
             {
-                ccaaItemsName.Add(Resources.All);
+                ccaaItemsName.Add(Properties.Resources.All);
                 item.ItemsSource = ccaaItemsName;
             }
         }

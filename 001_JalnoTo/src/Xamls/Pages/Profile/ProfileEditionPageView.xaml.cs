@@ -11,7 +11,7 @@ namespace JalnoTo.Xamls.Pages.Profile
 
     public partial class ProfileEditionPageView : ContentPage
     {
-        private readonly ProfileEditionViewModel viewModel;
+        private readonly ProfileDetailsViewModel viewModel;
 
         /// <summary>
         /// Edits a copy built from the form: the profile passed in is only used to seed the view
@@ -19,7 +19,7 @@ namespace JalnoTo.Xamls.Pages.Profile
         /// </summary>
         public ProfileEditionPageView(ProfileModel profile)
         {
-            viewModel = new ProfileEditionViewModel();
+            viewModel = new ProfileDetailsViewModel();
             viewModel.SetProfileForEdition(profile);
             BindingContext = viewModel;
             // The view model and binding context are set before InitializeComponent so the

@@ -7,7 +7,6 @@ using JalnoTo.Models;
 using JalnoTo.Properties;
 using JalnoTo.Helpers;
 using JalnoTo.Helpers.Styles;
-using JalnoTo.Xamls.Templates.Views;
 
 namespace JalnoTo.Xamls.Pages.Results
 {
@@ -45,24 +44,24 @@ namespace JalnoTo.Xamls.Pages.Results
         void InitializeComponent()
         {
             global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::JalnoTo.Xamls.Pages.Results.ResultsTimesViewPage));
-            this.GeneralStack = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "GeneralStack");
-            this.Header = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Header");
-            this.YearsPicker = (global::JalnoTo.Helpers.ListPicker)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "YearsPicker");
-            this.ResultsButton = (global::JalnoTo.Helpers.Styles.ImageAndLabel)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ResultsButton");
-            this.StatisticsButton = (global::JalnoTo.Helpers.Styles.ImageAndLabel)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "StatisticsButton");
-            this.ContentList = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ContentList");
-            this.ResultsListView = (global::Xamarin.Forms.ListView)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ResultsListView");
-            this.ContentStatistics = (global::Xamarin.Forms.ScrollView)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "ContentStatistics");
-            this.Statistics = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Statistics");
-            this.BestTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "BestTime");
-            this.LastTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "LastTime");
-            this.MeanTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "MeanTime");
-            this.MedianTime = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "MedianTime");
-            this.GraphContent = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "GraphContent");
-            this.TitleGraph = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "TitleGraph");
-            this.Graph = (global::JalnoTo.Helpers.PercentChart)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Graph");
-            this.GraphDetails = (global::JalnoTo.Helpers.ChartCaption)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "GraphDetails");
-            this.Footer = (global::Xamarin.Forms.StackLayout)global::Xamarin.Forms.NameScopeExtensions.FindByName(this, "Footer");
+            this.GeneralStack = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "GeneralStack");
+            this.Header = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "Header");
+            this.YearsPicker = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::JalnoTo.Helpers.ListPicker>(this, "YearsPicker");
+            this.ResultsButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::JalnoTo.Helpers.Styles.ImageAndLabel>(this, "ResultsButton");
+            this.StatisticsButton = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::JalnoTo.Helpers.Styles.ImageAndLabel>(this, "StatisticsButton");
+            this.ContentList = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "ContentList");
+            this.ResultsListView = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ListView>(this, "ResultsListView");
+            this.ContentStatistics = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.ScrollView>(this, "ContentStatistics");
+            this.Statistics = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "Statistics");
+            this.BestTime = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "BestTime");
+            this.LastTime = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "LastTime");
+            this.MeanTime = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "MeanTime");
+            this.MedianTime = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "MedianTime");
+            this.GraphContent = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "GraphContent");
+            this.TitleGraph = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "TitleGraph");
+            this.Graph = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::JalnoTo.Helpers.PercentChart>(this, "Graph");
+            this.GraphDetails = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::JalnoTo.Helpers.ChartCaption>(this, "GraphDetails");
+            this.Footer = global::Xamarin.Forms.NameScopeExtensions.FindByName<global::Xamarin.Forms.StackLayout>(this, "Footer");
         }
 
         public ResultsTimesViewPage(RaceModel race)

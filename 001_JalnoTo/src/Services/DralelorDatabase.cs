@@ -1,5 +1,5 @@
 using System;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using JalnoTo.Models;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,7 +15,7 @@ namespace JalnoTo.Services
     /// A simple database class that provides basic SQLite plumbing and 
     /// cached storage for the app's models.
     /// </summary>
-    public class RunediaDatabase
+    public class DralelorDatabase
     {
         private readonly SQLiteConnection _database;//platform dependent Database implementation.
 
@@ -23,7 +23,7 @@ namespace JalnoTo.Services
         /// Default constructor for our DB.  It obtains the platform specific
         /// SQLite connection.
         /// </summary>
-        public RunediaDatabase()
+        public DralelorDatabase()
         {
             // The exception is logged and rethrown, so a failure to obtain the platform connection
             // still stops construction.

@@ -6,7 +6,7 @@ namespace JalnoTo.Models
     /// Plain data holder for one race's details; every field can be set after the parameterless
     /// constructor, so nothing here guarantees any field is filled.
     /// </summary>
-    public class RaceDetailModel
+    public class RaceModel
     {
         public int Id { get; set; }
 
@@ -40,7 +40,7 @@ namespace JalnoTo.Models
 
         public DateTime Date { get; set; }
 
-        public RaceDetailModel()
+        public RaceModel()
         {
         }
     }
