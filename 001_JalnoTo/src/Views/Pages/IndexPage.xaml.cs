@@ -2,7 +2,7 @@ using System;
 using Dralelor.Core.Interfaces;
 using JalnoTo.Helpers.Styles;
 using JalnoTo.Models;
-using JalnoTo.Views.Pages.Calendar;
+using JalnoTo.Xamls.Pages.Calendar;
 using JalnoTo.Views.Pages.Results;
 using JalnoTo.Views.Pages.Runners;
 using JalnoTo.Views.Pages.Scheduler;
@@ -13,7 +13,7 @@ namespace JalnoTo.Views.Pages {
     public class IndexPage : TabbedPage
     {
         private SchedulerPage _schedulerTab;
-        private CalendarPage _calendarTab;
+        private CalendarPageView _calendarTab;
         private ResultsRacesPage _resultsTab;
         private ResultsRunnersPage _runnersTab;
         private MenuPageView _menuTab;
@@ -139,7 +139,7 @@ namespace JalnoTo.Views.Pages {
             Title = Device.OnPlatform(Properties.Resources.Back, Properties.Resources.Blank, Properties.Resources.Blank);
             NavigationPage.SetHasNavigationBar(this, false);
 
-            _calendarTab = new CalendarPage
+            _calendarTab = new CalendarPageView
             {
                 Title = Device.OnPlatform(Properties.Resources.Calendar, Properties.Resources.Calendar, Properties.Resources.Calendar),
                 Icon = (FileImageSource)Device.OnPlatform("TabIcons/calendar_normal.png", "calendar_normal.png", "Resources/calendar_normal.png")

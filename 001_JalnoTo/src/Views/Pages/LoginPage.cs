@@ -6,6 +6,7 @@ using JalnoTo.Services.Social;
 using JalnoTo.Helpers;
 
 using Xamarin.Forms;
+using JalnoTo.Views.Pages.Login;
 using JalnoTo.Xamls.Pages.Login;
 using JalnoTo.Xamls.Pages;
 
@@ -487,7 +488,7 @@ namespace JalnoTo.Views.Pages
         /// </summary>
         public async void Register()
         {
-            RegisterPageView vista = new RegisterPageView();
+            RegisterPage vista = new RegisterPage();
             NavigationPage vistamodal = new NavigationPage(vista);
             NavigationPage.SetHasNavigationBar(vista, false);
 

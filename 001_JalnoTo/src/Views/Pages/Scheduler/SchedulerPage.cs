@@ -5,7 +5,7 @@ using JalnoTo.Helpers.Styles;
 using JalnoTo.Properties;
 using JalnoTo.ViewModels;
 using JalnoTo.Models;
-using JalnoTo.Views.Pages.Calendar;
+using JalnoTo.Xamls.Pages.Calendar;
 using JalnoTo.Views.Templates;
 
 namespace JalnoTo.Views.Pages.Scheduler
@@ -205,17 +205,17 @@ namespace JalnoTo.Views.Pages.Scheduler
 			Device.OnPlatform(
 				() =>
 				{
-					Navigation.PushAsync(new RaceDetailPage(itemTappedEventArgs.Item as RaceModel, true));
+					Navigation.PushAsync(new RaceDetailPageView(itemTappedEventArgs.Item as RaceModel, true));
 				},
 			  () =>
 			  {
-				  Navigation.PushAsync(new RaceDetailPage(itemTappedEventArgs.Item as RaceModel, true));
+				  Navigation.PushAsync(new RaceDetailPageView(itemTappedEventArgs.Item as RaceModel, true));
 			  },
 			  () =>
 				 {
 					 // The third platform opens the detail page as a modal, while the other two
 					 // push it onto the navigation stack.
-					 Navigation.PushModalAsync(new RaceDetailPage(itemTappedEventArgs.Item as RaceModel, true));
+					 Navigation.PushModalAsync(new RaceDetailPageView(itemTappedEventArgs.Item as RaceModel, true));
 				 });
 		}
 
@@ -226,15 +226,15 @@ namespace JalnoTo.Views.Pages.Scheduler
 			Device.OnPlatform(
 				() =>
 				{
-					Navigation.PushAsync(new RaceDetailPage(itemTappedEventArgs.Item as RaceModel, false));
+					Navigation.PushAsync(new RaceDetailPageView(itemTappedEventArgs.Item as RaceModel, false));
 				},
 			  () =>
 			  {
-				  Navigation.PushAsync(new RaceDetailPage(itemTappedEventArgs.Item as RaceModel, false));
+				  Navigation.PushAsync(new RaceDetailPageView(itemTappedEventArgs.Item as RaceModel, false));
 			  },
 			  () =>
 				 {
-					 Navigation.PushModalAsync(new RaceDetailPage(itemTappedEventArgs.Item as RaceModel, false));
+					 Navigation.PushModalAsync(new RaceDetailPageView(itemTappedEventArgs.Item as RaceModel, false));
 				 });
 		}
 

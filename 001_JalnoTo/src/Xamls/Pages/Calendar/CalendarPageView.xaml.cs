@@ -1,7 +1,6 @@
 using JalnoTo.Models;
 using JalnoTo.ViewModels;
 using JalnoTo.Views.Pages;
-using JalnoTo.Views.Pages.Calendar;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -92,13 +91,13 @@ namespace JalnoTo.Xamls.Pages.Calendar
         {
             Device.OnPlatform(() =>
             {
-                Navigation.PushAsync(new CalendarSearchPage(Filter));
+                Navigation.PushAsync(new CalendarSearchPageView(Filter));
             }, () =>
             {
-                Navigation.PushModalAsync(new CalendarSearchPage(Filter));
+                Navigation.PushModalAsync(new CalendarSearchPageView(Filter));
             }, () =>
             {
-                Navigation.PushModalAsync(new CalendarSearchPage(Filter));
+                Navigation.PushModalAsync(new CalendarSearchPageView(Filter));
             });
         }
 
