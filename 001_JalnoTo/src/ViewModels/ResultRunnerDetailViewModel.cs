@@ -113,7 +113,15 @@ namespace JalnoTo.ViewModels
 
             var shareService = DependencyService.Get<IOtherShareService>();
             var fullUrl = Resources.http + url;
-            shareService.OtherShare(Resources.Share + " " +Resources.Scheduler, shareBody, fullUrl);
+            shareService.OtherShare(Resources.Share + " " +Resources.Results, shareBody, fullUrl);
+        }
+
+        /// <summary>
+        /// Posts the result with the same link and text as Share.
+        /// </summary>
+        public void PostOnFacebook()
+        {
+            PostOnFacebook(Resources.http + Resources.CursaUrl + Result.RaceId, GenerateBodyResult(Result.Race, Result.Place, Result.Date, Result.Time));
         }
 
         public void PostOnFacebook(string url, string body)

@@ -632,7 +632,8 @@ namespace JalnoTo.Views.Pages.Results
             SelectTab();
         }
         /// <summary>
-        /// Handler for the personal results list. It offers deleting or sharing the tapped result.
+        /// Handler for the personal results list. It offers deleting, sharing or posting on Facebook
+        /// the tapped result.
         /// Any other choice, including cancel, only clears the selection.
         /// </summary>
         async void ItemTapped(object sender, ItemTappedEventArgs a)
@@ -640,7 +641,7 @@ namespace JalnoTo.Views.Pages.Results
 
             // This direct cast throws if the list ever holds items that are not ResultModel.
             var result = (ResultModel)a.Item;
-            var showOptionsResult = await DisplayActionSheet(JalnoTo.Properties.Resources.WhatDoYouDo, JalnoTo.Properties.Resources.Cancel, null, JalnoTo.Properties.Resources.DeleteResult, JalnoTo.Properties.Resources.OtherShare);
+            var showOptionsResult = await DisplayActionSheet(JalnoTo.Properties.Resources.WhatDoYouDo, JalnoTo.Properties.Resources.Cancel, null, JalnoTo.Properties.Resources.DeleteResult, JalnoTo.Properties.Resources.OtherShare, JalnoTo.Properties.Resources.PostOnFacebook);
             if (showOptionsResult == JalnoTo.Properties.Resources.DeleteResult)
             {
                 RemoveResult(result.ClasificationId);
@@ -648,6 +649,10 @@ namespace JalnoTo.Views.Pages.Results
             else if (showOptionsResult == JalnoTo.Properties.Resources.OtherShare)
             {
                 ViewModel.SharingOtherPlatforms(result);
+            }
+            else if (showOptionsResult == JalnoTo.Properties.Resources.PostOnFacebook)
+            {
+                ViewModel.PostOnFacebook(result);
             }
             // Clears the highlight whatever option was chosen, so the same row can be tapped
             // again.
@@ -753,8 +758,9 @@ namespace JalnoTo.Views.Pages.Results
             _runnersListView.ItemTapped += (sender, e) =>
             {
                 _runnersListView.SelectedItem = -1;
-                // Subscribes again on every tap with the same subscriber and message.
-                // "AddMyResults" from the detail page adds that result to the personal list.
+                // "AddMyResults" from the detail page adds that result to the personal list. The
+                // subscription of an earlier tap is dropped first, so a result is added once.
+                MessagingCenter.Unsubscribe<ResultRunnerDetailPage, ResultModel>(this, "AddMyResults");
                 MessagingCenter.Subscribe<ResultRunnerDetailPage, ResultModel>(this, "AddMyResults", (s, args) =>
                 {
                     ViewModel.AddToMyResults(args);
@@ -783,7 +789,7 @@ namespace JalnoTo.Views.Pages.Results
             // ListView cells
             _racesListView.ItemAppearing += (object sender, ItemVisibilityEventArgs args) =>
             {
-                if (ViewModel.LoadMoreRunnersVisibility)
+                if (ViewModel.LoadMoreRacesVisibility)
                 {
                     var race = (RaceModel)args.Item;
                     // Last() throws on an empty collection. An item only appears when the list
