@@ -91,10 +91,10 @@ namespace JalnoTo.Services
 					uri += "&Year=" + filter.Year;
 				}
 				if (filter.MaxDistance > 0) {
-					uri += "&MinDistance=" + filter.MaxDistance;
+					uri += "&MaxDistance=" + filter.MaxDistance;
 				}
 				if (filter.MinDistance > 0) {
-					uri += "&MaxDistance=" + filter.MinDistance;
+					uri += "&MinDistance=" + filter.MinDistance;
 				}
 			}
 			json = await GetAsync(uri);
