@@ -1,10 +1,10 @@
-using Android;
 using System;
 using SQLite.Net;
 using Xamarin.Forms;
-using Runedia.Core.Interfaces;
+using Dralelor.Core.Interfaces;
 using System.IO;
 using SQLite.Net.Platform.XamarinAndroid;
+[assembly: Dependency(typeof(SQLite_Android))]
 
 public class SQLite_Android : ISQLite
 {

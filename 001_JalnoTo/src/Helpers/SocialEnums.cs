@@ -11,10 +11,7 @@ namespace JalnoTo.Helpers
             PostCompleted,
             TokenExpired,
             InsufficientPermissions,
-            Published,
-            Denied,
-            Error,
-            TokenAccepted
+            Error
         }
 
         public enum FacebookAccountPropierties

@@ -4,12 +4,7 @@ using Android.OS;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Content;
-using JalnoTo.UI.Activities.MyProfile;
-using Java.Lang;
-using JalnoTo.Droid.Activities.Registration;
-using JalnoTo.Helpers.Data;
 using JalnoTo.Models;
-using JalnoTo.ViewModels.Pages.Registration;
 using Xamarin.Auth;
 
 namespace JalnoTo.Droid

@@ -1,7 +1,7 @@
 using Android.Content;
 using Android.Gms.Ads;
 using Android.Views;
-using JalnoTo.Controls;
+using JalnoTo.Helpers;
 using JalnoTo.Droid.CustomRenders;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;

@@ -1,10 +1,10 @@
 using Android.Content;
 using Android.Widget;
-using JalnoTo.Controls;
+using JalnoTo.Helpers;
 using JalnoTo.Droid.CustomRenders;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-[assembly: ExportRenderer(typeof(TouchableCarListView), typeof(CustomListviewRenderer))]
+[assembly: ExportRenderer(typeof(CustomListView), typeof(CustomListviewRenderer))]
 
 namespace JalnoTo.Droid.CustomRenders
 {

@@ -7,12 +7,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using JalnoTo;
 using Forms = Xamarin.Forms;
-using JalnoTo.Helpers.Data;
+using JalnoTo.Views.Pages;
 using JalnoTo.Models;
 
 
 
-[assembly: ExportRenderer(typeof(MenuContainerPage), typeof(CustomTabRenderer))]
+[assembly: ExportRenderer(typeof(IndexPage), typeof(CustomTabRenderer))]
 namespace JalnoTo.Droid.CustomRenders
 {
     /// <summary>

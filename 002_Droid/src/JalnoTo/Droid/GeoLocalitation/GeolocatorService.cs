@@ -8,6 +8,7 @@ using Android.OS;
 using Android.Runtime;
 using Location = Android.Locations.Location;
 using JalnoTo.Services.Geolocation;
+[assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Droid.GeoLocalitation.GeolocatorService))]
 
 namespace JalnoTo.Droid.GeoLocalitation
 {
@@ -42,6 +43,20 @@ namespace JalnoTo.Droid.GeoLocalitation
         public bool IsGeolocationAvailable
         {
             get { return _providers.Length > 0; }
+        }
+
+        public bool IsGeolocationEnabled
+        {
+            get { return _providers.Any(_manager.IsProviderEnabled); }
+        }
+
+        // One position from the first provider that reports, then the listener stops listening.
+        public Task<Position> GetPositionAsync()
+        {
+            singleListener = new GeolocationSingleListener(RemoveUpdates);
+            foreach (var provider in _providers)
+                _manager.RequestLocationUpdates(provider, 0, 0, singleListener);
+            return singleListener.Task;
         }
 
         
@@ -90,7 +105,7 @@ namespace JalnoTo.Droid.GeoLocalitation
 
         public void CancelLocaltion()
         {
-            singleListener.Cancel();
+            singleListener?.Cancel();
         }
     }
 }

@@ -4,6 +4,7 @@ using Android.Net;
 using JalnoTo.Services.Geolocation;
 using Xamarin.Forms;
 using System.Globalization;
+[assembly: Dependency(typeof(JalnoTo.Droid.GeoLocalitation.MapService))]
 
 namespace JalnoTo.Droid.GeoLocalitation
 {

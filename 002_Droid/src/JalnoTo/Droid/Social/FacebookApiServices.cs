@@ -4,7 +4,6 @@ using JalnoTo.Models;
 using JalnoTo.Services.Social;
 using System;
 using System.Collections.Generic;
-using Java.Security;
 using Xamarin.Auth;
 using Android.Content;
 using Android.App;
@@ -12,13 +11,13 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
-using Android.Util;
 using JalnoTo.Services;
 using Xamarin.Forms;
 using Facebook;
 using FacebookAccountPropierties = JalnoTo.Helpers.SocialEnums.FacebookAccountPropierties;
 using FacebookMessageStatus = JalnoTo.Helpers.SocialEnums.FacebookMessageStatus;
 using FacebookPropertiesProfile = JalnoTo.Helpers.SocialEnums.FacebookPropertiesProfile;
+[assembly: Dependency(typeof(FacebookApiServices))]
 
 namespace JalnoTo.Droid.Social
 {
@@ -84,11 +83,11 @@ namespace JalnoTo.Droid.Social
                         // FacebookApiException reports Denied.
                         if (!t.IsFaulted)
                         {
-                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.Published);
+                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.PostCompleted);
                         }
                         else if (t.Exception.InnerExceptions[0] is FacebookApiException)
                         {
-                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.Denied);
+                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.InsufficientPermissions);
                         }
                     });
                 }
@@ -127,7 +126,7 @@ namespace JalnoTo.Droid.Social
                         {
                             userModel.Email = (string)result[FacebookPropertiesProfile.email.ToString()];
 
-                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "GetFacebookUserInfo", FacebookMessageStatus.TokenAccepted);
+                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "GetFacebookUserInfo", FacebookMessageStatus.GetInfoSuccesfull);
                         }
 
                     }

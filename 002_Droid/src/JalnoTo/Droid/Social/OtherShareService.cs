@@ -3,14 +3,13 @@ using Android.Content;
 using Android.Net;
 using Android.OS;
 using Android.Runtime;
-using Android.Telephony;
-using Android.Util;
 using Android.Views;
 using Android.Widget;
 using JalnoTo.Droid.Social;
 using JalnoTo.Services.Social;
 using System;
 using Xamarin.Forms;
+[assembly: Dependency(typeof(OtherShareService))]
 
 namespace JalnoTo.Droid.Social
 {
