@@ -46,8 +46,11 @@ namespace JalnoTo.ViewModels
         List<int> _years;
         public List<int> Years { get { return _years; } set { SetProperty(ref _years, value); } }
 
-        int _selectedYear;
-        public int SelectedYear
+        int? _selectedYear;
+        /// <summary>
+        /// Null until the editions are loaded.
+        /// </summary>
+        public int? SelectedYear
         {
             get { return _selectedYear; }
             set
