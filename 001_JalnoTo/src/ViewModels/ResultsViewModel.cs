@@ -292,14 +292,22 @@ namespace JalnoTo.ViewModels
             ResultShowError = false;
         }
 
+        /// <summary>
+        /// Shares and posts a result as its detail page does. Kept in a field, so the answer of
+        /// Facebook still finds it.
+        /// </summary>
+        readonly ResultRunnerDetailViewModel _resultDetail = new ResultRunnerDetailViewModel();
+
         public void SharingOtherPlatforms(ResultModel result)
         {
-            new ResultRunnerDetailViewModel { Result = result }.Share();
+            _resultDetail.Result = result;
+            _resultDetail.Share();
         }
 
         public void PostOnFacebook(ResultModel result)
         {
-            new ResultRunnerDetailViewModel { Result = result }.PostOnFacebook();
+            _resultDetail.Result = result;
+            _resultDetail.PostOnFacebook();
         }
 
         public void CancelarFiltradoRace()
