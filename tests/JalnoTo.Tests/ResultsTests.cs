@@ -34,18 +34,18 @@ namespace JalnoTo.Tests
 
         /// <summary>
         /// Enough data for a second page of each list: ten past races named "... de Prova" in
-        /// Terrassa (two editions of "Cursa de Prova", the latest with 25 runners "Zoe Pager N"),
-        /// and the runner Zoe, whose results are those 25.
+        /// Terrassa (two editions of "Cursa de Prova", the latest with 25 runners "Zoe Pager N"; the
+        /// eighth "Milla de Prova" has no town), and the runner Zoe, whose results are those 25.
         /// </summary>
         static readonly Lazy<bool> Seed = new Lazy<bool>(() =>
         {
             var s = TestServer.Store;
-            int AddRace(string name, int days, int distance, string series)
+            int AddRace(string name, int days, int distance, string series, string place = "Terrassa")
             {
                 var race = new Race
                 {
                     Id = Store.Next(s.Races.Select(r => r.Id)), Name = name, Days = days, Date = Store.Today.AddDays(days).AddHours(9),
-                    Country = 2, Region = "Catalonia", Province = "Barcelona", Place = "Terrassa", Type = "road", Distance = distance, Series = series
+                    Country = 2, Region = "Catalonia", Province = "Barcelona", Place = place, Type = "road", Distance = distance, Series = series
                 };
                 s.Races.Add(race);
                 return race.Id;
@@ -61,7 +61,7 @@ namespace JalnoTo.Tests
             var older = AddRace("Cursa de Prova", -400, 12000, "prova");
             AddResult(older, "Xavi Antic", 50, 1);
             for (var i = 1; i <= 8; i++)
-                AddResult(AddRace("Milla de Prova " + i, -20, 1609, ""), "Mia Milla", 10 + i, 1);
+                AddResult(AddRace("Milla de Prova " + i, -20, 1609, "", i == 8 ? "" : "Terrassa"), "Mia Milla", 10 + i, 1);
             s.Users.Add(new User { Id = Store.Next(s.Users.Select(u => u.Id)), DisplayName = "zoepager", Email = Zoe, Pass = ZoePass, Name = "Zoe", SecondName = "Pager", Results = zoe });
             return true;
         });
@@ -301,10 +301,13 @@ namespace JalnoTo.Tests
             Press("By runner");
             Search("Search results", "Mia Milla");
             Wait(() => !Vm(tab).IsBusyResultsRunners);
-            TapRow(List, Rows<ResultModel>().First());
+            var found = Rows<ResultModel>().Single(r => r.Race == "Milla de Prova 8");
+            TapRow(List, found);
             Press(Padded("Share"));
+            // A result with no town says nothing of where.
             send = (Intent)Phone.Intents.Last().GetParcelableExtra(Intent.ExtraIntent);
-            Assert.StartsWith("See my result in Milla de Prova", send.GetStringExtra(Intent.ExtraText));
+            Assert.Equal($"See my result in Milla de Prova 8 on {found.Date} with a time of 00:18:00 (shared through JalnoTo) http://www.jalnoto.com/race/{found.RaceId}",
+                send.GetStringExtra(Intent.ExtraText));
         }
 
         [Fact]
