@@ -212,6 +212,7 @@ namespace JalnoTo.ViewModels
                 {
                     Token token = JsonConvert.DeserializeObject<Models.Token>(result);
                     this._app.SaveToken(token.AccessToken);
+                    this._app.SaveUserName(this.UserMail);
                 }
             }
 

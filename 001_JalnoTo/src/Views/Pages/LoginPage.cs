@@ -299,14 +299,13 @@ namespace JalnoTo.Views.Pages
                 LowStackLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             }
 
-            // Each argument is an assignment to Content. All of them are evaluated in order before
-            // OnPlatform is called.
-            Device.OnPlatform<View>(Content = stackLayout,
-                Content = new ScrollView()
+            // Android gets the form inside a ScrollView; the other platforms get it directly.
+            Content = Device.OnPlatform<View>(stackLayout,
+                new ScrollView()
                 {
                     Content = stackLayout
                 },
-            Content = stackLayout);
+            stackLayout);
         }
 
         /// <summary>

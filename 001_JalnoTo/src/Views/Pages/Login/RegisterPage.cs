@@ -201,11 +201,15 @@ namespace JalnoTo.Views.Pages.Login
                             // check that fails shows its own message and stops there, so only the
                             // first problem is reported.
                             var status = await ViewModel.RegisterUser();
-                            // Only 1 (go back to the root page) and -2 (user already exists) are
-                            // handled. Any other status leaves the page as it is with no message.
+                            // Only 1 (registered and logged in: this modal and the login modal
+                            // under it close) and -2 (user already exists) are handled. Any other
+                            // status leaves the page as it is with no message.
                             switch (status)
                             {
-                                case 1: Navigation.PopToRootAsync(true);
+                                case 1:
+                                    MessagingCenter.Send<Page>(this, "LoginChangeFilter");
+                                    await Navigation.PopModalAsync();
+                                    await Navigation.PopModalAsync();
                                     break;
                                 case -2:
                                     MostrarError(Properties.Resources.UserExists);
@@ -253,8 +257,7 @@ namespace JalnoTo.Views.Pages.Login
 
         void BackToLogin()
         {
-            // Cancel closes the page as a modal page, while a successful registration pops the
-            // navigation stack back to its root.
+            // Cancel closes only this modal page and returns to the login page.
             Navigation.PopModalAsync();
         }
 

@@ -24,6 +24,8 @@ namespace JalnoTo.Xamls.Pages.Login
         {
             // The navigation bar shows on iOS and Android and is hidden on Windows Phone.
             NavigationPage.SetHasNavigationBar(this, Device.OnPlatform(true, true, false));
+            // A view model of its own only gives the terms address to the WebView.
+            BindingContext = new RegisterViewModel();
             InitializeComponent();
             // Read-only view: hiding the buttons keeps the handlers from running without a view
             // model.
