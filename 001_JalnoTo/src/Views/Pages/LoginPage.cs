@@ -59,14 +59,22 @@ namespace JalnoTo.Views.Pages
         {
             base.OnAppearing();
 
-            // Only iOS acts here. If a login finished while another page covered this one, the
-            // page removes itself from the stack when it reappears.
+            // If a login finished while another page covered this one (registration), the page
+            // removes itself when it reappears: iOS pops it from the stack, Android closes the modal.
             Device.OnPlatform(
                 iOS: () =>
                 {
                     if (UserModel.Instance.IsLogin)
                     {
                         Navigation.PopAsync(true);
+                    }
+                },
+
+                Android: () =>
+                {
+                    if (UserModel.Instance.IsLogin)
+                    {
+                        Navigation.PopModalAsync(true);
                     }
                 },
 
@@ -546,12 +554,13 @@ namespace JalnoTo.Views.Pages
                 };
 
                 // The positional order is iOS, Android, WinPhone. iOS pops to the root page with
-                // animation, and the other two close the modal.
+                // animation, and the other two close the modal. Three Actions pick the generic
+                // OnPlatform<Action>, which returns this platform's action; it is then run.
                 Device.OnPlatform(
                     popToRootIos,
                     popModalIos,
                     popToRoot
-                );
+                ).Invoke();
             }
 
             else

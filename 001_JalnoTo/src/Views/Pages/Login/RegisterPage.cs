@@ -201,15 +201,15 @@ namespace JalnoTo.Views.Pages.Login
                             // check that fails shows its own message and stops there, so only the
                             // first problem is reported.
                             var status = await ViewModel.RegisterUser();
-                            // Only 1 (registered and logged in: this modal and the login modal
-                            // under it close) and -2 (user already exists) are handled. Any other
-                            // status leaves the page as it is with no message.
+                            // Only 1 (registered and logged in: this modal closes, and the login
+                            // page under it closes itself when it reappears) and -2 (user already
+                            // exists) are handled. Any other status leaves the page as it is with
+                            // no message.
                             switch (status)
                             {
                                 case 1:
                                     MessagingCenter.Send<Page>(this, "LoginChangeFilter");
-                                    await Navigation.PopModalAsync();
-                                    await Navigation.PopModalAsync();
+                                    await Navigation.PopModalAsync(true);
                                     break;
                                 case -2:
                                     MostrarError(Properties.Resources.UserExists);
