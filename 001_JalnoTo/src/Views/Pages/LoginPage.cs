@@ -59,14 +59,22 @@ namespace JalnoTo.Views.Pages
         {
             base.OnAppearing();
 
-            // Only iOS acts here. If a login finished while another page covered this one, the
-            // page removes itself from the stack when it reappears.
+            // If a login finished while another page covered this one (registration), the page
+            // removes itself when it reappears: iOS pops it from the stack, Android closes the modal.
             Device.OnPlatform(
                 iOS: () =>
                 {
                     if (UserModel.Instance.IsLogin)
                     {
                         Navigation.PopAsync(true);
+                    }
+                },
+
+                Android: () =>
+                {
+                    if (UserModel.Instance.IsLogin)
+                    {
+                        Navigation.PopModalAsync(true);
                     }
                 },
 
@@ -299,14 +307,13 @@ namespace JalnoTo.Views.Pages
                 LowStackLayout.VerticalOptions = LayoutOptions.FillAndExpand;
             }
 
-            // Each argument is an assignment to Content. All of them are evaluated in order before
-            // OnPlatform is called.
-            Device.OnPlatform<View>(Content = stackLayout,
-                Content = new ScrollView()
+            // Android gets the form inside a ScrollView; the other platforms get it directly.
+            Content = Device.OnPlatform<View>(stackLayout,
+                new ScrollView()
                 {
                     Content = stackLayout
                 },
-            Content = stackLayout);
+            stackLayout);
         }
 
         /// <summary>
@@ -547,12 +554,13 @@ namespace JalnoTo.Views.Pages
                 };
 
                 // The positional order is iOS, Android, WinPhone. iOS pops to the root page with
-                // animation, and the other two close the modal.
+                // animation, and the other two close the modal. Three Actions pick the generic
+                // OnPlatform<Action>, which returns this platform's action; it is then run.
                 Device.OnPlatform(
                     popToRootIos,
                     popModalIos,
                     popToRoot
-                );
+                ).Invoke();
             }
 
             else
