@@ -95,15 +95,18 @@ namespace JalnoTo.ViewModels
             // sent.
             MessageSended = false;
             if (IsBusy) return;
+            IsBusy = true;
             try
             {
                 SetToken();
 
                 if (!string.IsNullOrEmpty(NewContent) && !string.Equals(NewContent, Resources.PrivateMessageEnterTextMessage))
                 {
-                    // The reply goes to the original message's Sender. A false result from the
-                    // service is reported the same way as a thrown exception.
-                    MessageSended = await _userService.NewPrivateMessage(0, PrivateMessage.Sender, NewContent);
+                    // The reply goes to the original message's Sender and comes from the signed-in
+                    // runner. A false result from the service is reported the same way as a thrown
+                    // exception.
+                    var me = await _userService.GetProfile<ProfileModel>();
+                    MessageSended = await _userService.NewPrivateMessage(me.Id, PrivateMessage.Sender, NewContent);
 
                     if (!MessageSended)
                     {

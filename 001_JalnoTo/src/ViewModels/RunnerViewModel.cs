@@ -57,7 +57,7 @@ namespace JalnoTo.ViewModels
 		private async void LoadData()
 		{
 			await LoadFriendsData();
-			LoadFriendsData();
+			await LoadRunnersData();
 		}
 
 		public bool IsBusyUsers
