@@ -218,7 +218,9 @@ namespace JalnoTo.ViewModels
                     DisplayName = response.DisplayName;
                     _imageUrl = response.Picture;
                     Profile = response;
-                    Notification = 1;
+                    // The count of unread friend requests also reaches the tab bar.
+                    Notification = Convert.ToInt32(await _restUserService.CheckNewNotifications());
+                    MessagingCenter.Send(UserModel.Instance, MessageCenterEnum.Notifications.ToString(), Notification);
                     // The fresh profile is written back to the local cache for the next start.
                     _database.SetProfileDB(Profile);
                 }
@@ -266,6 +268,7 @@ namespace JalnoTo.ViewModels
             {
                 FacebookLoad = true;
             }
+            _database.SaveFacebookToken(UserModel.Instance.FacebookToken);
         }
 
         internal void DisconnectFacebook()
@@ -274,6 +277,57 @@ namespace JalnoTo.ViewModels
             // disconnected.
             UserModel.Instance.FacebookToken = "";
             FacebookLoad = false;
+            _database.SaveFacebookToken("");
+        }
+
+        /// <summary>
+        /// The edition form holds neither the id nor the picture, so the ones shown are kept.
+        /// </summary>
+        internal void ProfileChanged(ProfileModel profile)
+        {
+            profile.Id = Id;
+            profile.Picture = Profile.Picture;
+            Profile = profile;
+            OnPropertyChanged("DisplayName");
+            _database.SetProfileDB(Profile);
+        }
+
+        /// <summary>
+        /// Rated opens the store and tells the server; every answer is kept.
+        /// </summary>
+        internal async Task RateApp(RateAppMessage answer)
+        {
+            EsconderError();
+            try
+            {
+                if (answer == RateAppMessage.Rated)
+                {
+                    DependencyService.Get<IOtherShareService>().RateApp();
+                    SetToken();
+                    await _restUserService.RatedApp();
+                }
+                await _database.SetRateApp(new RateModel { Answer = answer });
+            }
+            catch (Exception)
+            {
+                MostrarError(Properties.Resources.NoData);
+            }
+        }
+
+        /// <summary>
+        /// Ends the session: the stored user and the cached lists go, and the header is emptied.
+        /// </summary>
+        internal void Logout()
+        {
+            UserModel.Instance.CloseSession();
+            _database.RemoveUser();
+            _database.RemoveAllCache();
+
+            Profile = new ProfileModel();
+            OnPropertyChanged("DisplayName");
+            OnPropertyChanged("ImageUrl");
+            Notification = 0;
+            MessagingCenter.Send(UserModel.Instance, MessageCenterEnum.Notifications.ToString(), Notification);
         }
     }
 }

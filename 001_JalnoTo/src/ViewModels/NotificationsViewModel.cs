@@ -59,8 +59,8 @@ namespace JalnoTo.ViewModels
         }
 
         /// <summary>
-        /// A new Command is built on every read. It advances the page counter before loading, and
-        /// results are appended to the current list rather than replacing it.
+        /// A new Command is built on every read. It advances the page counter before loading; the
+        /// server sends the whole list whatever the page, so it replaces the one shown.
         /// </summary>
         public Command NextPage
         {
@@ -69,6 +69,7 @@ namespace JalnoTo.ViewModels
                 return new Command(async () =>
                 {
                     _currentPage++;
+                    _notifications.Clear();
                     await LoadNotifications();
                 });
             }

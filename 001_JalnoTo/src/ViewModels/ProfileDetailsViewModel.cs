@@ -301,6 +301,7 @@ namespace JalnoTo.ViewModels
             Region = data.Region;
             Cp = data.Cp;
             Xip = data.Xip;
+            _profileData.Privacy = data.Privacy;
         }
 
         public ProfileModel GetProfile()

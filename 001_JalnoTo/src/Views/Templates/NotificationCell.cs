@@ -82,12 +82,11 @@ namespace JalnoTo.Views.Templates
         {
             base.OnBindingContextChanged();
 
-            // A direct cast that is dereferenced straight away, so the context must be a non-null
-            // NotificationsModel.
+            // The context is a NotificationsModel, or null once the row leaves the list.
             var item = (Models.NotificationsModel)BindingContext;
             // The colour is only ever set, never reset, so a recycled cell keeps the highlight
             // after showing an unread item.
-            if(item.IsRead == false)
+            if(item != null && item.IsRead == false)
             {
                 notificationStack.BackgroundColor = Color.FromHex("EECB9B");
             }
