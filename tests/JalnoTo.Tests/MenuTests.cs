@@ -1,0 +1,270 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android;
+using JalnoTo.Helpers;
+using JalnoTo.Helpers.MenuCell;
+using JalnoTo.Models;
+using JalnoTo.Server;
+using JalnoTo.Services;
+using JalnoTo.ViewModels;
+using JalnoTo.Views.Pages;
+using JalnoTo.Views.Pages.Runners;
+using JalnoTo.Xamls.Pages.Login;
+using JalnoTo.Xamls.Pages.Menu;
+using JalnoTo.Xamls.Pages.Profile;
+using Xamarin.Forms;
+using Xunit;
+using static JalnoTo.Tests.RunnersTests;
+using static JalnoTo.Tests.UserActions;
+using R = JalnoTo.Properties.Resources;
+
+namespace JalnoTo.Tests
+{
+    /// <summary>
+    /// The menu tab and the pages it opens. Runners whose data a test changes are registered for
+    /// that test.
+    /// </summary>
+    [Collection("App")]
+    public class MenuTests
+    {
+        readonly AppFixture _app;
+        readonly DralelorDatabase _database = new DralelorDatabase();
+
+        public MenuTests(AppFixture app)
+        {
+            _app = app;
+            _database.CreateAllTables();
+            // The countries the app's start seeds (App.CargarDatos).
+            if (!_database.GetCountryItems().Any())
+                _database.SaveData(Data.Countries.Select(c => new CountryModel { Name = c.Name }).ToList());
+        }
+
+        /// <summary>The menu tab selected by a logged-in runner whose user is stored, as a login
+        /// leaves it.</summary>
+        MenuPageView OpenMenu(string email, string password = "secret")
+        {
+            _app.LogIn(email, password);
+            _database.SaveUser(UserModel.Instance.User);
+            var menu = new MenuPageView();
+            _app.Show(new NavigationPage(menu));
+            menu.LoadData();
+            WaitIdle();
+            return menu;
+        }
+
+        static IEnumerable<Cell> Cells => Tree().OfType<TableView>().Single().Root.SelectMany(section => section);
+
+        static TextCell Entry(string text) => Cells.OfType<TextCell>().Single(c => c.Text == text);
+
+        /// <summary>Taps a menu entry as the table's platform list does.</summary>
+        static void TapEntry(string text)
+        {
+            ((ITableViewController)Tree().OfType<TableView>().Single()).Model.RowSelected(Entry(text));
+            Phone.Pump();
+        }
+
+        static void Back()
+        {
+            Screen.Navigation.PopAsync();
+            Settle();
+        }
+
+        static User Stored(int id) => TestServer.Store.User(id);
+
+        [Fact]
+        public void HeaderShowsTheCachedProfileThenTheServersAndTheProfilePageEveryField()
+        {
+            _database.RemoveAllCache();
+            _database.SetProfileDB(new ProfileModel { Id = 1, DisplayName = "cached ana" });
+            _app.LogIn("ana@example.com", "secret1");
+            var menu = new MenuPageView();
+            Assert.Contains("cached ana", Texts(menu));
+
+            OpenMenu("ana@example.com", "secret1");
+            Assert.Contains("anapuig", Texts());
+
+            TapEntry(R.MyProfile);
+            Assert.IsType<ProfilePageView>(Screen);
+            WaitIdle();
+            var shown = Texts();
+            foreach (var text in new[] { R.Name + ": ", "Ana", "Puig", "ana@example.com", "Club Atletisme Barcelona", "AX1234",
+                "Carrer de Mallorca 100", "08036", "Barcelona", "Spain", "Catalonia", "Female", "12345678Z" })
+                Assert.Contains(text, shown);
+        }
+
+        [Fact]
+        public void EditionChecksTheRequiredFieldsAndTheServerAndHeaderFollow()
+        {
+            var me = Register("editor");
+            Stored(me.Id).Privacy = 3;
+            OpenMenu(me.Email);
+            TapEntry(R.ProfileEdit);
+            Assert.IsType<ProfileEditionPageView>(Screen);
+            Assert.Contains(R.PrivacyPrivate, Texts());
+
+            Press(R.Save);
+            Assert.Equal(R.SomeFields, LastAlert.Message);
+            Type(R.Name, "Edu");
+            Type(R.Email, "edu@");
+            Press(R.Save);
+            Assert.Equal(R.EmailFormat, LastAlert.Message);
+
+            Type(R.Email, "editor@example.com");
+            Type(R.Username, "edu");
+            Type(R.Club, "Runners Girona");
+            Press(R.Save);
+            Assert.IsType<MenuPageView>(Screen);
+            Assert.Contains("edu", Texts());
+            Wait(() => Stored(me.Id).DisplayName == "edu", "the server");
+            Assert.Equal(("Edu", "Runners Girona"), (Stored(me.Id).Name, Stored(me.Id).Club));
+        }
+
+        [Fact]
+        public void PasswordChangeChecksTheEntriesAndTheNewOneLogsIn()
+        {
+            var me = Register("changer");
+            OpenMenu(me.Email);
+            TapEntry(R.ChangePassword);
+
+            foreach (var (password, repeat, error) in new[] { ("", "", R.AllFields), ("abc", "abc", R.ShortPass), ("abcdef", "abcdeg", R.PassMatch) })
+            {
+                Type(R.PutNewPassword, password);
+                Type(R.PutRepeatPassword, repeat);
+                Press(Padded(R.Ok));
+                Assert.Contains(error, Texts());
+            }
+
+            Type(R.PutRepeatPassword, "abcdef");
+            Press(Padded(R.Ok));
+            Wait(() => Screen is MenuPageView, "the page to close");
+            Assert.NotEqual("", new UserService().Login(me.Email, "abcdef").Result);
+        }
+
+        [Fact]
+        public void PasswordEmailIsSentForTheProfilesAddress()
+        {
+            var me = Register("forgetful");
+            OpenMenu(me.Email);
+
+            TapEntry(R.SendPassword);
+            Wait(() => Stored(me.Id).TempPass != null, "the recovery mail");
+        }
+
+        [Fact]
+        public void FriendRequestsAreCountedOpenedReadAndAcceptedOrRejected()
+        {
+            var me = Register("popularrunner");
+            var asker = Register("askerrunner");
+            var other = Register("otherasker");
+            foreach (var from in new[] { asker.Id, other.Id })
+                TestServer.Store.Friends.Add(new Friendship { From = from, To = me.Id, Date = DateTime.Now });
+            var counts = new List<int>();
+            MessagingCenter.Subscribe<UserModel, int>(this, MessageCenterEnum.Notifications.ToString(), (s, count) => counts.Add(count));
+            try
+            {
+                _app.LogIn(me.Email, "secret");
+                var runners = (RunnerViewModel)new ResultsRunnersPage().BindingContext;
+                OpenMenu(me.Email);
+                Assert.Equal(("2", 2), (Entry(R.Notifications).Detail, counts.Last()));
+
+                TapEntry(R.Notifications);
+                var list = Tree().OfType<ListView>().Single();
+                Wait(() => Rows(list).Count == 2, "the requests");
+                TapRow(list, Rows(list).Cast<NotificationsModel>().Single(n => n.Id == asker.Id));
+                WaitIdle();
+                Assert.True(TestServer.Store.Friends.Single(f => f.From == asker.Id).Read);
+                Press(Padded(R.Accept));
+                Wait(() => Screen.Title == R.Notifications && Rows(list).Count == 1, "the list to follow");
+                Assert.True(TestServer.Store.AreFriends(me.Id, asker.Id));
+                Wait(() => runners.Friends.Any(f => f.Name == "askerrunner"), "the runners tab");
+
+                TapRow(list, Rows(list)[0]);
+                WaitIdle();
+                Press(Padded(R.Reject));
+                Wait(() => Texts().Contains(R.NoNotifications), "the empty list");
+                Assert.DoesNotContain(TestServer.Store.Friends, f => f.From == other.Id);
+
+                Back();
+                Wait(() => Entry(R.Notifications).Detail == "0" && counts.Last() == 0, "the count");
+            }
+            finally
+            {
+                MessagingCenter.Unsubscribe<UserModel, int>(this, MessageCenterEnum.Notifications.ToString());
+            }
+        }
+
+        [Fact]
+        public void FacebookSwitchConnectsThroughTheSignInAndDisconnects()
+        {
+            const string Account = "JALNOTO_FACEBOOK_ACCOUNT";
+            OpenMenu(Register("social").Email);
+            var facebook = Cells.OfType<MenuSwitchCell>().Single().ConnectSwitch;
+            try
+            {
+                facebook.IsToggled = true;
+                Wait(() => !facebook.IsToggled, "the cancelled sign-in");
+
+                Environment.SetEnvironmentVariable(Account, "fb77;Social;social@example.com");
+                facebook.IsToggled = true;
+                Wait(() => !string.IsNullOrEmpty(UserModel.Instance.FacebookToken), "the sign-in");
+                Assert.True(facebook.IsToggled);
+                Assert.Equal(UserModel.Instance.FacebookToken, _database.GetUser().FacebookToken);
+
+                facebook.IsToggled = false;
+                Assert.Equal(("", ""), (UserModel.Instance.FacebookToken, _database.GetUser().FacebookToken));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Account, null);
+            }
+        }
+
+        [Fact]
+        public void RateAppKeepsTheAnswerAndRatedOpensTheStore()
+        {
+            var me = Register("rater");
+            OpenMenu(me.Email);
+            var intents = Phone.Intents.Count;
+
+            Phone.Answers.Enqueue(R.RateAppLater);
+            TapEntry(R.RateApp);
+            Wait(() => _database.GetRateApp()?.Answer == RateAppMessage.Later, "the answer");
+            Assert.Equal(intents, Phone.Intents.Count);
+
+            Phone.Answers.Enqueue(R.RateAppRated);
+            TapEntry(R.RateApp);
+            Wait(() => Stored(me.Id).AppRated, "the server");
+            Assert.Equal("market://details?id=com.quatadex.runedia", Phone.Intents.Last().Data.ToString());
+            Assert.Equal(RateAppMessage.Rated, _database.GetRateApp().Answer);
+        }
+
+        [Fact]
+        public void TermsOpenReadOnly()
+        {
+            OpenMenu("ana@example.com", "secret1");
+
+            TapEntry(R.RegisterTermsOfUse);
+            Assert.IsType<ConditionsPageView>(Screen);
+            Assert.False(Screen.FindByName<VisualElement>("ButtonsStackLayout").IsVisible);
+        }
+
+        [Fact]
+        public void LogOutEndsTheSessionEmptiesTheListsAndShowsTheLogin()
+        {
+            var me = Register("leaver");
+            MakeFriends(me.Id, Register("stayer").Id);
+            _app.LogIn(me.Email, "secret");
+            var runners = (RunnerViewModel)new ResultsRunnersPage().BindingContext;
+            OpenMenu(me.Email);
+            Wait(() => runners.Friends.Count == 1 && _database.GetProfileDB(me.Id) != null, "the friends and the profile");
+
+            TapEntry(R.Logout);
+            Assert.False(UserModel.Instance.IsLogin);
+            Assert.Null(_database.GetUser());
+            Assert.Null(_database.GetProfileDB(me.Id));
+            Assert.Empty(runners.Friends);
+            Assert.IsType<LoginPage>(Screen);
+        }
+    }
+}
