@@ -487,12 +487,11 @@ namespace JalnoTo.ViewModels
                 try
                 {
                     var results = await _userService.AddRaceToScheduler(Id);
-
+                    competed = true;
                 }
                 catch (Exception)
                 {
-                    MostrarError(Properties.Resources.NoRemovedRace);
-                    competed = true;
+                    MostrarError(Properties.Resources.NoAddRace);
                 }
                 finally
                 {

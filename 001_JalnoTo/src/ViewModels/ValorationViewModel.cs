@@ -53,9 +53,10 @@ namespace JalnoTo.ViewModels
             get
             {
                 // Built once on first access and reused afterwards.
+                // The stars the page set are kept; without them StarTappedValue gives the rating.
                 return _addValorationData ?? (_addValorationData = new Command(async () =>
                 {
-                    Valoration = new ValorationModel
+                    Valoration = Valoration ?? new ValorationModel
                     {
                         Organization = this.StarTappedValue,
                         Ambient = this.StarTappedValue,

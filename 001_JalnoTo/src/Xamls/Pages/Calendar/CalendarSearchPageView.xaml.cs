@@ -4,6 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JalnoTo.Helpers;
+using JalnoTo.Models;
 using JalnoTo.Properties;
 using JalnoTo.Services;
 using JalnoTo.ViewModels;
@@ -20,9 +21,51 @@ namespace JalnoTo.Xamls.Pages.Calendar
             BindingContext = new CalendarSearchViewModel();
         }
 
+        /// <summary>
+        /// Opens on the filter being edited: each picker is set in cascade order, so the regions
+        /// of the country and the provinces of the region are loaded before they are chosen.
+        /// </summary>
+        public CalendarSearchPageView(FilterModel filter) : this()
+        {
+            var data = (CalendarSearchViewModel) BindingContext;
+            if (!string.IsNullOrEmpty(filter.Country)) data.CountrySelected = filter.Country;
+            if (!string.IsNullOrEmpty(filter.Region)) data.CcaaSelected = filter.Region;
+            if (!string.IsNullOrEmpty(filter.Province)) data.ProvinceSelected = filter.Province;
+            if (!string.IsNullOrEmpty(filter.Type)) data.TypeSelected = Data.Type[filter.Type];
+            data.YearSelected = filter.Year;
+            if (!string.IsNullOrEmpty(filter.Month)) data.MonthSelected = Data.month[int.Parse(filter.Month)];
+        }
+
+        /// <summary>
+        /// The "all" entries leave their field unset. The filter is saved for the user and sent
+        /// back to the calendar, and the page closes the way it was opened.
+        /// </summary>
         public void ButtonClicked(object sender, EventArgs e)
         {
             var data = (CalendarSearchViewModel) BindingContext;
+            var filter = new FilterModel();
+            if (data.CountrySelected != null && data.CountrySelected != Properties.Resources.All) filter.Country = data.CountrySelected;
+            if (data.CcaaSelected != null && data.CcaaSelected != Properties.Resources.All) filter.Region = data.CcaaSelected;
+            if (data.ProvinceSelected != null && data.ProvinceSelected != Properties.Resources.All) filter.Province = data.ProvinceSelected;
+            if (data.TypeSelected != null && data.TypeSelected != Properties.Resources.All)
+                filter.Type = Data.Type.FirstOrDefault(x => x.Value == data.TypeSelected).Key;
+            filter.Year = data.YearSelected;
+            // Slot 0 of the months is "all"; 1 to 12 are sent as the month's number.
+            if (Array.IndexOf(Data.month, data.MonthSelected) > 0)
+                filter.Month = Array.IndexOf(Data.month, data.MonthSelected).ToString();
+
+            _database.SetFilterToUser(filter, UserModel.Instance.UserName);
+            MessagingCenter.Send<Page, FilterModel>(this, "Filter", filter);
+            Device.OnPlatform(() =>
+            {
+                Navigation.PopAsync();
+            }, () =>
+            {
+                Navigation.PopModalAsync();
+            }, () =>
+            {
+                Navigation.PopModalAsync();
+            });
         }
 
         private void LoadCcaaPicker(string country)
@@ -67,7 +110,17 @@ namespace JalnoTo.Xamls.Pages.Calendar
 
         public void OnCcaaPickerSelectedIndexChanged(object sender, EventArgs e)
         {
-           
+            // No region (while the regions are rebuilt) or "all" offers every province, the first
+            // stored one being the "all" placeholder; a region offers its own after "all".
+            var ccaa = ((ListPicker)sender).SelectedItem as string;
+            var region = _database.GetCcaaItems().FirstOrDefault(x => x.Name == ccaa && ccaa != Properties.Resources.All);
+            var provinces = region == null ? _database.GetProvinceItems().Skip(1) : _database.GetProvinceItemsFromCcaa(region.ID);
+            var provincesName = new ObservableCollection<string> { Properties.Resources.All };
+            foreach (var province in provinces)
+            {
+                provincesName.Add(province.Name);
+            }
+            ProvincePicker.ItemsSource = provincesName;
         }
     }
 }

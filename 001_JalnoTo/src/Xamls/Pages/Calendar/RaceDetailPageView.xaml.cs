@@ -1,8 +1,10 @@
 using JalnoTo.ViewModels;
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 
 using JalnoTo.Models;
+using JalnoTo.Services.Geolocation;
 using JalnoTo.Views.Pages;
 using Xamarin.Forms.Xaml;
 
@@ -10,6 +12,8 @@ namespace JalnoTo.Xamls.Pages.Calendar
 {
 	public partial class RaceDetailPageView : ContentPage, ILazyLoad
 	{
+        private readonly RaceModel _race;
+
         /// <summary>
         /// Race must be non-null because its Id is read at once. IsCalendar is always the inverse
         /// of IsScheduler, and the title follows the same flag.
@@ -25,19 +29,41 @@ namespace JalnoTo.Xamls.Pages.Calendar
             ViewModel.Title = IsScheduler ? JalnoTo.Properties.Resources.Scheduler : JalnoTo.Properties.Resources.TitleCalendarPage;
 
             BindingContext = ViewModel;
+            _race = Race;
+
+            // The rating is drawn when it arrives and fetched again once a rating is sent.
+            MessagingCenter.Subscribe<string>(this, "LoadStarsDetailRace", (sender) =>
+            {
+                ValorationStars.Value = (int)Math.Round(ViewModel.Valoration.AvgValorations);
+                ViewModel.OnPropertyChanged("Valoration");
+            });
+            MessagingCenter.Subscribe<string>(this, "ReloadStarsDetailRace", (sender) =>
+            {
+                ViewModel.ValorationCommand.Execute(0);
+            });
 
 			LoadData();
+        }
+
+        /// <summary>
+        /// Coming back from the comments page, the count follows the comments written there.
+        /// </summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            ((RaceDetailViewModel)BindingContext).CommentsCommand.Execute(0);
         }
 
 		public void LoadData()
 		{
             RaceDetailViewModel viewModel = (RaceDetailViewModel)BindingContext;
-            // A busy view model is skipped so loads do not overlap. Race data and comments are
-            // fetched together.
+            // A busy view model is skipped so loads do not overlap. Race data, comments and rating
+            // are fetched together.
             if (viewModel != null && !viewModel.IsBusy)
             {
                 viewModel.LoadData.Execute(0);
 				viewModel.CommentsCommand.Execute(0);
+                viewModel.ValorationCommand.Execute(0);
             }
         }
 
@@ -49,19 +75,58 @@ namespace JalnoTo.Xamls.Pages.Calendar
 
         public void OnArriveButtonClicked(object sender, EventArgs e)
         {
+            // Shown only when both coordinates exist; the map takes the longitude first.
+            var viewModel = (RaceDetailViewModel)BindingContext;
+            DependencyService.Get<IMapService>().OpenGeolocalitation(double.Parse(viewModel.Longitude, CultureInfo.InvariantCulture),
+                double.Parse(viewModel.Latitude, CultureInfo.InvariantCulture), viewModel.Name);
         }
 
-		public void OnAddScheduleButtonClicked(object sender, EventArgs e)
+		/// <summary>
+		/// The agenda tab is told of the race added or removed, so its list follows.
+		/// </summary>
+		public async void OnAddScheduleButtonClicked(object sender, EventArgs e)
 		{
 			var viewModel = (RaceDetailViewModel)BindingContext;
-			viewModel.AddRaceCommand.Execute(0);
+			if (await viewModel.AddToSchedule())
+				MessagingCenter.Send<Page, RaceModel>(this, "ReloadScheduleAdding", _race);
 		}
 
-		public void OnDeleteScheduleButtonClicked(object sender, EventArgs e)
+		public async void OnDeleteScheduleButtonClicked(object sender, EventArgs e)
 		{
 			var viewModel = (RaceDetailViewModel)BindingContext;
-			viewModel.RemoveRaceCommand.Execute(0);
+			if (await viewModel.RemoveToSchedule())
+				MessagingCenter.Send<Page, RaceModel>(this, "ReloadScheduleRemoving", _race);
 		}
+
+        public void OnValorationButtonClicked(object sender, EventArgs e)
+        {
+            var viewModel = (RaceDetailViewModel)BindingContext;
+            Device.OnPlatform(() =>
+            {
+                Navigation.PushAsync(new ValorationPageView(viewModel.Id) { Title = JalnoTo.Properties.Resources.ValorationTitlePage });
+            }, () =>
+            {
+                Navigation.PushAsync(new ValorationPageView(viewModel.Id) { Title = JalnoTo.Properties.Resources.ValorationTitlePage });
+            }, () =>
+            {
+                Navigation.PushModalAsync(new ValorationPageView(viewModel.Id) { Title = JalnoTo.Properties.Resources.ValorationTitlePage });
+            });
+        }
+
+        public void OnShareButtonClicked(object sender, EventArgs e)
+        {
+            ((RaceDetailViewModel)BindingContext).Share();
+        }
+
+        /// <summary>
+        /// Posts the same link and text as the share.
+        /// </summary>
+        public void OnFacebookButtonClicked(object sender, EventArgs e)
+        {
+            var viewModel = (RaceDetailViewModel)BindingContext;
+            viewModel.PostOnFacebook(JalnoTo.Properties.Resources.http + JalnoTo.Properties.Resources.CursaUrl + viewModel.Id,
+                viewModel.GenerateBodyResult(viewModel.Name, viewModel.Data.ToString(), viewModel.Place, viewModel.Distance.ToString(), viewModel.Organizer));
+        }
 
         public void OnCommentButtonClicked(object sender, EventArgs e)
         {
