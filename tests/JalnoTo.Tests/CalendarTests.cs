@@ -72,7 +72,7 @@ namespace JalnoTo.Tests
             return race;
         }
 
-        static void WithServerDown(Action act)
+        internal static void WithServerDown(Action act)
         {
             var api = Environment.GetEnvironmentVariable(Api);
             Environment.SetEnvironmentVariable(Api, "http://127.0.0.1:9/api/");

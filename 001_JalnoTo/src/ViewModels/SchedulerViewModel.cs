@@ -262,7 +262,10 @@ namespace JalnoTo.ViewModels
                     IsBusy = false;
                     // The message is shown when neither the cache nor the server has any race.
                     if (this.RacesScheduler.Count() == 0)
-                        MostrarError(JalnoTo.Properties.Resources.NoAddedRaces);
+                    {
+                        SchedulerErrorMessage = JalnoTo.Properties.Resources.NoAddedRaces;
+                        SchedulerShowError = true;
+                    }
                     // Only a non-empty result saves to the cache. An unchanged list or an empty
                     // server reply leaves the stored copy as it is.
                     if (races.Count() > 0)
@@ -408,10 +411,12 @@ namespace JalnoTo.ViewModels
         {
             get
             {
-                // A refresh starts again from page 0 and turns paging back on before loading.
+                // A refresh starts again from page 0 with an empty list and turns paging back on
+                // before loading.
                 return _loadNearData ?? (_loadNearData = new Command(async () =>
                 {
                     _currentNearPage = 0;
+                    RacesNear.Clear();
                     LoadMoreNear = true;
                     await LoadNearRaces();
                 }));

@@ -49,14 +49,14 @@ namespace JalnoTo.Views.Pages.Scheduler
 			Title = Properties.Resources.Scheduler;
 			Content = MenuTab();
 			SetEvents();
-			// The subscriptions are made once here, and again in LoadData() only when the page was
-			// built without a login. Calling ReloadSchedule twice on the same instance would
-			// register the handlers twice, and each message would then reload twice.
+			// The subscriptions are made once here. Calling ReloadSchedule twice on the same
+			// instance would register the handlers twice, and each message would then reload twice.
 			ReloadSchedule();
 			LoadData(Selected.Schedule);
 			// _loaded tells the public LoadData() to refresh the current tab instead of rebuilding
-			// the whole Content and re-wiring every event.
-			_loaded = true;
+			// the whole Content and re-wiring every event; a page built without a login is rebuilt
+			// once the user has logged in, so its bindings read the login again.
+			_loaded = UserModel.Instance.IsLogin;
 		}
 
 		private void SetEvents()
@@ -151,11 +151,11 @@ namespace JalnoTo.Views.Pages.Scheduler
 						_near.Label.TextColor = List.GrisOscuro;
 						_selected = Selected.Schedule;
 						// Muestro los datos
-						_schedulerErrorStackLayout.IsVisible = true;
 						_schedulerView.IsVisible = true;
 						_recommendedView.IsVisible = false;
 						_nearView.IsVisible = false;
 					}
+					_schedulerErrorStackLayout.IsVisible = true;
 					ViewModel.LoadSchedulerData.Execute(0);
 					break;
 				case Selected.Recomended:
@@ -169,11 +169,11 @@ namespace JalnoTo.Views.Pages.Scheduler
 						_near.Label.TextColor = List.GrisOscuro;
 						_selected = Selected.Recomended;
 						// Muestro los datos
-						_recomendedErrorStackLayout.IsVisible = true;
 						_schedulerView.IsVisible = false;
 						_recommendedView.IsVisible = true;
 						_nearView.IsVisible = false;
 					}
+					_recomendedErrorStackLayout.IsVisible = true;
 					ViewModel.LoadRecomendedData.Execute(0);
 					break;
 				case Selected.Near:
@@ -187,11 +187,11 @@ namespace JalnoTo.Views.Pages.Scheduler
 						_near.Image.Source = Device.OnPlatform("cercanas_on.png", "cercanas_on.png", "Resources/cercanas_on.png");
 						_selected = Selected.Near;
 						// Muestro los datos
-						_nearErrorStackLayout.IsVisible = true;
 						_schedulerView.IsVisible = false;
 						_recommendedView.IsVisible = false;
 						_nearView.IsVisible = true;
 					}
+					_nearErrorStackLayout.IsVisible = true;
 					ViewModel.LoadNearData.Execute(0);
 					break;
 			}
@@ -317,7 +317,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 			_progresScheduler.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
 
 			// List View
-			var dataSchdeduleTemplate = new DataTemplate(typeof(ScheduleTemplate));
+			var dataSchdeduleTemplate = new DataTemplate(typeof(CalendarTemplate));
 			_schedulerListView = new ListView
 			{
 				ItemsSource = ViewModel.RacesScheduler,
@@ -468,7 +468,6 @@ namespace JalnoTo.Views.Pages.Scheduler
 				{
 					Content = MenuTab();
 					SetEvents();
-					ReloadSchedule();
 					LoadData(Selected.Schedule);
 					_loaded = true;
 				}

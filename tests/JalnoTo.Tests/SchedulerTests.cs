@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using Android;
+using JalnoTo.Droid.GeoLocalitation;
+using JalnoTo.Helpers.Styles;
+using JalnoTo.Models;
+using JalnoTo.Services;
+using JalnoTo.Services.Geolocation;
+using JalnoTo.Views.Pages;
+using JalnoTo.Xamls.Pages.Calendar;
+using Xamarin.Forms;
+using Xunit;
+using static JalnoTo.Tests.CalendarTests;
+using static JalnoTo.Tests.UserActions;
+
+namespace JalnoTo.Tests
+{
+    /// <summary>
+    /// The agenda tab (issue 7): my agenda, recommended races and races near me.
+    /// </summary>
+    [Collection("App")]
+    public class SchedulerTests
+    {
+        const string Location = "JALNOTO_DEVICE_LOCATION";
+        readonly AppFixture _app;
+
+        public SchedulerTests(AppFixture app) => _app = app;
+
+        /// <summary>The tab page (internal to the app) on the screen; selecting the tab loads it.</summary>
+        Page ShowTab()
+        {
+            var tab = (Page)Activator.CreateInstance(typeof(RaceModel).Assembly.GetType("JalnoTo.Views.Pages.Scheduler.SchedulerPage"));
+            _app.Show(new NavigationPage(tab));
+            ((ILazyLoad)tab).LoadData();
+            Phone.Pump();
+            return tab;
+        }
+
+        static ListView List => Tree().OfType<ListView>().First(l => ((VisualElement)l.Parent).IsVisible);
+
+        static int[] Ids => Rows(List).Cast<RaceModel>().Select(r => r.Id).ToArray();
+
+        static Server.Race[] Upcoming => TestServer.Store.Races.Where(r => r.Date >= DateTime.Today && !r.Canceled).ToArray();
+
+        static Server.User Me => TestServer.Store.Users.Single(u => u.Email == UserModel.Instance.UserName);
+
+        static void Back()
+        {
+            Application.Current.MainPage.Navigation.PopAsync();
+            Phone.Pump();
+        }
+
+        [Fact]
+        public void AgendaShowsTheCacheThenMyRacesNewestFirstAndFollowsTheDetail()
+        {
+            NewRunner(_app);
+            var (early, late) = (Upcoming[0], Upcoming[5]);
+            var user = new UserService();
+            user.SetToken(UserModel.Instance.User.AccessToken);
+            Assert.NotNull(user.AddRaceToScheduler(early.Id).Result);
+            Assert.NotNull(user.AddRaceToScheduler(late.Id).Result);
+            new DralelorDatabase().SetScheduler(new[] { new RaceModel { Id = Upcoming[9].Id, Name = Upcoming[9].Name } });
+
+            WithServerDown(() =>
+            {
+                ShowTab();
+                Loaded(() => Texts().Contains("No data could be loaded."), "the error");
+                Assert.Equal(new[] { Upcoming[9].Id }, Ids);
+            });
+            Tap(Tree().OfType<ImageAndLabel>().First());
+            Loaded(() => Ids.SequenceEqual(new[] { late.Id, early.Id }), "my agenda");
+
+            TapRow(List, Rows(List)[0]);
+            Loaded(() => Texts().Contains(late.Place), "the detail");
+            Assert.Equal("Agenda", Screen.Title);
+            Press("Remove from my agenda");
+            Loaded(() => !Me.Agenda.Contains(late.Id), "the removal");
+            Back();
+            Loaded(() => Ids.SequenceEqual(new[] { early.Id }), "the agenda without the race");
+        }
+
+        [Fact]
+        public void GuestSeesLoginRequiredAndAfterLoggingInAnEmptyAgendaSaysSo()
+        {
+            UserModel.Instance.CloseSession();
+            var tab = ShowTab();
+            Assert.Contains("You need to log in to use this section.", Texts());
+            Assert.DoesNotContain("Nearby", Texts());
+
+            NewRunner(_app);
+            ((ILazyLoad)tab).LoadData();
+            Loaded(() => Texts().Contains("You have no races in your schedule."), "the empty agenda");
+            Assert.DoesNotContain("You need to log in to use this section.", Texts());
+        }
+
+        [Fact]
+        public void RecommendedRacesOpenTheirDetailAndOneAddedJoinsMyAgenda()
+        {
+            NewRunner(_app);
+            ShowTab();
+            Loaded(() => Texts().Contains("You have no races in your schedule."), "the empty agenda");
+            Press("Recomme.");
+            Loaded(() => Ids.Length == 20, "the recommended races");
+            Assert.All(Ids, id => Assert.Contains(id, Upcoming.Select(r => r.Id)));
+
+            var race = TestServer.Store.Race(Ids[0]);
+            TapRow(List, Rows(List)[0]);
+            Loaded(() => Texts().Contains(race.Place), "the detail");
+            Assert.Equal("Calendar", Screen.Title);
+            Press("Add to my agenda");
+            Loaded(() => Me.Agenda.Contains(race.Id), "the agenda");
+            Back();
+            Loaded(() => Ids.SequenceEqual(new[] { race.Id }), "my agenda with the race");
+            Assert.DoesNotContain("You have no races in your schedule.", Texts());
+        }
+
+        [Fact]
+        public void NearbyRacesComeByDistanceWithPagingAndWithoutAPositionSayError()
+        {
+            NewRunner(_app);
+            Environment.SetEnvironmentVariable(Location, "41.38,2.17");
+            try
+            {
+                // The phone's location service starts with its location on.
+                DependencyService.Register<IGeolocatorService, GeolocatorService>();
+                ShowTab();
+                Press("Nearby");
+                Loaded(() => Ids.Length == 20, "the near races");
+                Assert.Equal("Barcelona", TestServer.Store.Race(Ids[0]).Province);
+                Press("Nearby");
+                Loaded(() => Ids.Length == 20, "the near races again");
+                Assert.Equal(20, Ids.Distinct().Count());
+                ShowRow(List, Rows(List).Last());
+                Loaded(() => Ids.Length == 40, "the next page");
+                Assert.Equal(40, Ids.Distinct().Count());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(Location, null);
+            }
+
+            Press("Nearby");
+            Wait(() => Texts().Contains("Races near your location (tap to cancel)"), "the location");
+            Press("Races near your location (tap to cancel)");
+            Loaded(() => Texts().Contains("Your location could not be found."), "the location error");
+            Assert.Empty(Ids);
+        }
+    }
+}
