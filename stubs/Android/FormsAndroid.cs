@@ -57,7 +57,7 @@ namespace Xamarin.Forms
             public string GetMD5Hash(string input) => GetHash(input);
             public Color GetNamedColor(string name) => Color.Default;
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => Http.GetStreamAsync(uri, cancellationToken);
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage on this device");
+            public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
             public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest(Size.Zero);
             public void QuitApplication() => global::Android.Phone.Out.WriteLine("[quit]");
 
@@ -84,6 +84,17 @@ namespace Xamarin.Forms
                 lock (Timers) Timers.Add(timer);
                 timer.Change(interval, Timeout.InfiniteTimeSpan);
             }
+        }
+
+        sealed class FolderStore : IIsolatedStorageFile
+        {
+            static string P(string path) => Path.Combine(Path.GetTempPath(), "xf-store", path);
+            public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(P(path)); return Task.CompletedTask; }
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(P(path))));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(new FileStream(P(path), mode, access));
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
         }
 
         sealed class HeadlessTicker : Ticker

@@ -150,6 +150,10 @@ namespace Android
                 var renderer = (IVisualElementRenderer)Activator.CreateInstance(rendererType);
                 _attached.AddOrUpdate(element, renderer);
                 renderer.SetElement(visual);
+                // The screen lays the element out, makes it visible and draws it, as Android does.
+                visual.Layout(new Rectangle(0, 0, 360, 640));
+                ((Views.View)renderer).DispatchWindowVisibilityChanged(Views.ViewStates.Visible);
+                ((Views.View)renderer).Draw(null);
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToList())
                 Attach(child);
@@ -160,6 +164,7 @@ namespace Android
 #pragma warning disable CS0618 // Forms.Context: the activity showing the app
             (Forms.Context as App.Activity)?.ActionBar.SetTabs(
                 tabs.Children.Select(p => p.Title), tabs.Children.IndexOf(tabs.CurrentPage));
+            (RendererOf(tabs) as Views.View)?.Draw(null);
 #pragma warning restore CS0618
         }
     }

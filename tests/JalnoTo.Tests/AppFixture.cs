@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Android.OS;
+using JalnoTo.Droid;
 using JalnoTo.Models;
 using JalnoTo.Services;
 using Newtonsoft.Json;
@@ -12,9 +12,9 @@ namespace JalnoTo.Tests
 {
     /// <summary>
     /// Starts the phone once for the "App" collection: the server stand-in (TestServer), a private
-    /// HOME whose Documents folder is the app's private folder, then an activity launched the way
-    /// MainActivity starts (Forms.Init with the activity). Tests that change the process environment belong to this collection, so they
-    /// never run in parallel. (Issue 11 starts it through MainActivity itself.)
+    /// HOME whose Documents folder is the app's private folder, then the app itself, launched
+    /// through MainActivity as stubs/Device does. Tests that change the process environment belong
+    /// to this collection, so they never run in parallel.
     /// </summary>
     public sealed class AppFixture : IDisposable
     {
@@ -24,13 +24,20 @@ namespace JalnoTo.Tests
             Home = Directory.CreateTempSubdirectory("jalnoto-home-").FullName;
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", Home);
-            Activity = new StartActivity();
+            Start();
+        }
+
+        /// <summary>Launches the app as the phone's launcher does, a new activity each time.</summary>
+        public void Start()
+        {
+            Activity = new MainActivity();
             Activity.Launch();
+            Android.Phone.Pump();
         }
 
         public string Home { get; }
 
-        public AndroidActivity Activity { get; }
+        public MainActivity Activity { get; private set; }
 
         /// <summary>Puts the page on the phone's screen as the app's only page.</summary>
         public void Show(Page page) => Activity.SetPage(page);
@@ -49,15 +56,6 @@ namespace JalnoTo.Tests
         {
             Application.ClearCurrent();
             Directory.Delete(Home, true);
-        }
-
-        sealed class StartActivity : AndroidActivity
-        {
-            protected override void OnCreate(Bundle bundle)
-            {
-                base.OnCreate(bundle);
-                Forms.Init(this, bundle);
-            }
         }
     }
 

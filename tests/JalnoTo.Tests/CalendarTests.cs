@@ -25,19 +25,9 @@ namespace JalnoTo.Tests
 
         public CalendarTests(AppFixture app) => _app = app;
 
-        /// <summary>A runner of their own (empty agenda, no saved filter), logged in, on a phone
-        /// whose database the app's start has made (App.GetLoginPage: tables, then the seed lists).</summary>
+        /// <summary>A runner of their own (empty agenda, no saved filter), logged in.</summary>
         internal static string NewRunner(AppFixture app)
         {
-            var db = new DralelorDatabase();
-            db.CreateAllTables();
-            if (!db.GetCountryItems().Any())
-            {
-                db.SaveData(Data.Countries.Select(c => new CountryModel { Name = c.Name }).ToList());
-                db.SaveData(Data.Ccaas.Select(c => new CcaaModel { Name = c.Name, IdCountry = c.IdCountry }).ToList());
-                var ccaas = db.GetCcaaItems().ToList();
-                db.SaveData(Data.Provinces.Select(p => new ProvinceModel { Name = p.Name, Area = p.Area, IdCcaa = ccaas.First(c => c.Name == p.NameCcaa).ID }).ToList());
-            }
             var name = "runner" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Assert.Equal(1, new UserService().Register(new Login { Name = name, Email = name + "@example.com", Pass = "secret9" }).Result);
             app.LogIn(name + "@example.com", "secret9");

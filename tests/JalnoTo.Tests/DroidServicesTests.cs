@@ -36,13 +36,18 @@ namespace JalnoTo.Tests
         [Fact]
         public void DatabaseFileIsInThePrivateFolderAndKeepsTheUserForTheNextStart()
         {
-            var database = new DralelorDatabase();
-            database.CreateAllTables();
-            database.SaveUser(new UserDataModel { Name = "ana@example.com", AccessToken = "token-1" });
-
+            UserModel.Instance.CloseSession();
+            var app = new App();
+            app.SaveToken("token-1");
+            app.SaveUserName("ana@example.com");
             Assert.True(File.Exists(Path.Combine(_app.Home, "Documents", "MasterDB.db3")));
-            var restored = new DralelorDatabase().GetUser();
-            Assert.Equal(("ana@example.com", "token-1"), (restored.Name, restored.AccessToken));
+
+            UserModel.Instance.CloseSession();
+            new App().LoadProfile();
+            Assert.True(UserModel.Instance.IsLogin);
+            Assert.Equal(("ana@example.com", "token-1"), (UserModel.Instance.UserName, UserModel.Instance.User.AccessToken));
+            app.Database.RemoveUser();
+            UserModel.Instance.CloseSession();
         }
 
         [Fact]

@@ -29,18 +29,13 @@ namespace JalnoTo.Tests
         /// <summary>The login and register pages' buttons show their text padded (ButtonDralelor).</summary>
         static string Btn(string text) => "  " + text + "  ";
 
-        /// <summary>The tabs on the screen with no session stored, the login page opened over them.</summary>
+        /// <summary>The app started with no session stored: the login page opens over the tabs.</summary>
         void OpenLogin()
         {
-            var database = new DralelorDatabase();
-            database.CreateAllTables();
-            database.RemoveUser();
+            new DralelorDatabase().RemoveUser();
             UserModel.Instance.CloseSession();
-            _app.Show(new NavigationPage(new ContentPage { Title = "Tabs" }));
-            var login = new LoginPage();
-            Screen.Navigation.PushModalAsync(login);
-            Phone.Pump();
-            Assert.Same(login, Screen);
+            _app.Start();
+            Wait(() => Screen is LoginPage, "the login page");
         }
 
         [Fact]
@@ -63,7 +58,7 @@ namespace JalnoTo.Tests
             Wait(() => !(Screen is LoginPage), "the login page to close");
             MessagingCenter.Unsubscribe<Page>(this, "LoginChangeFilter");
 
-            Assert.Equal("Tabs", Screen.Title);
+            Assert.Equal(R.Calendar, Screen.Title);
             Assert.True(UserModel.Instance.IsLogin);
             Assert.Equal(1, filterChanged);
             var stored = new DralelorDatabase().GetUser();
@@ -77,7 +72,7 @@ namespace JalnoTo.Tests
             OpenLogin();
             Press(R.LoginEnterAsGuest);
 
-            Assert.Equal("Tabs", Screen.Title);
+            Assert.Equal(R.Calendar, Screen.Title);
             Assert.False(UserModel.Instance.IsLogin);
         }
 
@@ -116,7 +111,7 @@ namespace JalnoTo.Tests
                 var filterChanged = 0;
                 MessagingCenter.Subscribe<Page>(this, "LoginChangeFilter", p => filterChanged++);
                 Register("quim@example.com", "quimr", "secret7", "secret7", null);
-                Wait(() => Screen.Title == "Tabs", "both modals to close");
+                Wait(() => Screen.Title == R.Calendar, "both modals to close");
                 MessagingCenter.Unsubscribe<Page>(this, "LoginChangeFilter");
 
                 Assert.True(UserModel.Instance.IsLogin);
@@ -210,7 +205,7 @@ namespace JalnoTo.Tests
 
                 Environment.SetEnvironmentVariable(account, "fb-77;Marta;marta@example.com");
                 Press(R.LoginEnterWithFacebook);
-                Wait(() => Screen.Title == "Tabs", "the login page to close");
+                Wait(() => Screen.Title == R.Calendar, "the login page to close");
 
                 Assert.True(UserModel.Instance.IsLogin);
                 Assert.Equal("fb-77", marta.FacebookId);

@@ -34,10 +34,6 @@ namespace JalnoTo.Tests
         public MenuTests(AppFixture app)
         {
             _app = app;
-            _database.CreateAllTables();
-            // The countries the app's start seeds (App.CargarDatos).
-            if (!_database.GetCountryItems().Any())
-                _database.SaveData(Data.Countries.Select(c => new CountryModel { Name = c.Name }).ToList());
         }
 
         /// <summary>The menu tab selected by a logged-in runner whose user is stored, as a login

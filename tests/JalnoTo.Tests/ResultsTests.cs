@@ -69,9 +69,6 @@ namespace JalnoTo.Tests
         /// <summary>The results tab as the tab bar opens it, for the user or (null) a guest.</summary>
         ResultsRacesPage OpenTab(string email = Zoe, string password = ZoePass)
         {
-            var database = new DralelorDatabase();
-            database.CreateAllTables();
-            new App().CargarDatos().Wait();
             if (email == null) UserModel.Instance.CloseSession();
             else _app.LogIn(email, password);
             var tab = new ResultsRacesPage();

@@ -27,7 +27,6 @@ namespace JalnoTo.Tests
         public RunnersTests(AppFixture app)
         {
             _app = app;
-            new DralelorDatabase().CreateAllTables();
         }
 
         /// <summary>Registers a runner on the server (password "secret"): its e-mail and id.</summary>

@@ -107,7 +107,7 @@ namespace JalnoTo.Views.Pages {
                     UserModel.Instance.IsLogin = false;
                     Navigation.PushModalAsync(new LoginPage());
                 },
-                checkPresentLogin);
+                checkPresentLogin).Invoke();
         }
 
         #region Constructor
