@@ -3,6 +3,7 @@ using System.IO;
 using JalnoTo.Droid;
 using JalnoTo.Models;
 using JalnoTo.Services;
+using JalnoTo.Views.Pages;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -38,6 +39,25 @@ namespace JalnoTo.Tests
         public string Home { get; }
 
         public MainActivity Activity { get; private set; }
+
+        /// <summary>The user opens the app and selects a tab: the app starts with the current
+        /// session stored as a login leaves it (with none, the user enters as a guest on the login
+        /// page), then the tab is selected. Returns the tab's page.</summary>
+        public Page OpenTab(int index)
+        {
+            var database = new DralelorDatabase();
+            database.RemoveUser();
+            var loggedIn = UserModel.Instance.IsLogin;
+            if (loggedIn) database.SaveUser(UserModel.Instance.User);
+            UserModel.Instance.CloseSession();
+            Start();
+            var tabs = (IndexPage)((NavigationPage)Application.Current.MainPage).RootPage;
+            UserActions.Wait(() => !tabs.IsBusy, "the stored session's check");
+            if (!loggedIn) UserActions.Press(Properties.Resources.LoginEnterAsGuest);
+            tabs.CurrentPage = tabs.Children[index];
+            Android.Phone.Pump();
+            return tabs.CurrentPage;
+        }
 
         /// <summary>Puts the page on the phone's screen as the app's only page.</summary>
         public void Show(Page page) => Activity.SetPage(page);

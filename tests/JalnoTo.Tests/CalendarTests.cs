@@ -44,7 +44,7 @@ namespace JalnoTo.Tests
 
         void ShowCalendar()
         {
-            _app.Show(new NavigationPage(new CalendarPageView()));
+            _app.OpenTab(0);
             Loaded(() => Races.Length > 0, "the first page");
         }
 

@@ -41,10 +41,7 @@ namespace JalnoTo.Tests
         MenuPageView OpenMenu(string email, string password = "secret")
         {
             _app.LogIn(email, password);
-            _database.SaveUser(UserModel.Instance.User);
-            var menu = new MenuPageView();
-            _app.Show(new NavigationPage(menu));
-            menu.LoadData();
+            var menu = (MenuPageView)_app.OpenTab(4);
             WaitIdle();
             return menu;
         }

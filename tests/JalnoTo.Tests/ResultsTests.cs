@@ -14,6 +14,8 @@ using Xamarin.Forms;
 using Xunit;
 using static JalnoTo.Tests.UserActions;
 
+using R = JalnoTo.Properties.Resources;
+
 namespace JalnoTo.Tests
 {
     /// <summary>
@@ -71,9 +73,7 @@ namespace JalnoTo.Tests
         {
             if (email == null) UserModel.Instance.CloseSession();
             else _app.LogIn(email, password);
-            var tab = new ResultsRacesPage();
-            _app.Show(new NavigationPage(tab));
-            tab.LoadData();
+            var tab = (ResultsRacesPage)_app.OpenTab(2);
             Settle();
             return tab;
         }
@@ -258,7 +258,7 @@ namespace JalnoTo.Tests
             Assert.True(Rows<ResultModel>().Count > 20);
 
             OpenTab(null);
-            Assert.Contains("You need to log in to use this section.", Texts());
+            Assert.Contains(R.LoginRequiredMessage, Texts());
             Assert.DoesNotContain(Tree().OfType<ListView>(), Visible);
         }
 

@@ -60,9 +60,7 @@ namespace JalnoTo.Tests
         ResultsRunnersPage OpenTab(string email, string password = "secret")
         {
             _app.LogIn(email, password);
-            var tab = new ResultsRunnersPage();
-            _app.Show(new NavigationPage(tab));
-            tab.LoadData();
+            var tab = (ResultsRunnersPage)_app.OpenTab(3);
             Settle();
             return tab;
         }
@@ -89,10 +87,8 @@ namespace JalnoTo.Tests
             Assert.DoesNotContain(R.NoRunnersFilter, Texts());
 
             UserModel.Instance.CloseSession();
-            var guestTab = new ResultsRunnersPage();
-            _app.Show(new NavigationPage(guestTab));
-            guestTab.LoadData();
-            Assert.Contains("You need to log in to use this section.", Texts());
+            var guestTab = (ResultsRunnersPage)_app.OpenTab(3);
+            Assert.Contains(R.LoginRequiredMessage, Texts());
             Assert.Empty(((RunnerViewModel)guestTab.BindingContext).Friends);
         }
 

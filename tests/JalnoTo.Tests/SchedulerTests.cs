@@ -13,6 +13,8 @@ using Xunit;
 using static JalnoTo.Tests.CalendarTests;
 using static JalnoTo.Tests.UserActions;
 
+using R = JalnoTo.Properties.Resources;
+
 namespace JalnoTo.Tests
 {
     /// <summary>
@@ -29,11 +31,7 @@ namespace JalnoTo.Tests
         /// <summary>The tab page (internal to the app) on the screen; selecting the tab loads it.</summary>
         Page ShowTab()
         {
-            var tab = (Page)Activator.CreateInstance(typeof(RaceModel).Assembly.GetType("JalnoTo.Views.Pages.Scheduler.SchedulerPage"));
-            _app.Show(new NavigationPage(tab));
-            ((ILazyLoad)tab).LoadData();
-            Phone.Pump();
-            return tab;
+            return _app.OpenTab(1);
         }
 
         static ListView List => Tree().OfType<ListView>().First(l => ((VisualElement)l.Parent).IsVisible);
@@ -59,13 +57,13 @@ namespace JalnoTo.Tests
             user.SetToken(UserModel.Instance.User.AccessToken);
             Assert.NotNull(user.AddRaceToScheduler(early.Id).Result);
             Assert.NotNull(user.AddRaceToScheduler(late.Id).Result);
-            new DralelorDatabase().SetScheduler(new[] { new RaceModel { Id = Upcoming[9].Id, Name = Upcoming[9].Name } });
+            var tabs = (TabbedPage)_app.OpenTab(0).Parent;
 
             WithServerDown(() =>
             {
-                ShowTab();
+                tabs.CurrentPage = tabs.Children[1];
                 Loaded(() => Texts().Contains("No data could be loaded."), "the error");
-                Assert.Equal(new[] { Upcoming[9].Id }, Ids);
+                Assert.Equal(new[] { late.Id, early.Id }, Ids);
             });
             Tap(Tree().OfType<ImageAndLabel>().First());
             Loaded(() => Ids.SequenceEqual(new[] { late.Id, early.Id }), "my agenda");
@@ -84,13 +82,13 @@ namespace JalnoTo.Tests
         {
             UserModel.Instance.CloseSession();
             var tab = ShowTab();
-            Assert.Contains("You need to log in to use this section.", Texts());
+            Assert.Contains(R.LoginRequiredMessage, Texts());
             Assert.DoesNotContain("Nearby", Texts());
 
             NewRunner(_app);
             ((ILazyLoad)tab).LoadData();
             Loaded(() => Texts().Contains("You have no races in your schedule."), "the empty agenda");
-            Assert.DoesNotContain("You need to log in to use this section.", Texts());
+            Assert.DoesNotContain(R.LoginRequiredMessage, Texts());
         }
 
         [Fact]

@@ -19,7 +19,7 @@ namespace JalnoTo.Helpers
                 Children.Add(new Header(sectionTitle));
             Children.Add(new Label
             {
-                Text = "You need to log in to use this section.",
+                Text = Properties.Resources.LoginRequiredMessage,
                 TextColor = List.GrisOscuro,
                 HorizontalTextAlignment = TextAlignment.Center,
                 Margin = new Thickness(20, 40)
