@@ -108,8 +108,8 @@ namespace JalnoTo.Tests
             Press("Add to my agenda");
             Loaded(() => Me.Agenda.Contains(race.Id), "the agenda");
             Back();
-            Loaded(() => Ids.SequenceEqual(new[] { race.Id }), "my agenda with the race");
-            Assert.DoesNotContain("You have no races in your schedule.", Texts());
+            Loaded(() => Ids.SequenceEqual(new[] { race.Id }) && !Texts().Contains("You have no races in your schedule."),
+                "my agenda with the race");
         }
 
         [Fact]
