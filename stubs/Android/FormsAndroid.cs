@@ -172,8 +172,6 @@ namespace Xamarin.Forms.Platform.Android
     public abstract class VisualElementRenderer<TElement> : global::Android.Views.View, IVisualElementRenderer
         where TElement : VisualElement
     {
-        protected VisualElementRenderer(Context context) : base(context) { }
-
         [Obsolete("This constructor is obsolete as of version 2.5. Please use VisualElementRenderer(Context) instead.")]
         protected VisualElementRenderer() : base(Forms.Context) { }
 
@@ -197,8 +195,6 @@ namespace Xamarin.Forms.Platform.Android
     public abstract class ViewRenderer<TView, TNativeView> : VisualElementRenderer<TView>
         where TView : View where TNativeView : global::Android.Views.View
     {
-        protected ViewRenderer(Context context) : base(context) { }
-
         [Obsolete("This constructor is obsolete as of version 2.5. Please use ViewRenderer(Context) instead.")]
         protected ViewRenderer() { }
 
@@ -208,16 +204,12 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ViewRenderer : ViewRenderer<View, global::Android.Views.View>
     {
-        public ViewRenderer(Context context) : base(context) { }
-
         [Obsolete("This constructor is obsolete as of version 2.5. Please use ViewRenderer(Context) instead.")]
         public ViewRenderer() { }
     }
 
     public class TabbedRenderer : VisualElementRenderer<TabbedPage>
     {
-        public TabbedRenderer(Context context) : base(context) { }
-
         [Obsolete("This constructor is obsolete as of version 2.5. Please use TabbedRenderer(Context) instead.")]
         public TabbedRenderer() { }
     }

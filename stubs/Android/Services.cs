@@ -69,8 +69,6 @@ namespace Xamarin.Auth
 
     public class AuthenticatorErrorEventArgs : EventArgs
     {
-        public AuthenticatorErrorEventArgs(string message) { Message = message; }
-        public string Message { get; }
     }
 
     public class OAuth2Authenticator

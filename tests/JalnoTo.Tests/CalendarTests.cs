@@ -65,7 +65,11 @@ namespace JalnoTo.Tests
         internal static void WithServerDown(Action act)
         {
             var api = Environment.GetEnvironmentVariable(Api);
-            Environment.SetEnvironmentVariable(Api, "http://127.0.0.1:9/api/");
+            // A loopback port that was free a moment ago: nothing answers there.
+            var port = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            port.Start();
+            Environment.SetEnvironmentVariable(Api, $"http://127.0.0.1:{((System.Net.IPEndPoint)port.LocalEndpoint).Port}/api/");
+            port.Stop();
             try { act(); }
             finally { Environment.SetEnvironmentVariable(Api, api); }
         }
@@ -150,12 +154,11 @@ namespace JalnoTo.Tests
         {
             var race = OpenRace(r => r.Name == "Cursa de la Mercè");
             var store = TestServer.Store;
-            var texts = Texts();
-            foreach (var text in new[] { race.Name, race.Date.ToString("dd/MM/yyyy"), race.Time, race.Place, race.Region, "Road",
+            var expected = new[] { race.Name, race.Date.ToString("dd/MM/yyyy"), race.Time, race.Place, race.Region, "Road",
                 race.Distance / 1000 + " Km", race.Editions, race.Price + " €", race.Organizer, "http://" + race.Web,
-                $"Comments ({store.Comments.Count(c => c.RaceId == race.Id)})", $"({store.Valorations.Count(v => v.RaceId == race.Id)})" })
-                Assert.Contains(text, texts);
-            Assert.Contains(texts, t => t.StartsWith("Rating ("));
+                $"Comments ({store.Comments.Count(c => c.RaceId == race.Id)})", $"({store.Valorations.Count(v => v.RaceId == race.Id)})" };
+            Wait(() => expected.All(Texts().Contains), "every field, the comment count and the rating");
+            Assert.Contains(Texts(), t => t.StartsWith("Rating ("));
         }
 
         [Fact]
@@ -211,6 +214,7 @@ namespace JalnoTo.Tests
             for (var i = 0; i < 21; i++)
                 Assert.NotNull(service.AddComments<CommentModel>("Comment " + i, race.Id).Result);
             OpenRace(r => r.Id == race.Id);
+            Wait(() => Texts().Contains("Comments (20)"), "the comment count");
             Press("Comments (20)");
             Loaded(() => Rows(List).Count == 20, "the comments");
             Assert.Equal("Comment 20", ((CommentModel)Rows(List)[0]).Content);
@@ -262,7 +266,7 @@ namespace JalnoTo.Tests
             try
             {
                 DependencyService.Get<IFacebookApiServices>().LoginFacebook();
-                Settle();
+                Wait(() => !string.IsNullOrEmpty(UserModel.Instance.FacebookToken), "the Facebook sign-in");
                 Press("Post on Facebook");
                 Wait(() => FacebookClient.Posts.Count == posts + 1, "the post");
             }

@@ -50,12 +50,6 @@ namespace JalnoTo.Tests
 
         static TextCell Entry(string text) => Cells.OfType<TextCell>().Single(c => c.Text == text);
 
-        /// <summary>Taps a menu entry as the table's platform list does.</summary>
-        static void TapEntry(string text)
-        {
-            ((ITableViewController)Tree().OfType<TableView>().Single()).Model.RowSelected(Entry(text));
-            Phone.Pump();
-        }
 
         static void Back()
         {
@@ -77,7 +71,7 @@ namespace JalnoTo.Tests
             OpenMenu("ana@example.com", "secret1");
             Assert.Contains("anapuig", Texts());
 
-            TapEntry(R.MyProfile);
+            TapCell(R.MyProfile);
             Assert.IsType<ProfilePageView>(Screen);
             WaitIdle();
             var shown = Texts();
@@ -92,7 +86,7 @@ namespace JalnoTo.Tests
             var me = Register("editor");
             Stored(me.Id).Privacy = 3;
             OpenMenu(me.Email);
-            TapEntry(R.ProfileEdit);
+            TapCell(R.ProfileEdit);
             Assert.IsType<ProfileEditionPageView>(Screen);
             Assert.Contains(R.PrivacyPrivate, Texts());
 
@@ -118,7 +112,7 @@ namespace JalnoTo.Tests
         {
             var me = Register("changer");
             OpenMenu(me.Email);
-            TapEntry(R.ChangePassword);
+            TapCell(R.ChangePassword);
 
             foreach (var (password, repeat, error) in new[] { ("", "", R.AllFields), ("abc", "abc", R.ShortPass), ("abcdef", "abcdeg", R.PassMatch) })
             {
@@ -140,7 +134,7 @@ namespace JalnoTo.Tests
             var me = Register("forgetful");
             OpenMenu(me.Email);
 
-            TapEntry(R.SendPassword);
+            TapCell(R.SendPassword);
             Wait(() => Stored(me.Id).TempPass != null, "the recovery mail");
         }
 
@@ -161,7 +155,7 @@ namespace JalnoTo.Tests
                 OpenMenu(me.Email);
                 Assert.Equal(("2", 2), (Entry(R.Notifications).Detail, counts.Last()));
 
-                TapEntry(R.Notifications);
+                TapCell(R.Notifications);
                 var list = Tree().OfType<ListView>().Single();
                 Wait(() => Rows(list).Count == 2, "the requests");
                 TapRow(list, Rows(list).Cast<NotificationsModel>().Single(n => n.Id == asker.Id));
@@ -221,15 +215,14 @@ namespace JalnoTo.Tests
             var intents = Phone.Intents.Count;
 
             Phone.Answers.Enqueue(R.RateAppLater);
-            TapEntry(R.RateApp);
+            TapCell(R.RateApp);
             Wait(() => _database.GetRateApp()?.Answer == RateAppMessage.Later, "the answer");
             Assert.Equal(intents, Phone.Intents.Count);
 
             Phone.Answers.Enqueue(R.RateAppRated);
-            TapEntry(R.RateApp);
-            Wait(() => Stored(me.Id).AppRated, "the server");
+            TapCell(R.RateApp);
+            Wait(() => Stored(me.Id).AppRated && _database.GetRateApp().Answer == RateAppMessage.Rated, "the server and the kept answer");
             Assert.Equal("market://details?id=com.quatadex.runedia", Phone.Intents.Last().Data.ToString());
-            Assert.Equal(RateAppMessage.Rated, _database.GetRateApp().Answer);
         }
 
         [Fact]
@@ -237,7 +230,7 @@ namespace JalnoTo.Tests
         {
             OpenMenu("ana@example.com", "secret1");
 
-            TapEntry(R.RegisterTermsOfUse);
+            TapCell(R.RegisterTermsOfUse);
             Assert.IsType<ConditionsPageView>(Screen);
             Assert.False(Screen.FindByName<VisualElement>("ButtonsStackLayout").IsVisible);
         }
@@ -252,7 +245,7 @@ namespace JalnoTo.Tests
             OpenMenu(me.Email);
             Wait(() => runners.Friends.Count == 1 && _database.GetProfileDB(me.Id) != null, "the friends and the profile");
 
-            TapEntry(R.Logout);
+            TapCell(R.Logout);
             Assert.False(UserModel.Instance.IsLogin);
             Assert.Null(_database.GetUser());
             Assert.Null(_database.GetProfileDB(me.Id));

@@ -134,8 +134,8 @@ namespace JalnoTo.Tests
             TapRow(List, Rows(List)[0]);
             WaitIdle();
             Press(Padded(R.Follow));
-            Wait(() => TestServer.Store.Friends.Any(f => f.From == me.Id && f.To == other.Id && !f.Accepted), "the request");
-            Assert.IsType<ResultsRunnersPage>(Screen);
+            Wait(() => TestServer.Store.Friends.Any(f => f.From == me.Id && f.To == other.Id && !f.Accepted) && Screen is ResultsRunnersPage,
+                "the request");
 
             SelectList(R.PrivacyFriends);
             Assert.Equal(new[] { "oldfriend" }, Rows(List).Select(Name));
@@ -174,7 +174,9 @@ namespace JalnoTo.Tests
         public void ReceivedMessagesOpenMarkedReadAndTakeAReply()
         {
             _app.LogIn("ana@example.com", "secret1");
-            _app.Show(new NavigationPage(new PrivateMessagesPageView()));
+            _app.OpenTab(4);
+            TapCell(R.PrivateMessageMainHeader);
+            Assert.IsType<PrivateMessagesPageView>(Screen);
             var list = Tree().OfType<ListView>().Single();
             Wait(() => Rows(list).Count >= 2, "the messages");
             var fromPablo = Rows(list).Cast<PrivateMessage>().First(m => m.Content == "¿Corres la maratón de Sevilla?");
@@ -183,6 +185,7 @@ namespace JalnoTo.Tests
             Assert.IsType<PrivateMessageDetailPageView>(Screen);
             Assert.Contains("pablolm", Texts());
             Wait(() => TestServer.Store.Messages.Single(m => m.Id == fromPablo.Id).IsRead, "the message marked read");
+            WaitIdle();
             FocusEditor().Text = "Sí, ens veiem";
             Press(R.Send);
             Wait(() => Screen is PrivateMessagesPageView, "the message page to close");

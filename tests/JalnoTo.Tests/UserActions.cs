@@ -116,6 +116,15 @@ namespace JalnoTo.Tests
             throw new InvalidOperationException($"Nothing to tap at {element}");
         }
 
+        /// <summary>Taps the table's cell that shows the text, as the table's platform list does.</summary>
+        public static void TapCell(string text)
+        {
+            var table = Tree().OfType<TableView>().Single();
+            var cell = table.Root.SelectMany(section => section).OfType<TextCell>().Single(c => c.Text == text);
+            ((ITableViewController)table).Model.RowSelected(cell);
+            Phone.Pump();
+        }
+
         /// <summary>The rows a list shows.</summary>
         public static List<object> Rows(ListView list) => (list.ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
 

@@ -79,8 +79,8 @@ namespace JalnoTo.Droid.Social
                         link =RedirectUrl
                     }).ContinueWith(t =>
                     {
-                        // Success reports Published. A fault whose first inner exception is a
-                        // FacebookApiException reports Denied.
+                        // Success reports PostCompleted. A fault whose first inner exception is a
+                        // FacebookApiException reports InsufficientPermissions.
                         if (!t.IsFaulted)
                         {
                             MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.PostCompleted);
@@ -120,7 +120,7 @@ namespace JalnoTo.Droid.Social
                         if (String.IsNullOrEmpty(userModel.User.Name))
                             userModel.User.Name = (string)result[FacebookPropertiesProfile.name.ToString()];
 
-                        // TokenAccepted is sent only when the e-mail was empty and gets filled
+                        // GetInfoSuccesfull is sent only when the e-mail was empty and gets filled
                         // here. If an e-mail was already set, no message goes out.
                         if (String.IsNullOrEmpty(userModel.Email))
                         {
