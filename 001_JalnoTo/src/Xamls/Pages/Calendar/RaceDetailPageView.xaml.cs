@@ -13,6 +13,7 @@ namespace JalnoTo.Xamls.Pages.Calendar
 	public partial class RaceDetailPageView : ContentPage, ILazyLoad
 	{
         private readonly RaceModel _race;
+        private bool _shown;
 
         /// <summary>
         /// Race must be non-null because its Id is read at once. IsCalendar is always the inverse
@@ -46,12 +47,15 @@ namespace JalnoTo.Xamls.Pages.Calendar
         }
 
         /// <summary>
-        /// Coming back from the comments page, the count follows the comments written there.
+        /// Coming back from the comments page, the count follows the comments written there (the
+        /// first appearing finds them already loaded).
         /// </summary>
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            ((RaceDetailViewModel)BindingContext).CommentsCommand.Execute(0);
+            if (_shown)
+                ((RaceDetailViewModel)BindingContext).CommentsCommand.Execute(0);
+            _shown = true;
         }
 
 		public void LoadData()
