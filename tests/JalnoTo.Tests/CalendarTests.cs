@@ -238,7 +238,7 @@ namespace JalnoTo.Tests
             Loaded(() => Rows(List).Count == 1, "the comment");
             Assert.Equal("See you at the start, it's flat!", ((CommentModel)Rows(List)[0]).Content);
             Assert.Equal("", Find<Editor>("Write a comment").Text ?? "");
-            Application.Current.MainPage.Navigation.PopAsync();
+            Back();
             Wait(() => Texts().Contains("Comments (1)"), "the count");
             Assert.Equal("See you at the start, it&#039;s flat!", TestServer.Store.Comments.Single(c => c.RaceId == race.Id).Content);
         }

@@ -51,12 +51,6 @@ namespace JalnoTo.Tests
         static TextCell Entry(string text) => Cells.OfType<TextCell>().Single(c => c.Text == text);
 
 
-        static void Back()
-        {
-            Screen.Navigation.PopAsync();
-            Settle();
-        }
-
         static User Stored(int id) => TestServer.Store.User(id);
 
         [Fact]

@@ -42,12 +42,6 @@ namespace JalnoTo.Tests
 
         static Server.User Me => TestServer.Store.Users.Single(u => u.Email == UserModel.Instance.UserName);
 
-        static void Back()
-        {
-            Application.Current.MainPage.Navigation.PopAsync();
-            Phone.Pump();
-        }
-
         [Fact]
         public void AgendaShowsTheCacheThenMyRacesNewestFirstAndFollowsTheDetail()
         {

@@ -125,6 +125,13 @@ namespace JalnoTo.Tests
             Phone.Pump();
         }
 
+        /// <summary>The back key: the page on top of the navigation stack closes.</summary>
+        public static void Back()
+        {
+            Screen.Navigation.PopAsync();
+            Settle();
+        }
+
         /// <summary>The rows a list shows.</summary>
         public static List<object> Rows(ListView list) => (list.ItemsSource as IEnumerable)?.Cast<object>().ToList() ?? new List<object>();
 
