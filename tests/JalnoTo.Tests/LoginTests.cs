@@ -3,6 +3,7 @@ using System.Linq;
 using Android;
 using JalnoTo.Models;
 using JalnoTo.Services;
+using JalnoTo.ViewModels;
 using JalnoTo.Views.Pages;
 using JalnoTo.Xamls.Pages.Login;
 using Xamarin.Forms;
@@ -184,6 +185,39 @@ namespace JalnoTo.Tests
                 iker.Pass = "secret6";
                 iker.TempPass = null;
             }
+        }
+
+        /// <summary>One launch (issue 14): after a log in the agenda and my results show the runner's
+        /// own; after a log out a guest sees the login notice on both and nobody's results.</summary>
+        [Fact]
+        public void AgendaAndMyResultsFollowALogInAndALogOutInOneLaunch()
+        {
+            var ana = TestServer.Store.Users.Single(u => u.Email == "ana@example.com");
+            OpenLogin();
+            Type(R.User_Mail, ana.Email);
+            Type(R.Password, ana.Pass);
+            Press(Btn(R.Enter));
+            Wait(() => !(Screen is LoginPage), "the login page to close");
+            var tabs = (IndexPage)((NavigationPage)Application.Current.MainPage).RootPage;
+
+            tabs.CurrentPage = tabs.Children[2];
+            Press("My resul.");
+            var myResults = ((ResultsViewModel)Screen.BindingContext).MyResults;
+            Wait(() => myResults.Count == ana.Results.Count, "her results");
+            Assert.DoesNotContain(R.LoginRequiredMessage, Texts());
+            tabs.CurrentPage = tabs.Children[1];
+            Wait(() => Rows(Tree().OfType<ListView>().First(l => ((VisualElement)l.Parent).IsVisible)).Count == ana.Agenda.Count, "her agenda");
+            Assert.DoesNotContain(R.LoginRequiredMessage, Texts());
+
+            tabs.CurrentPage = tabs.Children[4];
+            TapCell(R.Logout);
+            Press(R.LoginEnterAsGuest);
+            tabs.CurrentPage = tabs.Children[2];
+            Press("My resul.");
+            Assert.Contains(R.LoginRequiredMessage, Texts());
+            Assert.Empty(myResults);
+            tabs.CurrentPage = tabs.Children[1];
+            Assert.Contains(R.LoginRequiredMessage, Texts());
         }
 
         [Fact]

@@ -97,6 +97,8 @@ namespace JalnoTo.ViewModels
             {
                 YearList.Add(a);
             }
+            // A log out leaves nobody's results on the list.
+            MessagingCenter.Subscribe<Page>(this, "Logout", (sender) => MyResults.Clear());
         }
 
         /// <summary>

@@ -874,11 +874,13 @@ namespace JalnoTo.Views.Pages.Results
         }
 
         /// <summary>
-        /// ILazyLoad entry point. It is skipped while the ViewModel is busy, so a load already
-        /// running is not restarted.
+        /// ILazyLoad entry point: the login may have changed since the page was built. The tab's
+        /// load is skipped while the ViewModel is busy, so a load already running is not restarted.
         /// </summary>
         public void LoadData()
         {
+            ViewModel.OnPropertyChanged("IsLogued");
+            ViewModel.OnPropertyChanged("IsGuest");
             if (ViewModel == null || ViewModel.IsBusy)
             {
                 return;

@@ -456,8 +456,12 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 		public void LoadData()
 		{
-			// Nothing happens while the schedule is busy or when no user is logged in. The first
-			// successful call after a logged-out construction builds the page again from scratch.
+			// The login may have changed since the page was built: the notice and the tab area
+			// follow it. Nothing else happens while the schedule is busy or when no user is logged
+			// in. The first successful call after a logged-out construction builds the page again
+			// from scratch.
+			ViewModel.OnPropertyChanged("IsLogued");
+			ViewModel.OnPropertyChanged("IsGuest");
 			if(ViewModel != null && !ViewModel.IsBusy && UserModel.Instance.IsLogin)
 			{
 				if(_loaded)
