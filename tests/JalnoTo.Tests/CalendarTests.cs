@@ -144,6 +144,17 @@ namespace JalnoTo.Tests
             Loaded(() => Texts().Contains("Spain | Catalonia | Girona | Road"), "the edited filter");
             Assert.All(Races, r => Assert.Equal("Girona", store.Race(r.Id).Province));
 
+            // Started again, the stored filter is restored; edited, the list and the bar follow.
+            _app.OpenTab(0);
+            Loaded(() => Texts().Contains("Spain | Catalonia | Girona | Road"), "the restored filter");
+            Press("Spain | Catalonia | Girona | Road");
+            type = Find<ListPicker>("TypePicker");
+            type.SelectedIndex = type.Items.IndexOf("Trail");
+            Press("Filter");
+            Loaded(() => Texts().Contains("Spain | Catalonia | Girona | Trail"), "the edited restored filter");
+            Assert.All(Races, r => Assert.Equal(("Girona", "trail"), (store.Race(r.Id).Province, r.Type)));
+            Assert.NotEmpty(Races);
+
             Press("Cancel");
             Loaded(() => Races.Length == 20 && !Texts().Contains("Cancel"), "the whole calendar");
             Assert.Null(new DralelorDatabase().GetFilterToUser(name + "@example.com"));
@@ -188,6 +199,18 @@ namespace JalnoTo.Tests
                 Press("Add to my agenda");
                 Wait(() => Texts().Contains("The race could not be added."), "the error");
             });
+
+            // A session the server has ended: the add is refused, it says so and nothing joins the
+            // agenda.
+            OpenRace(r => r.Id == race.Id);
+            me = TestServer.Store.Users.Single(u => u.Email == UserModel.Instance.UserName);
+            var agenda = new DralelorDatabase().GetScheduler().Select(r => r.Id).ToList();
+            TestServer.Store.Tokens.Remove(UserModel.Instance.User.AccessToken);
+            Press("Add to my agenda");
+            Wait(() => Texts().Contains("The race could not be added."), "the refusal");
+            Settle();
+            Assert.Equal(agenda, new DralelorDatabase().GetScheduler().Select(r => r.Id));
+            Assert.Empty(me.Agenda);
         }
 
         [Fact]
@@ -233,6 +256,7 @@ namespace JalnoTo.Tests
             Loaded(() => true, "the blank comment");
             Settle();
             Assert.Empty(Rows(List));
+            Assert.DoesNotContain("No data could be loaded.", Texts());
             Type("Write a comment", "See you at the start, it's flat!");
             Press("Send");
             Loaded(() => Rows(List).Count == 1, "the comment");
@@ -254,25 +278,29 @@ namespace JalnoTo.Tests
         }
 
         [Fact]
-        public void PostOnFacebookPublishesTheRaceOnlyWithAFacebookAccount()
+        public void PostOnFacebookAfterAnEmailLoginSignsInThereAndPostsTheRace()
         {
             var race = OpenRace(r => r.Organizer != null);
             var posts = FacebookClient.Posts.Count;
-            Press("Post on Facebook");
-            Wait(() => !Tree().OfType<ActivityIndicator>().First().IsRunning, "the refused post");
-            Assert.Equal(posts, FacebookClient.Posts.Count);
-
-            Environment.SetEnvironmentVariable("JALNOTO_FACEBOOK_ACCOUNT", "2002;Runner;runner@example.com");
+            var statuses = new System.Collections.Generic.List<SocialEnums.FacebookMessageStatus>();
+            MessagingCenter.Subscribe<IFacebookApiServices, SocialEnums.FacebookMessageStatus>(this, "messagePublished", (s, status) => statuses.Add(status));
             try
             {
-                DependencyService.Get<IFacebookApiServices>().LoginFacebook();
-                Wait(() => !string.IsNullOrEmpty(UserModel.Instance.FacebookToken), "the Facebook sign-in");
+                // Refused, then the sign-in is cancelled: the second try is refused too.
                 Press("Post on Facebook");
-                Wait(() => FacebookClient.Posts.Count == posts + 1, "the post");
+                Wait(() => statuses.Count == 2 && !Tree().OfType<ActivityIndicator>().First().IsRunning, "the cancelled sign-in");
+                Assert.Equal(posts, FacebookClient.Posts.Count);
+
+                Environment.SetEnvironmentVariable("JALNOTO_FACEBOOK_ACCOUNT", "2002;Runner;runner@example.com");
+                Press("Post on Facebook");
+                Wait(() => FacebookClient.Posts.Count == posts + 1, "the post after the sign-in");
+                Assert.Equal(SocialEnums.FacebookMessageStatus.InsufficientPermissions, statuses[2]);
+                Assert.False(string.IsNullOrEmpty(UserModel.Instance.FacebookToken));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("JALNOTO_FACEBOOK_ACCOUNT", null);
+                MessagingCenter.Unsubscribe<IFacebookApiServices, SocialEnums.FacebookMessageStatus>(this, "messagePublished");
             }
             var post = FacebookClient.Posts.Last().Parameters;
             Assert.Equal("http://www.jalnoto.com/race/" + race.Id, post["link"]);

@@ -82,6 +82,9 @@ namespace JalnoTo.ViewModels
                 return _addComment ?? (_addComment = new Command(async () =>
                 {
                     EsconderError();
+                    // An empty or blank comment is not sent.
+                    if (String.IsNullOrWhiteSpace(NewComment))
+                        return;
                     try
                     {
                         _restService.SetToken(UserModel.Instance.User.AccessToken);

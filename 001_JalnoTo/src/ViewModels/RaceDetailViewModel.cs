@@ -487,7 +487,10 @@ namespace JalnoTo.ViewModels
                 try
                 {
                     var results = await _userService.AddRaceToScheduler(Id);
-                    competed = true;
+                    // An empty reply is the server's refusal: nothing was added.
+                    competed = !String.IsNullOrEmpty(results);
+                    if (!competed)
+                        MostrarError(Properties.Resources.NoAddRace);
                 }
                 catch (Exception)
                 {
@@ -681,10 +684,11 @@ namespace JalnoTo.ViewModels
                     // is not handled twice by this closure.
                     MessagingCenter.Unsubscribe<IFacebookApiServices, SocialEnums.FacebookMessageStatus>(this, "messagePublished");
 
-                    // An expired token is the only status that retries: the url and body are
-                    // stored in fields because SecondTryPost runs later from an event and has no
-                    // other way to reach them.
-                    if (args == SocialEnums.FacebookMessageStatus.TokenExpired)
+                    // An expired token or a refused post (no Facebook session yet) retries after a
+                    // sign-in: the url and body are stored in fields because SecondTryPost runs
+                    // later from an event and has no other way to reach them.
+                    if (args == SocialEnums.FacebookMessageStatus.TokenExpired
+                        || args == SocialEnums.FacebookMessageStatus.InsufficientPermissions)
                     {
                         // Link to the body of the post.
                         shareBodyFacebook = body;

@@ -60,20 +60,21 @@ namespace JalnoTo.Xamls.Pages.Calendar
         private void MessageCenterSearch()
         {
 			var context = (BindingContext as CalendarViewModel);
-			// With a filter already applied, the search page opens on the current filter and no
-			// new subscription is made.
-			if (context.FilterSearch)
-			{
-				ModificarBusquedaAvanzada(context.Filter);
-				return;
-			}
-			// Registered before navigating so the "Filter" message sent back from the search page
-			// can store the filter and rerun the query.
+			// Registered before navigating, on both paths, so the "Filter" message sent back from
+			// the search page can store the filter and rerun the query. The subscription of an
+			// earlier opening is dropped first, so the query runs once.
+			MessagingCenter.Unsubscribe<Page, FilterModel>(this, "Filter");
 			MessagingCenter.Subscribe<Page, FilterModel>(this, "Filter", (sender, args) =>
             {
                 context.Filter = args;
 				context.FilterCalendar.Execute(0);
             });
+			// With a filter already applied, the search page opens on the current filter.
+			if (context.FilterSearch)
+			{
+				ModificarBusquedaAvanzada(context.Filter);
+				return;
+			}
 
 			Device.OnPlatform(() =>
 			{
