@@ -24,8 +24,9 @@
 //  4. "Today" is the server's local date; a race is upcoming when its date is today or later.
 //     IsCalendar=True: upcoming races, Date ascending (a Year filter lifts the from-today limit, a
 //     Month alone does not). IsCalendar=False: races with results, Date descending. No IsCalendar:
-//     no date limit; Date ascending for R4/R5 (page in the query), descending for S2 (page in the
-//     path). Ties break on Id. Agenda and recommended lists are Date descending.
+//     no date limit, Date ascending for R4/R5 (page in the query); S2 (page in the path), the
+//     results tab's name search, answers like results/races/{page}: races with results, Date
+//     descending. Ties break on Id. Agenda and recommended lists are Date descending.
 //  5. Near-by: upcoming, not canceled races with coordinates, by great-circle distance from the point
 //     then Date; no radius.
 //  6. Recommended: up to 20 upcoming, not canceled races outside the caller's agenda, ranked by the
@@ -224,10 +225,10 @@ sealed class Api(Store S)
             && (province == "" || N(r.Province) == province) && (type == "" || N(r.Type) == type)
             && (year == null || r.Date.Year == year) && (month == null || r.Date.Month == month)
             && (min == null || r.Distance >= min) && (max == null || r.Distance <= max));
+        var withResults = cal == false || cal == null && !pageInQuery;
         if (cal == true && year == null) rs = rs.Where(Upcoming);
-        if (cal == false) rs = rs.Where(S.HasResults);
-        var desc = cal == false || cal == null && !pageInQuery;
-        return Page(desc ? Desc(rs) : Asc(rs), page, RaceJ);
+        if (withResults) rs = rs.Where(S.HasResults);
+        return Page(withResults ? Desc(rs) : Asc(rs), page, RaceJ);
     }
 
     // ---- statistics (S9)

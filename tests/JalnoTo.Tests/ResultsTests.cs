@@ -106,6 +106,11 @@ namespace JalnoTo.Tests
             Wait(() => !Vm(tab).IsBusy);
             Assert.Equal(10, Rows<RaceModel>().Count);
             Assert.All(Rows<RaceModel>(), r => Assert.Contains("Prova", r.Name));
+            // Only races that have results are found, not the ones still to be run.
+            Search("Search races", "barcelona");
+            Wait(() => !Vm(tab).IsBusy);
+            Assert.NotEmpty(Rows<RaceModel>());
+            Assert.All(Rows<RaceModel>(), r => Assert.True(TestServer.Store.HasResults(TestServer.Store.Race(r.Id)), r.Name));
 
             Search("Search races", "Nowhere Run");
             Wait(() => !Vm(tab).IsBusy);
@@ -165,6 +170,18 @@ namespace JalnoTo.Tests
             Wait(() => !Vm(tab).IsBusy);
             Assert.False(Vm(tab).FilterSearch);
             Assert.Equal(20, Rows<RaceModel>().Count);
+
+            // A minimum alone filters (this year's races, any month).
+            ((IButtonController)filterButton).SendClicked();
+            Settle();
+            var alerts = Phone.Shown.Count;
+            Tree().OfType<Picker>().ElementAt(4).SelectedIndex = 0;
+            Tree().OfType<Entry>().First().Text = "20";
+            Press(Padded("Filter"));
+            Wait(() => Screen == tab && !Vm(tab).IsBusy);
+            Assert.Equal(alerts, Phone.Shown.Count);
+            Assert.NotEmpty(Rows<RaceModel>());
+            Assert.All(Rows<RaceModel>(), r => Assert.True(r.Distance >= 20000, r.Name));
         }
 
         [Fact]

@@ -424,9 +424,9 @@ namespace JalnoTo.Views.Pages.Results
                     Filter.Month = _month.SelectedIndex.ToString();
                 }
 
-                // An unset distance stays 0, so giving only a minimum, for example 10 with no
-                // maximum, fails here because 10 > 0.
-                if (Filter.MinDistance > Filter.MaxDistance)
+                // An unset distance stays 0, so the minimum is checked only against a given
+                // maximum: 10 with no maximum passes, 30 with a maximum of 20 does not.
+                if (Filter.MaxDistance > 0 && Filter.MinDistance > Filter.MaxDistance)
                 {
                     DisplayAlert(Properties.Resources.Error, Properties.Resources.MaxDistBiggerThanMinDist, Properties.Resources.Ok);
                     return;
