@@ -176,6 +176,37 @@ namespace JalnoTo.Tests
         }
 
         [Fact]
+        public void UnreadMessagesAreCountedOnTheMenuAndAMessageIsReadAndDeleted()
+        {
+            var me = Register("inboxrunner");
+            var from = Register("inboxwriter");
+            var messages = TestServer.Store.Messages;
+            foreach (var text in new[] { "First note", "Second note" })
+                messages.Add(new Message { Id = Store.Next(messages.Select(m => m.Id)), Sender = from.Id, Receiver = me.Id, Content = text, Date = Store.Now() });
+            OpenMenu(me.Email);
+            Assert.Equal("2", Entry(R.PrivateMessageMainHeader).Detail);
+
+            TapCell(R.PrivateMessageMainHeader);
+            var list = Tree().OfType<ListView>().Single();
+            Wait(() => Rows(list).Count == 2, "the messages");
+            TapRow(list, Rows(list).Cast<PrivateMessage>().Single(m => m.Content == "First note"));
+            WaitIdle();
+            Back();
+            Back();
+            Wait(() => Entry(R.PrivateMessageMainHeader).Detail == "1", "the count");
+
+            TapCell(R.PrivateMessageMainHeader);
+            list = Tree().OfType<ListView>().Single();
+            Wait(() => Rows(list).Count == 2, "the messages");
+            var second = Rows(list).Cast<PrivateMessage>().Single(m => m.Content == "Second note");
+            var cell = ((ITemplatedItemsView<Cell>)list).TemplatedItems[Rows(list).IndexOf(second)];
+            ((IMenuItemController)cell.ContextActions.Single(a => a.Text == R.PrivateMessageDelete)).Activate();
+            Wait(() => Rows(list).Count == 1, "the list without it");
+            Assert.DoesNotContain(second.Id, Rows(list).Cast<PrivateMessage>().Select(m => m.Id));
+            Assert.True(messages.Single(m => m.Id == second.Id).DeletedByReceiver);
+        }
+
+        [Fact]
         public void FacebookSwitchConnectsThroughTheSignInAndDisconnects()
         {
             const string Account = "JALNOTO_FACEBOOK_ACCOUNT";

@@ -17,6 +17,7 @@ namespace JalnoTo.ViewModels
         private DralelorDatabase _database;
 
         private int _notification;
+        private int _newMessages;
         private readonly IUserService _restUserService;
         public ProfileModel Profile;
         private Command _sendEmail;
@@ -145,6 +146,19 @@ namespace JalnoTo.ViewModels
             }
         }
 
+        /// <summary>
+        /// The number of unread private messages, shown on the messages cell.
+        /// </summary>
+        public int NewMessages
+        {
+            get { return _newMessages; }
+            set
+            {
+                _newMessages = value;
+                OnPropertyChanged("NewMessages");
+            }
+        }
+
         public Command SendEmail
         {
             get
@@ -221,6 +235,7 @@ namespace JalnoTo.ViewModels
                     // The count of unread friend requests also reaches the tab bar.
                     Notification = Convert.ToInt32(await _restUserService.CheckNewNotifications());
                     MessagingCenter.Send(UserModel.Instance, MessageCenterEnum.Notifications.ToString(), Notification);
+                    NewMessages = await _restUserService.CheckMessages();
                     // The fresh profile is written back to the local cache for the next start.
                     _database.SetProfileDB(Profile);
                 }
@@ -328,6 +343,7 @@ namespace JalnoTo.ViewModels
             OnPropertyChanged("ImageUrl");
             Notification = 0;
             MessagingCenter.Send(UserModel.Instance, MessageCenterEnum.Notifications.ToString(), Notification);
+            NewMessages = 0;
         }
     }
 }

@@ -10,7 +10,7 @@ namespace JalnoTo.Xamls.Pages.Menu
 {
     /// <summary>
     /// The messages other runners sent me. A row opens the message, which marks it read and
-    /// allows the reply.
+    /// allows the reply; the row's delete action removes it.
     /// </summary>
     public partial class PrivateMessagesPageView : ContentPage, ILazyLoad
     {
@@ -56,6 +56,21 @@ namespace JalnoTo.Xamls.Pages.Menu
         {
             MessagesListView.SelectedItem = null;
             Navigation.PushAsync(new PrivateMessageDetailPageView((PrivateMessage)e.Item));
+        }
+
+        private async void OnDeleteClicked(object sender, EventArgs e)
+        {
+            var message = (PrivateMessage)((MenuItem)sender).BindingContext;
+            try
+            {
+                _userService.SetToken(UserModel.Instance.User.AccessToken);
+                await _userService.DelPrivateMessage(message.Id);
+            }
+            catch (Exception)
+            {
+                // The list reloaded below shows what the server still holds.
+            }
+            LoadData();
         }
     }
 }
