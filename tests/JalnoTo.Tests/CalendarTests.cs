@@ -191,7 +191,7 @@ namespace JalnoTo.Tests
             var race = OpenRace(r => r.Name == "Cursa de la Mercè");
             var me = TestServer.Store.Users.Single(u => u.Email == UserModel.Instance.UserName);
             Press("Add to my agenda");
-            Wait(() => me.Agenda.Contains(race.Id), "the agenda");
+            Loaded(() => me.Agenda.Contains(race.Id), "the agenda");
             Assert.DoesNotContain("The race could not be added.", Texts());
 
             WithServerDown(() =>
