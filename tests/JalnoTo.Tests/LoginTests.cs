@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Android;
+using JalnoTo.Helpers.MenuCell;
 using JalnoTo.Models;
 using JalnoTo.Services;
 using JalnoTo.ViewModels;
@@ -244,6 +245,15 @@ namespace JalnoTo.Tests
                 Assert.True(UserModel.Instance.IsLogin);
                 Assert.Equal("fb-77", marta.FacebookId);
                 Assert.False(string.IsNullOrEmpty(new DralelorDatabase().GetUser().AccessToken));
+
+                // The same launch (issue 20): the menu's switch is on, and off once she logs out.
+                var tabs = (IndexPage)((NavigationPage)Application.Current.MainPage).RootPage;
+                tabs.CurrentPage = tabs.Children[4];
+                var facebook = Tree().OfType<TableView>().Single().Root.SelectMany(s => s).OfType<MenuSwitchCell>().Single().ConnectSwitch;
+                Wait(() => facebook.IsToggled, "the switch on");
+                TapCell(R.Logout);
+                Press(R.LoginEnterAsGuest);
+                Assert.False(facebook.IsToggled);
             }
             finally
             {

@@ -213,6 +213,7 @@ namespace JalnoTo.ViewModels
         {
             EsconderError();
             SetToken();
+            FacebookLoad = !String.IsNullOrEmpty(UserModel.Instance.FacebookToken);
 
             if (IsBusy)
                 return;
@@ -344,6 +345,7 @@ namespace JalnoTo.ViewModels
             Notification = 0;
             MessagingCenter.Send(UserModel.Instance, MessageCenterEnum.Notifications.ToString(), Notification);
             NewMessages = 0;
+            FacebookLoad = false;
         }
     }
 }
