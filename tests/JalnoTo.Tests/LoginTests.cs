@@ -249,7 +249,7 @@ namespace JalnoTo.Tests
                 // The same launch (issue 20): the menu's switch is on, and off once she logs out.
                 var tabs = (IndexPage)((NavigationPage)Application.Current.MainPage).RootPage;
                 tabs.CurrentPage = tabs.Children[4];
-                var facebook = Tree().OfType<TableView>().Single().Root.SelectMany(s => s).OfType<MenuSwitchCell>().Single().ConnectSwitch;
+                var facebook = MenuTests.Cells.OfType<MenuSwitchCell>().Single().ConnectSwitch;
                 Wait(() => facebook.IsToggled, "the switch on");
                 TapCell(R.Logout);
                 Press(R.LoginEnterAsGuest);

@@ -46,7 +46,7 @@ namespace JalnoTo.Tests
             return menu;
         }
 
-        static IEnumerable<Cell> Cells => Tree().OfType<TableView>().Single().Root.SelectMany(section => section);
+        internal static IEnumerable<Cell> Cells => Tree().OfType<TableView>().Single().Root.SelectMany(section => section);
 
         static TextCell Entry(string text) => Cells.OfType<TextCell>().Single(c => c.Text == text);
 
