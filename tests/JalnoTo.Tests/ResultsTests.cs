@@ -146,6 +146,11 @@ namespace JalnoTo.Tests
             Press(Padded("Filter"));
             Assert.Equal(("Error", "The maximum distance must be bigger than the minimum distance."), (LastAlert.Title, LastAlert.Message));
             Assert.IsType<ResultsSearchPage>(Screen);
+            // A distance that is not a whole number is refused.
+            distances[0].Text = "10.5";
+            Press(Padded("Filter"));
+            Assert.Equal(("Error", "Format error"), (LastAlert.Title, LastAlert.Message));
+            Assert.IsType<ResultsSearchPage>(Screen);
 
             distances[0].Text = "11";
             distances[1].Text = "13";

@@ -403,15 +403,22 @@ namespace JalnoTo.Views.Pages.Results
                         }
                     }
                 }
-                // Int32.Parse throws on text that is not a whole number, for example "10.5", even
-                // though a numeric keyboard is shown.
+                // A distance that is not a whole number, for example "10.5", is refused with a
+                // format error, even though a numeric keyboard is shown.
+                int distMin = 0, distMax = 0;
+                if (!string.IsNullOrWhiteSpace(_distmin.Text) && !Int32.TryParse(_distmin.Text, out distMin)
+                    || !string.IsNullOrWhiteSpace(_distmax.Text) && !Int32.TryParse(_distmax.Text, out distMax))
+                {
+                    DisplayAlert(Properties.Resources.Error, Properties.Resources.FomatError, Properties.Resources.Ok);
+                    return;
+                }
                 if (!string.IsNullOrWhiteSpace(_distmin.Text))
                 {
-                    Filter.MinDistance = Int32.Parse(_distmin.Text.ToString());
+                    Filter.MinDistance = distMin;
                 }
                 if (!string.IsNullOrWhiteSpace(_distmax.Text))
                 {
-                    Filter.MaxDistance = Int32.Parse(_distmax.Text.ToString());
+                    Filter.MaxDistance = distMax;
                 }
                 if (_year.SelectedIndex >= 0)
                 {
