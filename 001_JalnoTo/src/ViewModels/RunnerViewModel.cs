@@ -354,19 +354,28 @@ namespace JalnoTo.ViewModels
 
 		public async void AddFriend(int id)
 		{
-            var items = await _userService.GetFriends<IEnumerable<RunnerModel>>();
-
-			// Friends and the cache are replaced only when the server returns at least one friend.
-			if (items != null && items.Count() > 0)
+			try
 			{
-				Friends = new ObservableCollection<RunnerModel>();
+				SetToken();
 
-				foreach (var item in items)
-					Friends.Add(item);
+				var items = await _userService.GetFriends<IEnumerable<RunnerModel>>();
 
-				_database.SetMyFriends(Friends);
+				// Friends and the cache are replaced only when the server returns at least one friend.
+				if (items != null && items.Count() > 0)
+				{
+					Friends = new ObservableCollection<RunnerModel>();
+
+					foreach (var item in items)
+						Friends.Add(item);
+
+					_database.SetMyFriends(Friends);
+				}
 			}
-
+			catch (Exception)
+			{
+				FriendShowError = true;
+				FriendErrorMessage = Resources.NoData;
+			}
 		}
 	}
 }
