@@ -6,8 +6,7 @@ using JalnoTo.Models;
 namespace JalnoTo.Views.Templates.Results
 {
 	/// <summary>
-	/// Grid version of the race cell; unlike ResultCell it has no NoWrap on the name, and the
-	/// distance label gets no binding here, so only its separator shows.
+	/// Grid version of the race cell; unlike ResultCell it has no NoWrap on the name.
 	/// </summary>
 	class ResultCellWinPhone : ViewCell
 	{
@@ -25,6 +24,10 @@ namespace JalnoTo.Views.Templates.Results
 			LabelCursa.SetBinding( Label.TextProperty, "Cursa");
 			LabelCursa.TextColor = JalnoTo.Helpers.Styles.PrinotorBaseColors.Accent;
 			LabelCursa.Font = Styles.List.Title;
+
+			LabelData.SetBinding (Label.TextProperty, "Dist", stringFormat: "{0}m.");
+			LabelData.Font = JalnoTo.Helpers.Styles.List.TitleDetail;
+			LabelData.TextColor = JalnoTo.Helpers.Styles.List.Default;
 
 			LabelDia.SetBinding (Label.TextProperty, "Data_Cursa", stringFormat: "{0:d}");
 			LabelDia.Font = JalnoTo.Helpers.Styles.List.TitleDetail;
