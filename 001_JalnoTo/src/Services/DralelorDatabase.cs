@@ -454,9 +454,8 @@ namespace JalnoTo.Services
             {
                 var results = _database.Table<DBResultsRaces>();
                 // Cast does not convert; it succeeds only if each row object is itself a
-                // RaceModel. The query is also left unmaterialized, so it is enumerated after the
-                // lock has been released.
-                return results.Cast<RaceModel>();
+                // RaceModel. The list is made inside the lock.
+                return results.Cast<RaceModel>().ToList();
             }
         }
 
@@ -497,9 +496,9 @@ namespace JalnoTo.Services
             lock (Locker)
             {
                 var results = _database.Table<DBMyResults>();
-                // Same as GetResultsRaces: no ToList, so enumeration runs outside the lock, and
-                // each row must itself be a ResultModel for Cast to succeed.
-                return results.Cast<ResultModel>();
+                // Same as GetResultsRaces: the list is made inside the lock, and each row must
+                // itself be a ResultModel for Cast to succeed.
+                return results.Cast<ResultModel>().ToList();
             }
         }
 
@@ -538,8 +537,8 @@ namespace JalnoTo.Services
             {
                 var results = _database.Table<DBMyFriends>();
                 // Same pattern: rows must already be RunnerModel instances, and the query runs
-                // when the caller enumerates it, outside the lock.
-                return results.Cast<RunnerModel>();
+                // inside the lock.
+                return results.Cast<RunnerModel>().ToList();
             }
         }
 
