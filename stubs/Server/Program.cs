@@ -141,6 +141,9 @@ sealed class Api(Store S)
 
     static bool Eq(string? a, string? b) => N(a) == N(b);
 
+    /// <summary>A name path segment: ASP.NET Core decodes it all but an escaped "/" (%2F).</summary>
+    static string Seg(string s) => s.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase).Trim();
+
     User? Me(HttpContext c)
     {
         var h = c.Request.Headers.Authorization.ToString();
@@ -523,7 +526,7 @@ sealed class Api(Store S)
         });
         g.MapGet("results/{page:int}", (int page) => Page(ByRaceDateDesc(S.Results), page, ResultJ));
         g.MapGet("Results/search/{name}/{page:int}", (string name, int page) =>
-            Page(ByRaceDateDesc(S.Results.Where(x => N(x.Runner).Contains(N(name.Trim())))), page, ResultJ));
+            Page(ByRaceDateDesc(S.Results.Where(x => N(x.Runner).Contains(N(Seg(name))))), page, ResultJ));
         g.MapGet("Results/Statistics/{raceId:int}/{maxDetails:int}", (int raceId, int maxDetails) => Statistics(raceId, maxDetails));
 
         // ---- RunnerService (N1, N2): registered users, the caller left out
@@ -531,6 +534,6 @@ sealed class Api(Store S)
             .Where(x => x.Id != Me(c)?.Id && (text == "" || N(x.DisplayName).Contains(text) || N(x.FullName).Contains(text)))
             .OrderBy(x => N(x.FullName)).ThenBy(x => x.Id);
         g.MapGet("Runners/{page:int}", (HttpContext c, int page) => Page(Runners(c, ""), page, x => RunnerJ(x, Me(c))));
-        g.MapGet("Runners/{name}/{page:int}", (HttpContext c, string name, int page) => Page(Runners(c, N(name.Trim())), page, x => RunnerJ(x, Me(c))));
+        g.MapGet("Runners/{name}/{page:int}", (HttpContext c, string name, int page) => Page(Runners(c, N(Seg(name))), page, x => RunnerJ(x, Me(c))));
     }
 }

@@ -30,7 +30,7 @@ namespace JalnoTo.Services
 
 		public async Task<T> SearchResultByText<T> (int page, string text)
 		{
-			string uri = string.Format("races/search/{0}?Name={1}", page,text);
+			string uri = string.Format("races/search/{0}?Name={1}", page,Uri.EscapeDataString(text));
 
 			var json = await GetAsync(uri);
 
@@ -70,25 +70,25 @@ namespace JalnoTo.Services
 				// Null or empty text fields are left out of the query rather than sent as empty
 				// values.
 				if (!String.IsNullOrEmpty(filter.Country)) {
-					uri += "&Country=" + filter.Country;
+					uri += "&Country=" + Uri.EscapeDataString(filter.Country);
 				}
 				if (!String.IsNullOrEmpty(filter.Month)) {
-					uri += "&Month=" + filter.Month;
+					uri += "&Month=" + Uri.EscapeDataString(filter.Month);
 				}
 				if (!String.IsNullOrEmpty(filter.Province)) {
-					uri += "&Province=" + filter.Province;
+					uri += "&Province=" + Uri.EscapeDataString(filter.Province);
 				}
 				if (!String.IsNullOrEmpty(filter.Name)) {
-					uri += "&Name="+ filter.Name;
+					uri += "&Name="+ Uri.EscapeDataString(filter.Name);
 				}
 				if (!String.IsNullOrEmpty(filter.Region)) {
-					uri += "&Region=" + filter.Region;
+					uri += "&Region=" + Uri.EscapeDataString(filter.Region);
 				}
 				if (!String.IsNullOrEmpty(filter.Type)) {
-					uri += "&Type=" + filter.Type;
+					uri += "&Type=" + Uri.EscapeDataString(filter.Type);
 				}
 				if (!String.IsNullOrEmpty(filter.Year)) {
-					uri += "&Year=" + filter.Year;
+					uri += "&Year=" + Uri.EscapeDataString(filter.Year);
 				}
 				if (filter.MaxDistance > 0) {
 					uri += "&MaxDistance=" + filter.MaxDistance;
@@ -112,7 +112,7 @@ namespace JalnoTo.Services
 
 		public async Task<T> SearchResults<T>(string name, int page)
 		{
-			var json = await GetAsync(String.Format("Results/search/{0}/{1}", name, page));
+			var json = await GetAsync(String.Format("Results/search/{0}/{1}", Uri.EscapeDataString(name), page));
 
 			return DeserializeObject<T>(json);
 		}

@@ -1,4 +1,5 @@
 using Dralelor.Core.Interfaces;
+using System;
 using System.Threading.Tasks;
 
 [assembly: Xamarin.Forms.Dependency(typeof(JalnoTo.Services.RunnerService))]
@@ -23,13 +24,13 @@ public class RunnerService : RestServiceBase , IRunnerService, IAuthService
         }
 
         /// <summary>
-        /// The name is placed into the URL path unescaped, so a slash or other reserved character
-        /// in it changes which route is requested.
+        /// The name is escaped into its own path segment, so a slash or other reserved character
+        /// in it stays part of the name.
         /// </summary>
         public async Task<T> GetRunner<T>(string name, int page)
         {
 
-            var value = await GetAsync($"Runners/{name}/{page}");
+            var value = await GetAsync($"Runners/{Uri.EscapeDataString(name)}/{page}");
             return DeserializeObject<T>(value);
         }
 }
