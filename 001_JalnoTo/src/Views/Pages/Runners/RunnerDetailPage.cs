@@ -197,7 +197,7 @@ namespace JalnoTo.Views.Pages.Runners
             {
                 // Resetting the selection after a tap keeps result rows from staying highlighted;
                 // the rows are not navigable.
-                listView.SelectedItem = -1;
+                listView.SelectedItem = null;
             };
 
             // Page size of 20 is assumed: a count that is not a multiple of 20 means the last page
