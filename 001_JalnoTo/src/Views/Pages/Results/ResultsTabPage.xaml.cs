@@ -535,7 +535,7 @@ namespace JalnoTo.Views.Pages.Results
                     _races.Label.TextColor = Styles.PrinotorBaseColors.DarkGrey;
                     _races.Image.Source = Device.OnPlatform("mis_resultados_normal.png", "mis_resultados_normal.png", "Resources/misresultados_normal.png");
                     _runners.Label.TextColor = Styles.PrinotorBaseColors.Accent;
-                    _runners.Image.Source = Device.OnPlatform("corredores_on.png", "icon_tipus_cross.png", "Resources/corredores_on.png");
+                    _runners.Image.Source = Device.OnPlatform("corredores_on.png", "corredores_on.png", "Resources/corredores_on.png");
                     _myResults.Label.TextColor = Styles.PrinotorBaseColors.DarkGrey;
                     _myResults.Image.Source = Device.OnPlatform("favorito_normal.png", "favoritos_normal.png", "resources/favoritos_normal.png");
 
@@ -656,7 +656,7 @@ namespace JalnoTo.Views.Pages.Results
             }
             // Clears the highlight whatever option was chosen, so the same row can be tapped
             // again.
-            _myresultsListView.SelectedItem = -1;
+            _myresultsListView.SelectedItem = null;
         }
 
         /// <summary>
@@ -738,7 +738,7 @@ namespace JalnoTo.Views.Pages.Results
             // WinPhone opens the detail page modally, while the other platforms push it.
             _racesListView.ItemTapped += (sender, e) =>
                 {
-                    _racesListView.SelectedItem = -1;
+                    _racesListView.SelectedItem = null;
                     Device.OnPlatform(
                         iOS: () =>
                         {
@@ -757,7 +757,7 @@ namespace JalnoTo.Views.Pages.Results
 
             _runnersListView.ItemTapped += (sender, e) =>
             {
-                _runnersListView.SelectedItem = -1;
+                _runnersListView.SelectedItem = null;
                 // "AddMyResults" from the detail page adds that result to the personal list. The
                 // subscription of an earlier tap is dropped first, so a result is added once.
                 MessagingCenter.Unsubscribe<ResultRunnerDetailPage, ResultModel>(this, "AddMyResults");
@@ -849,8 +849,9 @@ namespace JalnoTo.Views.Pages.Results
                 ModificarBusquedaAvanzada();
                 return;
             }
-            // A new subscription is added on every opening that has no active filter. When a
-            // filter is sent back, it is stored and FilterRacesResults runs.
+            // The subscription of an earlier opening is dropped first. When a filter is sent
+            // back, it is stored and FilterRacesResults runs once.
+            MessagingCenter.Unsubscribe<Page, FilterModel>(this, "FilterRacesResult");
             MessagingCenter.Subscribe<Page, FilterModel>(this, "FilterRacesResult", (sender, args) =>
             {
                 ViewModel.Filter = args;
