@@ -79,6 +79,7 @@ namespace JalnoTo.Tests
         {
             var me = Register("editor");
             Stored(me.Id).Privacy = 3;
+            Stored(me.Id).Country = "Portugal";
             OpenMenu(me.Email);
             TapCell(R.ProfileEdit);
             Assert.IsType<ProfileEditionPageView>(Screen);

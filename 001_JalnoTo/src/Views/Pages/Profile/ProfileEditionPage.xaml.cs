@@ -450,8 +450,9 @@ namespace JalnoTo.Views.Pages.Profile
                     }
                 }
 
-                // A profile with no country falls back to the first entry in the list.
-                if (string.IsNullOrEmpty(ViewModel.Profile.Country))
+                // A profile with no country, or one that matches none, falls back to the first
+                // entry in the list.
+                if (_countryPicker.SelectedIndex == -1)
                 {
                     _countryPicker.SelectedIndex = 0;
                 }
@@ -471,7 +472,7 @@ namespace JalnoTo.Views.Pages.Profile
                     }
                 }
 
-                if (string.IsNullOrEmpty(ViewModel.Profile.Country))
+                if (_countryPicker.SelectedIndex == -1)
                 {
                     _countryPicker.SelectedIndex = 0;
                 }

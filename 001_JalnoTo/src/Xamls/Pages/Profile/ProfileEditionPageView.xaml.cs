@@ -86,8 +86,9 @@ namespace JalnoTo.Xamls.Pages.Profile
                             }
                         }
 
-                        // With no stored country the first picker item is selected.
-                        if (string.IsNullOrEmpty(this.viewModel.Profile.Country))
+                        // With no stored country, or one that matches none, the first picker item
+                        // is selected.
+                        if (this.CountryPicker.SelectedIndex == -1)
                         {
                             this.CountryPicker.SelectedIndex = 0;
                         }
@@ -108,7 +109,7 @@ namespace JalnoTo.Xamls.Pages.Profile
                             }
                         }
 
-                        if (string.IsNullOrEmpty(this.viewModel.Profile.Country))
+                        if (this.CountryPicker.SelectedIndex == -1)
                         {
                             this.CountryPicker.SelectedIndex = 0;
                         }
