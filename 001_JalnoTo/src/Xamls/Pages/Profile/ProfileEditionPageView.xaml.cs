@@ -79,10 +79,9 @@ namespace JalnoTo.Xamls.Pages.Profile
                             this.CountryPicker.Items.Add(countriesModel[i].Name);
                             if (!string.IsNullOrEmpty(this.viewModel.Profile.Country) && countriesModel[i].Name == this.viewModel.Profile.Country)
                             {
-                                // Index i counts within the filtered list, not within the picker,
-                                // so on this platform the selection lands one position before the
-                                // matching name.
-                                this.CountryPicker.SelectedIndex = i;
+                                // The name just added is selected, after the markup item kept
+                                // before the countries.
+                                this.CountryPicker.SelectedIndex = this.CountryPicker.Items.Count - 1;
                             }
                         }
 
