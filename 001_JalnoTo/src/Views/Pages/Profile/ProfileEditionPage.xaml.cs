@@ -290,9 +290,9 @@ namespace JalnoTo.Views.Pages.Profile
         {
             var errorForm = new List<string>();
 
-            // Name is compared with "" while the next two fields check Length. In both cases a
-            // value made only of spaces counts as filled.
-            if (_name.Text == "")
+            // An entry never typed in holds null, which counts as empty; a value made only of
+            // spaces counts as filled.
+            if (string.IsNullOrEmpty(_name.Text))
             {
                 _name.BackgroundColor = PrinotorBaseColors.FormError;
                 errorForm.Add("Name");
@@ -302,7 +302,7 @@ namespace JalnoTo.Views.Pages.Profile
                 _name.BackgroundColor = Color.Default;
             }
 
-            if (_displayName.Text.Length == 0)
+            if (string.IsNullOrEmpty(_displayName.Text))
             {
                 _displayName.BackgroundColor = PrinotorBaseColors.FormError;
                 errorForm.Add("DisplayName");
@@ -312,7 +312,7 @@ namespace JalnoTo.Views.Pages.Profile
                 _displayName.BackgroundColor = Color.Default;
             }
 
-            if (_email.Text.Length == 0)
+            if (string.IsNullOrEmpty(_email.Text))
             {
                 _email.BackgroundColor = PrinotorBaseColors.FormError;
                 errorForm.Add("Email");
