@@ -274,7 +274,7 @@ namespace JalnoTo.ViewModels
             }
             catch (Exception)
             {
-                var page = new ContentPage();
+                var page = Application.Current.MainPage;
                 page.DisplayAlert(Resources.Error, Resources.NoProfile, Resources.Ok, Resources.Cancel);
             }
             finally
