@@ -123,8 +123,11 @@ namespace JalnoTo.Tests
                 Loaded(() => Ids.Length == 20, "the near races again");
                 Assert.Equal(20, Ids.Distinct().Count());
                 ShowRow(List, Rows(List).Last());
+                ShowRow(List, Rows(List).Last());
                 Loaded(() => Ids.Length == 40, "the next page");
                 Assert.Equal(40, Ids.Distinct().Count());
+                ShowRow(List, Rows(List).Last());
+                Loaded(() => Ids.Length == 42, "the last page");
             }
             finally
             {

@@ -428,9 +428,12 @@ namespace JalnoTo.ViewModels
         {
             get
             {
-                // The page number is raised before loading. A failed load still leaves it raised.
+                // The page number is raised before loading, unless a near load is still running.
+                // A failed load still leaves it raised.
                 return _loadNearDataNextPage ?? (_loadNearDataNextPage = new Command(async () =>
                 {
+                    if (IsBusyNear)
+                        return;
                     _currentNearPage ++;
                     await LoadNearRaces();
                 }));
