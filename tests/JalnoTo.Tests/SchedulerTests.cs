@@ -128,6 +128,19 @@ namespace JalnoTo.Tests
                 Assert.Equal(40, Ids.Distinct().Count());
                 ShowRow(List, Rows(List).Last());
                 Loaded(() => Ids.Length == 42, "the last page");
+
+                // Without the last two races, the third page comes back empty and ends the paging.
+                var lastTwo = Ids.Skip(40).Select(TestServer.Store.Race).ToList();
+                lastTwo.ForEach(r => r.Canceled = true);
+                Press("Nearby");
+                Loaded(() => Ids.Length == 20, "the near races without them");
+                ShowRow(List, Rows(List).Last());
+                Loaded(() => Ids.Length == 40, "the second page");
+                ShowRow(List, Rows(List).Last());
+                Loaded(() => Ids.Length == 40, "the empty page");
+                lastTwo.ForEach(r => r.Canceled = false);
+                WithServerDown(() => { ShowRow(List, Rows(List).Last()); Loaded(() => true, "the list"); });
+                Assert.DoesNotContain(R.ErrorGPS, Texts());
             }
             finally
             {

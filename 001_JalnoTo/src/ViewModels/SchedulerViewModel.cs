@@ -482,9 +482,8 @@ namespace JalnoTo.ViewModels
                     {
                         this.RacesNear.Add(race);
                     }
-                    // The total item count is compared against 20, not the size of this page.
-                    // Under 20 items in all turns further paging off.
-                    if (this.RacesNear.Count() < 20)
+                    // A page of under 20 races is the last one and turns further paging off.
+                    if (races.Count() < 20)
                         LoadMoreNear = false;
                     else
                         LoadMoreNear = true;
