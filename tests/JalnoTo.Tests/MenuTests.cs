@@ -100,6 +100,11 @@ namespace JalnoTo.Tests
             Assert.Contains("edu", Texts());
             Wait(() => Stored(me.Id).DisplayName == "edu", "the server");
             Assert.Equal(("Edu", "Runners Girona"), (Stored(me.Id).Name, Stored(me.Id).Club));
+
+            TapCell(R.ProfileEdit);
+            Type(R.Email, "edu@runners.info");
+            Press(R.Save);
+            Wait(() => Stored(me.Id).Email == "edu@runners.info", "the new e-mail");
         }
 
         [Fact]

@@ -450,7 +450,7 @@ namespace JalnoTo.ViewModels
 
         public bool IsValidEmailId(string InputEmail)
         {
-            string strRegex = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+            string strRegex = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
             System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(strRegex);
 
             //se pasa la cadena de entrada y se compara con un string
