@@ -388,6 +388,8 @@ namespace JalnoTo.ViewModels
             }
             catch (Exception ex)
             {
+                if (_currentPage > 0)
+                    _currentPage--;
                 LoadMoreVisibility = false;
                 MostrarError(Resources.NoData);
             }
@@ -441,6 +443,8 @@ namespace JalnoTo.ViewModels
         public Command NextPage { get { return new Command(async () => await NextResultsPage()); } }
         async Task NextResultsPage()
         {
+            if (IsBusy2)
+                return;
             //Aumentanmos la página
             _currentPage += 1;
             //Cargamos
