@@ -84,11 +84,15 @@ namespace JalnoTo.Views.Templates
 
             // The context is a NotificationsModel, or null once the row leaves the list.
             var item = (Models.NotificationsModel)BindingContext;
-            // The colour is only ever set, never reset, so a recycled cell keeps the highlight
-            // after showing an unread item.
+            // A read item, or none, gets the default colour back, so a recycled cell does not keep
+            // the highlight of an unread item.
             if(item != null && item.IsRead == false)
             {
                 notificationStack.BackgroundColor = Color.FromHex("EECB9B");
+            }
+            else
+            {
+                notificationStack.BackgroundColor = Color.Default;
             }
         }
     }
