@@ -228,10 +228,12 @@ namespace JalnoTo.ViewModels
                 if (response != null)
                 {
                     // The fields are set through their properties first so bindings are notified
-                    // before Profile itself is swapped.
+                    // before Profile itself is swapped; the swapped profile keeps what they kept.
                     Id = response.Id;
                     DisplayName = response.DisplayName;
                     _imageUrl = response.Picture;
+                    response.DisplayName = DisplayName;
+                    response.Picture = _imageUrl;
                     Profile = response;
                     // The count of unread friend requests also reaches the tab bar.
                     Notification = Convert.ToInt32(await _restUserService.CheckNewNotifications());
