@@ -105,6 +105,11 @@ namespace JalnoTo.Tests
             Type(R.Email, "edu@runners.info");
             Press(R.Save);
             Wait(() => Stored(me.Id).Email == "edu@runners.info", "the new e-mail");
+
+            TapCell(R.ProfileEdit);
+            Type(R.Username, "anapuig");
+            Press(R.Save);
+            Wait(() => LastAlert.Message == R.NoProfile, "the refusal of a taken user name");
         }
 
         [Fact]

@@ -265,6 +265,9 @@ namespace JalnoTo.ViewModels
             try
             {
                 var OkResult = await _restService.SaveProfile<ProfileModel>(ProfileToSave);
+                // An empty reply is a profile the server refused, shown as a failed save.
+                if (string.IsNullOrEmpty(OkResult))
+                    throw new HttpRequestException();
 
                 //Asignamos de nuevo los campos con la respuesta
                 SetProfileForEdition(ProfileToSave);
