@@ -79,6 +79,7 @@ namespace JalnoTo.Tests
         {
             var me = Register("editor");
             Stored(me.Id).Privacy = 3;
+            Stored(me.Id).Country = "Portugal";
             OpenMenu(me.Email);
             TapCell(R.ProfileEdit);
             Assert.IsType<ProfileEditionPageView>(Screen);
@@ -99,6 +100,16 @@ namespace JalnoTo.Tests
             Assert.Contains("edu", Texts());
             Wait(() => Stored(me.Id).DisplayName == "edu", "the server");
             Assert.Equal(("Edu", "Runners Girona"), (Stored(me.Id).Name, Stored(me.Id).Club));
+
+            TapCell(R.ProfileEdit);
+            Type(R.Email, "edu@runners.info");
+            Press(R.Save);
+            Wait(() => Stored(me.Id).Email == "edu@runners.info", "the new e-mail");
+
+            TapCell(R.ProfileEdit);
+            Type(R.Username, "anapuig");
+            Press(R.Save);
+            Wait(() => LastAlert.Message == R.NoProfile, "the refusal of a taken user name");
         }
 
         [Fact]

@@ -265,6 +265,9 @@ namespace JalnoTo.ViewModels
             try
             {
                 var OkResult = await _restService.SaveProfile<ProfileModel>(ProfileToSave);
+                // An empty reply is a profile the server refused, shown as a failed save.
+                if (string.IsNullOrEmpty(OkResult))
+                    throw new HttpRequestException();
 
                 //Asignamos de nuevo los campos con la respuesta
                 SetProfileForEdition(ProfileToSave);
@@ -274,7 +277,7 @@ namespace JalnoTo.ViewModels
             }
             catch (Exception)
             {
-                var page = new ContentPage();
+                var page = Application.Current.MainPage;
                 page.DisplayAlert(Resources.Error, Resources.NoProfile, Resources.Ok, Resources.Cancel);
             }
             finally
@@ -388,6 +391,8 @@ namespace JalnoTo.ViewModels
             }
             catch (Exception ex)
             {
+                if (_currentPage > 0)
+                    _currentPage--;
                 LoadMoreVisibility = false;
                 MostrarError(Resources.NoData);
             }
@@ -441,6 +446,8 @@ namespace JalnoTo.ViewModels
         public Command NextPage { get { return new Command(async () => await NextResultsPage()); } }
         async Task NextResultsPage()
         {
+            if (IsBusy2)
+                return;
             //Aumentanmos la página
             _currentPage += 1;
             //Cargamos
@@ -450,7 +457,7 @@ namespace JalnoTo.ViewModels
 
         public bool IsValidEmailId(string InputEmail)
         {
-            string strRegex = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+            string strRegex = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
             System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex(strRegex);
 
             //se pasa la cadena de entrada y se compara con un string

@@ -428,9 +428,12 @@ namespace JalnoTo.ViewModels
         {
             get
             {
-                // The page number is raised before loading. A failed load still leaves it raised.
+                // The page number is raised before loading, unless a near load is still running.
+                // A failed load still leaves it raised.
                 return _loadNearDataNextPage ?? (_loadNearDataNextPage = new Command(async () =>
                 {
+                    if (IsBusyNear)
+                        return;
                     _currentNearPage ++;
                     await LoadNearRaces();
                 }));
@@ -479,9 +482,8 @@ namespace JalnoTo.ViewModels
                     {
                         this.RacesNear.Add(race);
                     }
-                    // The total item count is compared against 20, not the size of this page.
-                    // Under 20 items in all turns further paging off.
-                    if (this.RacesNear.Count() < 20)
+                    // A page of under 20 races is the last one and turns further paging off.
+                    if (races.Count() < 20)
                         LoadMoreNear = false;
                     else
                         LoadMoreNear = true;

@@ -79,15 +79,15 @@ namespace JalnoTo.Xamls.Pages.Profile
                             this.CountryPicker.Items.Add(countriesModel[i].Name);
                             if (!string.IsNullOrEmpty(this.viewModel.Profile.Country) && countriesModel[i].Name == this.viewModel.Profile.Country)
                             {
-                                // Index i counts within the filtered list, not within the picker,
-                                // so on this platform the selection lands one position before the
-                                // matching name.
-                                this.CountryPicker.SelectedIndex = i;
+                                // The name just added is selected, after the markup item kept
+                                // before the countries.
+                                this.CountryPicker.SelectedIndex = this.CountryPicker.Items.Count - 1;
                             }
                         }
 
-                        // With no stored country the first picker item is selected.
-                        if (string.IsNullOrEmpty(this.viewModel.Profile.Country))
+                        // With no stored country, or one that matches none, the first picker item
+                        // is selected.
+                        if (this.CountryPicker.SelectedIndex == -1)
                         {
                             this.CountryPicker.SelectedIndex = 0;
                         }
@@ -108,7 +108,7 @@ namespace JalnoTo.Xamls.Pages.Profile
                             }
                         }
 
-                        if (string.IsNullOrEmpty(this.viewModel.Profile.Country))
+                        if (this.CountryPicker.SelectedIndex == -1)
                         {
                             this.CountryPicker.SelectedIndex = 0;
                         }
