@@ -328,7 +328,8 @@ namespace JalnoTo.Helpers
 
         /// <summary>
         /// Inserts server races into local in place, each one before the first local race with a
-        /// later date. Example: local dates 1, 5, 9 and server 7, 3 give 1, 3, 5, 7, 9.
+        /// later date, or at the end when none is later. Example: local dates 1, 5, 9 and server
+        /// 7, 3, 12 give 1, 3, 5, 7, 9, 12.
         /// </summary>
         public static void MergeByDate(ref ObservableCollection<RaceModel> local, IEnumerable<RaceModel> server)
         {
@@ -350,6 +351,7 @@ namespace JalnoTo.Helpers
                         c = true;
                     }
                 }
+                if (!c) local.Add(serverElem);
             }
         }
 
