@@ -136,8 +136,8 @@ namespace JalnoTo.Helpers
     public class StringConverter : IValueConverter
     {
         /// <summary>
-        /// parameter is the maximum length, and a non-numeric parameter keeps the whole text.
-        /// Example: size 5 and "Marathon" give "Marat...".
+        /// parameter is the maximum length, and a missing or non-numeric parameter keeps the whole
+        /// text. Example: size 5 and "Marathon" give "Marat...".
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -145,8 +145,8 @@ namespace JalnoTo.Helpers
             if (value != null)
                 info = value.ToString();
             int size;
-            if (!int.TryParse(parameter.ToString(), out size)) return info;
-            if (info.Length < size) return info;
+            if (!int.TryParse(parameter?.ToString(), out size)) return info;
+            if (info.Length <= size) return info;
             return info.Substring(0, size) + "...";
         }
 
