@@ -86,7 +86,10 @@ namespace JalnoTo.Tests
             Assert.Equal(20, Races.Length);
             for (var shown = 20; shown < upcoming; shown += 20)
             {
-                ShowRow(List, Rows(List).Last());
+                // Shown again while its page loads, the last row asks for no further page.
+                var last = Rows(List).Last();
+                ShowRow(List, last);
+                ShowRow(List, last);
                 Loaded(() => Races.Length == Math.Min(shown + 20, upcoming), "the next page");
             }
             ShowRow(List, Rows(List).Last());
@@ -94,6 +97,16 @@ namespace JalnoTo.Tests
             Assert.Equal(upcoming, Races.Select(r => r.Id).Distinct().Count());
             Assert.Equal(Races.OrderBy(r => r.Date).Select(r => r.Id), Races.Select(r => r.Id));
             Assert.Equal(Races.Take(20).Select(r => r.Id), new DralelorDatabase().GetCalendar().Select(r => r.Id));
+
+            // After a log out the calendar shows its first page and pages on from the second.
+            var tabs = (TabbedPage)Screen.Parent;
+            tabs.CurrentPage = tabs.Children[4];
+            TapCell("Log out");
+            Press("Enter as guest");
+            tabs.CurrentPage = tabs.Children[0];
+            Loaded(() => Races.Length == 20, "the first page");
+            ShowRow(List, Rows(List).Last());
+            Loaded(() => Races.Length == 40, "the second page");
         }
 
         [Fact]

@@ -119,11 +119,12 @@ namespace JalnoTo.ViewModels
                 this.YearList.Add(a);
                 a++;
             }
-            // Logout drops the name and filter so that RefreshData fetches the unfiltered first
-            // page.
+            // Logout drops the name, filter and loaded pages so that RefreshData fetches the
+            // unfiltered first page and paging restarts from it.
             MessagingCenter.Subscribe<Page>(this, "Logout", (sender) =>
             {
                 this.Races = new ObservableCollection<RaceModel>();
+                _currentPage = 0;
                 this.FilterSearch = false;
                 this.Filter = null;
                 this.Name = "";
@@ -156,7 +157,9 @@ namespace JalnoTo.ViewModels
                 return new Command(async () =>
                 {
                     // The page advances before loading and is rolled back in the catch if the load
-                    // fails.
+                    // fails. While a load runs nothing is asked, so no page is skipped.
+                    if (IsBusy)
+                        return;
                     _currentPage = _currentPage + 1;
                     await LoadCalendarRaces();
                 });
