@@ -169,10 +169,10 @@ namespace JalnoTo.ViewModels
         {
             get
             {
-                this.Races.Clear();
-                _currentPage = 0;
                 return new Command(async () =>
                 {
+                    this.Races.Clear();
+                    _currentPage = 0;
                     await LoadCalendarRaces();
                 });
             }
@@ -288,6 +288,7 @@ namespace JalnoTo.ViewModels
             EsconderError();
             if (IsBusy)
                 return;
+            IsBusy = true;
             try
             {
                 SetToken();
