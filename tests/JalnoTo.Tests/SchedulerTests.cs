@@ -65,6 +65,13 @@ namespace JalnoTo.Tests
             TapRow(List, Rows(List)[0]);
             Loaded(() => Texts().Contains(late.Place), "the detail");
             Assert.Equal("Agenda", Screen.Title);
+            WithServerDown(() =>
+            {
+                Press("Remove from my agenda");
+                Wait(() => Texts().Contains("The race could not be removed."), "the error");
+                Settle();
+            });
+            Assert.Contains(late.Id, new DralelorDatabase().GetScheduler().Select(r => r.Id));
             Press("Remove from my agenda");
             Loaded(() => !Me.Agenda.Contains(late.Id), "the removal");
             Back();

@@ -539,15 +539,15 @@ namespace JalnoTo.ViewModels
                 try
                 {
                     var results = await _userService.RemoveToScheduler(Id);
-                    // Returns the service result on success; on failure the catch below also
-                    // returns true after showing the error.
+                    // Returns the service result on success; on failure the catch below returns
+                    // false after showing the error.
                     competed = results;
 
                 }
                 catch (Exception)
                 {
                     MostrarError(Properties.Resources.NoRemovedRace);
-                    competed = true;
+                    competed = false;
                 }
                 finally
                 {
