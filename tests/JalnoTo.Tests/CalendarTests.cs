@@ -118,6 +118,17 @@ namespace JalnoTo.Tests
             Loaded(() => Races.Length is > 0 and < 20, "the search");
             Assert.All(Races, r => Assert.Contains("Málaga", r.Name + r.Place));
 
+            // A name with "&" is sent whole.
+            var race = new Server.Race { Id = Server.Store.Next(TestServer.Store.Races.Select(r => r.Id)), Name = "Mar & Muntanya",
+                Place = "Sitges", Country = 2, Type = "trail", Distance = 12000, Date = DateTime.Today.AddDays(400) };
+            TestServer.Store.Races.Add(race);
+            try
+            {
+                Search("Search races", race.Name);
+                Loaded(() => Races.Length == 1 && Races[0].Id == race.Id, race.Name);
+            }
+            finally { TestServer.Store.Races.Remove(race); }
+
             Search("Search races", "Nowhere at all");
             Loaded(() => Texts().Contains("No races found."), "no races");
             WithServerDown(() =>

@@ -32,15 +32,15 @@ namespace JalnoTo.Services
 
             if (filter != null)
             {
-                // Filter values are appended without URL encoding, so spaces, '&' or '=' in a name
-                // or region change the query. A null filter sends only the page and IsCalendar.
-                if (!string.IsNullOrEmpty(filter.Country)) url += $"&Country={filter.Country}";
-                if (!string.IsNullOrEmpty(filter.Month))   url += $"&Month={filter.Month}";
-                if (!string.IsNullOrEmpty(filter.Province))url += $"&Province={filter.Province}";
-                if (!string.IsNullOrEmpty(filter.Name)) url += $"&Name={filter.Name}";
-                if (!string.IsNullOrEmpty(filter.Region)) url += $"&Region={filter.Region}";
-                if (!string.IsNullOrEmpty(filter.Type)) url += $"&Type={filter.Type}";
-                if (!string.IsNullOrEmpty(filter.Year)) url += $"&Year={filter.Year}";
+                // Filter values are URL-encoded, so spaces, '&' or '=' in a name or region stay in
+                // their value. A null filter sends only the page and IsCalendar.
+                if (!string.IsNullOrEmpty(filter.Country)) url += $"&Country={Uri.EscapeDataString(filter.Country)}";
+                if (!string.IsNullOrEmpty(filter.Month))   url += $"&Month={Uri.EscapeDataString(filter.Month)}";
+                if (!string.IsNullOrEmpty(filter.Province))url += $"&Province={Uri.EscapeDataString(filter.Province)}";
+                if (!string.IsNullOrEmpty(filter.Name)) url += $"&Name={Uri.EscapeDataString(filter.Name)}";
+                if (!string.IsNullOrEmpty(filter.Region)) url += $"&Region={Uri.EscapeDataString(filter.Region)}";
+                if (!string.IsNullOrEmpty(filter.Type)) url += $"&Type={Uri.EscapeDataString(filter.Type)}";
+                if (!string.IsNullOrEmpty(filter.Year)) url += $"&Year={Uri.EscapeDataString(filter.Year)}";
                 // Zero or negative distances are treated as "no limit" and omitted.
                 if (filter.MaxDistance > 0) url += $"&MaxDistance={ filter.MaxDistance}";
                 if (filter.MinDistance > 0) url += $"&MinDistance={ filter.MinDistance}";
