@@ -209,7 +209,8 @@ sealed class Api(Store S)
         string Q(string k) => q[k].ToString().Trim();
         var pageInQuery = q.ContainsKey("page") || seg == null;
         int page = 0; string text = "";
-        if (pageInQuery) { int.TryParse(Q("page"), out page); text = seg ?? ""; }
+        // The route keeps an escaped "/" (%2F) of the search text as it came.
+        if (pageInQuery) { int.TryParse(Q("page"), out page); text = seg?.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase) ?? ""; }
         else if (!int.TryParse(seg, out page)) text = seg!;
         bool? cal = bool.TryParse(Q("IsCalendar"), out var b) ? b : null;
         int? Dist(string k) => int.TryParse(Q(k), out var d) && d > 0 ? (d < 1000 ? d * 1000 : d) : null;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Dralelor.Core.Interfaces;
@@ -42,7 +44,8 @@ namespace JalnoTo.Services
         {
             // The filter list is positional, not in query order: indices 0-3 are country, region,
             // province, type; 6 and 7 are year and month; 4 and 5 are min and max distance. The
-            // list needs at least eight entries, and values are inserted without URL encoding.
+            // list needs at least eight entries, and values are URL-encoded.
+            filter = filter.Select(WebUtility.UrlEncode).ToList();
             var uri = string.Format(
                 "races/search?page={0}&Country={1}&Region={2}&Province={3}&Type={4}&Year={5}&Month={6}&MinDistance={7}&MaxDistance={8}",
                 page, filter[0], filter[1], filter[2], filter[3], filter[6], filter[7], filter[4], filter[5]);
@@ -53,10 +56,11 @@ namespace JalnoTo.Services
         public async Task<T> GetFiltredByText<T>(int page, string text, List<string> filter)
         {
             // Same positional filter layout as GetFiltredRaces; the search text goes into the path
-            // as placeholder {9}, also without encoding.
+            // as placeholder {9}, escaped as a path segment.
+            filter = filter.Select(WebUtility.UrlEncode).ToList();
             var uri = string.Format(
                 "races/search/{9}?page={0}&Country={1}&Region={2}&Province={3}&Type={4}&Year={5}&Month={6}&MinDistance={7}&MaxDistance={8}",
-                page, filter[0], filter[1], filter[2], filter[3], filter[6], filter[7], filter[4], filter[5], text);
+                page, filter[0], filter[1], filter[2], filter[3], filter[6], filter[7], filter[4], filter[5], Uri.EscapeDataString(text));
             var response = await GetAsync(uri);
             return DeserializeObject<T>(response);
         }
