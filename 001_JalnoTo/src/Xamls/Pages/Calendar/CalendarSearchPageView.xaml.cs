@@ -84,13 +84,13 @@ namespace JalnoTo.Xamls.Pages.Calendar
                 if (id != null)
                 {
                     var results = _database.GetCcaaItemsFromIdCountry(id.ID).Select(x => x.Name);
-                    foreach (var result in results)
+                    foreach (var result in results.DefaultIfEmpty(Properties.Resources.All))
                     {
                         ccaaItemsName.Add(result);
                     }
 
                     // The first slot always reads Resources.All, written over the first region
-                    // name returned for the country.
+                    // name returned for the country (a country with no regions gets only it).
                     ccaaItemsName[0] = Properties.Resources.All;
                     item.ItemsSource = ccaaItemsName;
                 }
