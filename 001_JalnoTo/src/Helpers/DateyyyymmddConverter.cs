@@ -11,10 +11,10 @@ namespace JalnoTo.Helpers
 	{
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-            // Empty input gives an empty string. The value must be non-null with at least eight
+            // Null or empty input gives an empty string. Other values must have at least eight
             // digits. Otherwise Substring or int.Parse throws, and an impossible date makes the
             // DateTime constructor throw.
-            if (!string.IsNullOrEmpty(value.ToString()))
+            if (!string.IsNullOrEmpty(value?.ToString()))
             {
                 var ano = int.Parse(value.ToString().Substring(0, 4));
                 var mes = int.Parse(value.ToString().Substring(4, 2));
