@@ -203,7 +203,7 @@ namespace JalnoTo.Tests
             Press("http://" + race.Web);
             Assert.Equal((Intent.ActionView, "http://" + race.Web + "/"), (Phone.Intents.Last().Action, Phone.Intents.Last().Data.ToString()));
             Press("How to get there");
-            Assert.Equal($"geo:0,0?q={race.Lat:0.####},{race.Lon:0.####}({race.Name})", Phone.Intents.Last().Data.ToString());
+            Assert.Equal($"geo:0,0?q={race.Lat:0.####},{race.Lon:0.####}({Uri.EscapeDataString(race.Name)})", Phone.Intents.Last().Data.ToString());
 
             OpenRace(r => r.Lat == null);
             Assert.DoesNotContain("How to get there", Texts());

@@ -17,8 +17,9 @@ namespace JalnoTo.Droid.GeoLocalitation
             string lon = longitude.ToString(CultureInfo.InvariantCulture);
             string lat = latitude.ToString(CultureInfo.InvariantCulture);
 
-            // Latitude comes before longitude; the description in brackets becomes the label.
-            var geoUri = Android.Net.Uri.Parse("geo:0,0?q=" + lat + "," + lon + "(" + description + ")");
+            // Latitude comes before longitude; the description, URL-encoded, in brackets becomes
+            // the label.
+            var geoUri = Android.Net.Uri.Parse("geo:0,0?q=" + lat + "," + lon + "(" + System.Uri.EscapeDataString(description) + ")");
             var mapIntent = new Intent(Intent.ActionView, geoUri);
 
             Forms.Context.StartActivity(mapIntent);
