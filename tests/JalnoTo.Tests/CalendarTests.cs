@@ -86,7 +86,10 @@ namespace JalnoTo.Tests
             Assert.Equal(20, Races.Length);
             for (var shown = 20; shown < upcoming; shown += 20)
             {
-                ShowRow(List, Rows(List).Last());
+                // Shown again while its page loads, the last row asks for no further page.
+                var last = Rows(List).Last();
+                ShowRow(List, last);
+                ShowRow(List, last);
                 Loaded(() => Races.Length == Math.Min(shown + 20, upcoming), "the next page");
             }
             ShowRow(List, Rows(List).Last());
@@ -94,6 +97,16 @@ namespace JalnoTo.Tests
             Assert.Equal(upcoming, Races.Select(r => r.Id).Distinct().Count());
             Assert.Equal(Races.OrderBy(r => r.Date).Select(r => r.Id), Races.Select(r => r.Id));
             Assert.Equal(Races.Take(20).Select(r => r.Id), new DralelorDatabase().GetCalendar().Select(r => r.Id));
+
+            // After a log out the calendar shows its first page and pages on from the second.
+            var tabs = (TabbedPage)Screen.Parent;
+            tabs.CurrentPage = tabs.Children[4];
+            TapCell("Log out");
+            Press("Enter as guest");
+            tabs.CurrentPage = tabs.Children[0];
+            Loaded(() => Races.Length == 20, "the first page");
+            ShowRow(List, Rows(List).Last());
+            Loaded(() => Races.Length == 40, "the second page");
         }
 
         [Fact]
@@ -104,6 +117,17 @@ namespace JalnoTo.Tests
             Search("Search races", "Málaga");
             Loaded(() => Races.Length is > 0 and < 20, "the search");
             Assert.All(Races, r => Assert.Contains("Málaga", r.Name + r.Place));
+
+            // A name with "&" is sent whole.
+            var race = new Server.Race { Id = Server.Store.Next(TestServer.Store.Races.Select(r => r.Id)), Name = "Mar & Muntanya",
+                Place = "Sitges", Country = 2, Type = "trail", Distance = 12000, Date = DateTime.Today.AddDays(400) };
+            TestServer.Store.Races.Add(race);
+            try
+            {
+                Search("Search races", race.Name);
+                Loaded(() => Races.Length == 1 && Races[0].Id == race.Id, race.Name);
+            }
+            finally { TestServer.Store.Races.Remove(race); }
 
             Search("Search races", "Nowhere at all");
             Loaded(() => Texts().Contains("No races found."), "no races");
@@ -179,7 +203,7 @@ namespace JalnoTo.Tests
             Press("http://" + race.Web);
             Assert.Equal((Intent.ActionView, "http://" + race.Web + "/"), (Phone.Intents.Last().Action, Phone.Intents.Last().Data.ToString()));
             Press("How to get there");
-            Assert.Equal($"geo:0,0?q={race.Lat:0.####},{race.Lon:0.####}({race.Name})", Phone.Intents.Last().Data.ToString());
+            Assert.Equal($"geo:0,0?q={race.Lat:0.####},{race.Lon:0.####}({Uri.EscapeDataString(race.Name)})", Phone.Intents.Last().Data.ToString());
 
             OpenRace(r => r.Lat == null);
             Assert.DoesNotContain("How to get there", Texts());

@@ -136,8 +136,8 @@ namespace JalnoTo.Helpers
     public class StringConverter : IValueConverter
     {
         /// <summary>
-        /// parameter is the maximum length, and a non-numeric parameter keeps the whole text.
-        /// Example: size 5 and "Marathon" give "Marat...".
+        /// parameter is the maximum length, and a missing or non-numeric parameter keeps the whole
+        /// text. Example: size 5 and "Marathon" give "Marat...".
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -145,8 +145,8 @@ namespace JalnoTo.Helpers
             if (value != null)
                 info = value.ToString();
             int size;
-            if (!int.TryParse(parameter.ToString(), out size)) return info;
-            if (info.Length < size) return info;
+            if (!int.TryParse(parameter?.ToString(), out size)) return info;
+            if (info.Length <= size) return info;
             return info.Substring(0, size) + "...";
         }
 
@@ -328,7 +328,8 @@ namespace JalnoTo.Helpers
 
         /// <summary>
         /// Inserts server races into local in place, each one before the first local race with a
-        /// later date. Example: local dates 1, 5, 9 and server 7, 3 give 1, 3, 5, 7, 9.
+        /// later date, or at the end when none is later. Example: local dates 1, 5, 9 and server
+        /// 7, 3, 12 give 1, 3, 5, 7, 9, 12.
         /// </summary>
         public static void MergeByDate(ref ObservableCollection<RaceModel> local, IEnumerable<RaceModel> server)
         {
@@ -350,6 +351,7 @@ namespace JalnoTo.Helpers
                         c = true;
                     }
                 }
+                if (!c) local.Add(serverElem);
             }
         }
 
