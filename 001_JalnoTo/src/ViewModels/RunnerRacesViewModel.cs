@@ -98,6 +98,9 @@ namespace JalnoTo.ViewModels
             {
                 return new Command(async () =>
                 {
+                    // While a load runs nothing is asked, so no page is skipped.
+                    if (IsBusy)
+                        return;
                     _currentPage++;
                     await LoadResults();
                 });

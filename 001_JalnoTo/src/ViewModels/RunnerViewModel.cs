@@ -130,6 +130,9 @@ namespace JalnoTo.ViewModels
 			{
 				return new Command(async () =>
 				{
+					// While a search runs nothing is asked, so no page is skipped.
+					if (IsBusyUsers)
+						return;
 					_currentPage++;
 
 					await LoadRunnersData();

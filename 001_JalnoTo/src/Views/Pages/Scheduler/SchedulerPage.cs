@@ -199,9 +199,9 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 		void ListViewScheduleOnItemTapped(object sender, ItemTappedEventArgs itemTappedEventArgs)
 		{
-			// Setting SelectedItem to a value that is not in the list clears the highlight, so the
-			// same row can be tapped again to reopen it.
-			_schedulerListView.SelectedItem = -1;
+			// Clearing SelectedItem clears the highlight, so the same row can be tapped again to
+			// reopen it.
+			_schedulerListView.SelectedItem = null;
 			Device.OnPlatform(
 				() =>
 				{
@@ -221,8 +221,8 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 		void ListViewRecommendedOnItemTapped(object sender, ItemTappedEventArgs itemTappedEventArgs)
 		{
-			_recomendedListView.SelectedItem = -1;
-			_nearListView.SelectedItem = -1;
+			_recomendedListView.SelectedItem = null;
+			_nearListView.SelectedItem = null;
 			Device.OnPlatform(
 				() =>
 				{

@@ -148,7 +148,7 @@ namespace JalnoTo.Xamls.Pages.Results
 
         public async void OnRaceListViewItemTapped(object sender, ItemTappedEventArgs e)
         {
-            ResultsListView.SelectedItem = -1;
+            ResultsListView.SelectedItem = null;
         }
 
         public async void OnRaceListViewItemAppearing(object sender, ItemVisibilityEventArgs e)
