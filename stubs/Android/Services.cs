@@ -1,7 +1,8 @@
 // Stand-ins for Google Mobile Ads (Android.Gms.Ads), Xamarin.Auth and the Facebook C# SDK; no network.
 // - AdView.LoadAd only records the request: the views are kept in AdView.Loaded.
 // - The OAuth screen (the Intent of OAuth2Authenticator.GetUI, once started) signs in the account in the setting
-//   JALNOTO_FACEBOOK_ACCOUNT ("id;name;email") and issues it a token; without the setting it is cancelled.
+//   JALNOTO_FACEBOOK_ACCOUNT ("id;name;email", or "id;name" with no e-mail) and issues it a token; without the
+//   setting it is cancelled.
 // - FacebookClient answers "me" for the tokens that screen issued (FacebookApiException for any other token)
 //   and accepts posts, kept in FacebookClient.Posts.
 using System;
@@ -114,7 +115,9 @@ namespace Facebook
             if (string.IsNullOrWhiteSpace(setting)) return null;
             var fields = setting.Split(';');
             var token = Guid.NewGuid().ToString("N");
-            lock (Accounts) Accounts[token] = new Dictionary<string, object> { ["id"] = fields[0], ["name"] = fields[1], ["email"] = fields[2] };
+            var me = new Dictionary<string, object> { ["id"] = fields[0], ["name"] = fields[1] };
+            if (fields.Length > 2) me["email"] = fields[2];
+            lock (Accounts) Accounts[token] = me;
             return new Xamarin.Auth.Account(fields[1], new Dictionary<string, string> { ["access_token"] = token });
         }
 

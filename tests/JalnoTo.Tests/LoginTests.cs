@@ -229,10 +229,13 @@ namespace JalnoTo.Tests
             try
             {
                 OpenLogin();
-                // Cancelled sign-in, then an account the server does not know.
+                // Cancelled sign-in, then one without the e-mail permission, then an account the server does not know.
                 Environment.SetEnvironmentVariable(account, null);
                 Press(R.LoginEnterWithFacebook);
                 Wait(() => Texts().Contains(R.LoginError), "the cancelled sign-in");
+                Environment.SetEnvironmentVariable(account, "fb-77;Marta");
+                Press(R.LoginEnterWithFacebook);
+                Wait(() => Texts().Contains(R.LoginError), "the e-mail not granted");
                 Environment.SetEnvironmentVariable(account, "fb-99;Nobody;nobody@example.com");
                 Press(R.LoginEnterWithFacebook);
                 Wait(() => Texts().Contains(R.LoginError), "the server's refusal");

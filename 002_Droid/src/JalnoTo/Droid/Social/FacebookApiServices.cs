@@ -102,8 +102,8 @@ namespace JalnoTo.Droid.Social
             
             var MyFb = new FacebookClient(UserModel.Instance.FacebookToken);
 
-            // Listeners of "GetFacebookUserInfo" receive Error when the call faults or returns an
-            // empty result.
+            // Listeners of "GetFacebookUserInfo" receive Error when the call faults or returns a
+            // result without the e-mail (its permission not granted).
             MyFb.GetTaskAsync("me").ContinueWith(t =>
             {
                 if (!t.IsFaulted)
@@ -111,7 +111,7 @@ namespace JalnoTo.Droid.Social
                     UserModel userModel = UserModel.Instance;
                     IDictionary<string, object> result = (IDictionary<string, object>)t.Result;
 
-                    if (result.Count > 0)
+                    if (result.ContainsKey(FacebookPropertiesProfile.email.ToString()))
                     {
                         userModel.FacebookID = (string)result[FacebookPropertiesProfile.id.ToString()];
 
