@@ -29,6 +29,7 @@ namespace JalnoTo.Droid.CustomRenders
         public CustomTabRenderer()
         {
             AddIcons();
+            _activity = Context as Activity;
             // Notifications messages from a UserModel carry a count that decides which icon set is
             // shown.
             MessagingCenter.Subscribe<UserModel, int>(this, MessageCenterEnum.Notifications.ToString(), NewNotifications);
@@ -82,7 +83,7 @@ namespace JalnoTo.Droid.CustomRenders
                     Resource.Drawable.SettingsOn
                 };
             }
-            // Requires _activity, which is only assigned in OnElementPropertyChanged.
+            // Requires _activity, which the constructor assigns.
             SetCurrentIcon(_activity.ActionBar);
         }
 
@@ -143,8 +144,8 @@ namespace JalnoTo.Droid.CustomRenders
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             base.OnElementPropertyChanged(sender, e);
-            // OnDraw, OnWindowVisibilityChanged and NewNotifications all read the _activity
-            // assigned here.
+            // OnDraw, OnWindowVisibilityChanged and NewNotifications all read _activity, assigned
+            // in the constructor and again here.
             _activity = Context as Activity;
             var actionbar = _activity.ActionBar;
             if (actionbar != null && actionbar.TabCount > 0)
