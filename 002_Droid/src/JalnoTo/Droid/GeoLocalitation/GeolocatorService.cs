@@ -72,9 +72,8 @@ namespace JalnoTo.Droid.GeoLocalitation
 
         public void OnLocationChanged(Location location)
         {
-            // SetResult throws InvalidOperationException once the task has completed, so only the
-            // first location update goes through.
-            _completionSource.SetResult(new Position
+            // Only the first location update goes through; later ones find the task completed.
+            _completionSource.TrySetResult(new Position
             {
                 Latitude = location.Latitude,
                 Longitude = location.Longitude
