@@ -106,7 +106,7 @@ namespace JalnoTo.Tests
                 }
                 Register("quim@example.com", "", "secret7", "secret7", R.AllFields);
                 Register("quim@example", "quimr", "secret7", "secret7", R.FomatError);
-                Register("quim@example.com", "quimr", "short", "short", R.ShortPass);
+                Register("quim@example.info", "quimr", "short", "short", R.ShortPass);
                 Register("quim@example.com", "quimr", "secret7", "secret8", R.PassMatch);
                 Register("ana@example.com", "quimr", "secret7", "secret7", R.UserExists);
 

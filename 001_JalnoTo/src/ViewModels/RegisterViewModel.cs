@@ -221,7 +221,7 @@ namespace JalnoTo.ViewModels
 
         public bool IsValidEmailId(string InputEmail)
         {
-            Regex regex = new Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,3})+)$");
+            Regex regex = new Regex("^([\\w\\.\\-]+)@([\\w\\-]+)((\\.(\\w){2,})+)$");
             // Regex.Match throws on a null input.
             Match match = regex.Match(InputEmail);
             if (match.Success)
