@@ -208,6 +208,12 @@ namespace Xamarin.Forms.Platform.Android
         public ViewRenderer() { }
     }
 
+    public class ListViewRenderer : ViewRenderer<ListView, global::Android.Widget.ListView>
+    {
+        [Obsolete("This constructor is obsolete as of version 2.5. Please use ListViewRenderer(Context) instead.")]
+        public ListViewRenderer() { }
+    }
+
     public class TabbedRenderer : VisualElementRenderer<TabbedPage>
     {
         [Obsolete("This constructor is obsolete as of version 2.5. Please use TabbedRenderer(Context) instead.")]

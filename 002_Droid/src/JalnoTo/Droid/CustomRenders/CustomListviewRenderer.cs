@@ -8,7 +8,7 @@ using Xamarin.Forms.Platform.Android;
 
 namespace JalnoTo.Droid.CustomRenders
 {
-    public class CustomListviewRenderer : ViewRenderer<Xamarin.Forms.ListView, Android.Widget.ListView>
+    public class CustomListviewRenderer : ListViewRenderer
     {
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
         {
