@@ -91,6 +91,7 @@ namespace JalnoTo.Views.Pages.Login
                 Children =
                 {
                     _title,
+                    _errorMessageStack,
                     _emailLabel,
                     _emailEntry,
                     buttonsStackLayout,
