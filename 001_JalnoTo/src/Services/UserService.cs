@@ -143,9 +143,9 @@ namespace JalnoTo.Services
                     r = json;
                 }
             }
-            // A non-OK reply leaves r empty, so int.Parse throws a FormatException instead of
-            // returning a value; a body that is not a plain integer throws the same way.
-            return int.Parse(r);
+            // A non-OK reply leaves r empty and reports 0, not registered; a body that is not a
+            // plain integer throws a FormatException.
+            return string.IsNullOrEmpty(r) ? 0 : int.Parse(r);
         }
         public async Task<string> AddResult<T>(T result)
         {
