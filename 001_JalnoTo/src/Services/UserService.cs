@@ -45,10 +45,9 @@ namespace JalnoTo.Services
                 client.DefaultRequestHeaders.Clear();
                 string values; 
                 // The scope parameter is sent only when a provider or key is given, as the two
-                // joined by a single space; they are not URL-encoded, unlike the user name and
-                // password.
+                // joined by a single space; like the user name and password, they are URL-encoded.
                 if(!string.IsNullOrEmpty(provider) || !string.IsNullOrEmpty(key))
-                   values = String.Format("grant_type=password&username={0}&password={1}&scope={2} {3}", WebUtility.UrlEncode(user), WebUtility.UrlEncode(pass),provider,key);
+                   values = String.Format("grant_type=password&username={0}&password={1}&scope={2} {3}", WebUtility.UrlEncode(user), WebUtility.UrlEncode(pass),WebUtility.UrlEncode(provider),WebUtility.UrlEncode(key));
                 else
                     values = String.Format("grant_type=password&username={0}&password={1}", WebUtility.UrlEncode(user), WebUtility.UrlEncode(pass));
 
