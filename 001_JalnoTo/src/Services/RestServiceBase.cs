@@ -67,6 +67,7 @@ namespace JalnoTo.Services
 
         public async Task<bool> DeleteAsync(string url)
         {
+            var deleted = false;
             using (HttpClient client = new HttpClient())
             {
                 AddAccessToken(client);
@@ -75,10 +76,11 @@ namespace JalnoTo.Services
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
                         await response.Content.ReadAsStringAsync();
+                        deleted = true;
                     }
                 }
             }
-            return true;
+            return deleted;
         }
         #endregion
     }
