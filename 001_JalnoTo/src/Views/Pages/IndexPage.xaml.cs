@@ -74,6 +74,10 @@ namespace JalnoTo.Views.Pages {
                 }
                 catch (Exception e)
                 {
+                    // Without a session the service was never assigned and the sign-in opens; a
+                    // request that fails (no network) keeps the restored session.
+                    if (_restUserService != null)
+                        return;
                     UserModel.Instance.IsLogin = false;
                    
                     LoadLogin();
