@@ -80,7 +80,7 @@ namespace JalnoTo.Droid.Social
                     }).ContinueWith(t =>
                     {
                         // Success reports PostCompleted. A fault whose first inner exception is a
-                        // FacebookApiException reports InsufficientPermissions.
+                        // FacebookApiException reports InsufficientPermissions, any other fault Error.
                         if (!t.IsFaulted)
                         {
                             MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.PostCompleted);
@@ -88,6 +88,10 @@ namespace JalnoTo.Droid.Social
                         else if (t.Exception.InnerExceptions[0] is FacebookApiException)
                         {
                             MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.InsufficientPermissions);
+                        }
+                        else
+                        {
+                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.Error);
                         }
                     });
                 }
