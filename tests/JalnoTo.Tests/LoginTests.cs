@@ -106,7 +106,7 @@ namespace JalnoTo.Tests
                 }
                 Register("quim@example.com", "", "secret7", "secret7", R.AllFields);
                 Register("quim@example", "quimr", "secret7", "secret7", R.FomatError);
-                Register("quim@example.com", "quimr", "short", "short", R.ShortPass);
+                Register("quim@example.info", "quimr", "short", "short", R.ShortPass);
                 Register("quim@example.com", "quimr", "secret7", "secret8", R.PassMatch);
                 Register("ana@example.com", "quimr", "secret7", "secret7", R.UserExists);
 
@@ -229,10 +229,13 @@ namespace JalnoTo.Tests
             try
             {
                 OpenLogin();
-                // Cancelled sign-in, then an account the server does not know.
+                // Cancelled sign-in, then one without the e-mail permission, then an account the server does not know.
                 Environment.SetEnvironmentVariable(account, null);
                 Press(R.LoginEnterWithFacebook);
                 Wait(() => Texts().Contains(R.LoginError), "the cancelled sign-in");
+                Environment.SetEnvironmentVariable(account, "fb-77;Marta");
+                Press(R.LoginEnterWithFacebook);
+                Wait(() => Texts().Contains(R.LoginError), "the e-mail not granted");
                 Environment.SetEnvironmentVariable(account, "fb-99;Nobody;nobody@example.com");
                 Press(R.LoginEnterWithFacebook);
                 Wait(() => Texts().Contains(R.LoginError), "the server's refusal");

@@ -80,7 +80,7 @@ namespace JalnoTo.Droid.Social
                     }).ContinueWith(t =>
                     {
                         // Success reports PostCompleted. A fault whose first inner exception is a
-                        // FacebookApiException reports InsufficientPermissions.
+                        // FacebookApiException reports InsufficientPermissions, any other fault Error.
                         if (!t.IsFaulted)
                         {
                             MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.PostCompleted);
@@ -88,6 +88,10 @@ namespace JalnoTo.Droid.Social
                         else if (t.Exception.InnerExceptions[0] is FacebookApiException)
                         {
                             MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.InsufficientPermissions);
+                        }
+                        else
+                        {
+                            MessagingCenter.Send<IFacebookApiServices, FacebookMessageStatus>(this, "messagePublished", FacebookMessageStatus.Error);
                         }
                     });
                 }
@@ -102,8 +106,8 @@ namespace JalnoTo.Droid.Social
             
             var MyFb = new FacebookClient(UserModel.Instance.FacebookToken);
 
-            // Listeners of "GetFacebookUserInfo" receive Error when the call faults or returns an
-            // empty result.
+            // Listeners of "GetFacebookUserInfo" receive Error when the call faults or returns a
+            // result without the e-mail (its permission not granted).
             MyFb.GetTaskAsync("me").ContinueWith(t =>
             {
                 if (!t.IsFaulted)
@@ -111,7 +115,7 @@ namespace JalnoTo.Droid.Social
                     UserModel userModel = UserModel.Instance;
                     IDictionary<string, object> result = (IDictionary<string, object>)t.Result;
 
-                    if (result.Count > 0)
+                    if (result.ContainsKey(FacebookPropertiesProfile.email.ToString()))
                     {
                         userModel.FacebookID = (string)result[FacebookPropertiesProfile.id.ToString()];
 
