@@ -60,6 +60,11 @@ namespace JalnoTo.Tests
                 Assert.Same(Tabs.Children[0], Screen);
                 Assert.Equal(Data.Countries.Length, new DralelorDatabase().GetCountryItems().Count());
 
+                // With the server out of reach the stored session stays.
+                CalendarTests.WithServerDown(Restart);
+                Assert.True(UserModel.Instance.IsLogin);
+                Assert.Empty(Application.Current.MainPage.Navigation.ModalStack);
+
                 TestServer.Store.Tokens.Clear();
                 Restart();
                 Assert.IsType<LoginPage>(Screen);
