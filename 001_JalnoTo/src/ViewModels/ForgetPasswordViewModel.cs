@@ -36,9 +36,10 @@ namespace JalnoTo.ViewModels
         }
 
         /// <summary>
-        /// Returns at once while a request is running, so repeated taps send nothing extra.
+        /// Returns at once while a request is running, so repeated taps send nothing extra. A
+        /// failure shows the no-data message (ShowError).
         /// </summary>
-        private async System.Threading.Tasks.Task SendEmail()
+        public async System.Threading.Tasks.Task SendEmail()
         {
             EsconderError();
             if (IsBusy) return;
@@ -49,8 +50,10 @@ namespace JalnoTo.ViewModels
                 // The temporary password is set first; if this throws, the e-mail is not sent and
                 // the user sees the no-data message.
                 await _restUserService.ChangeTempPass(_email);
-                // The result is not checked, so only an exception counts as failure.
+                // A send the server refused counts as failure, as an exception does.
                 var result = await _restUserService.SendEmailForgetPassword(_email);
+                if (!result)
+                    MostrarError(Resources.NoData);
             }
             catch (Exception)
             {

@@ -23,7 +23,7 @@ namespace JalnoTo.ViewModels
         }
 
         /// <summary>
-        /// Returns true only when the server call completed without throwing; false when busy or on
+        /// Returns true only when the server removed the request; false when busy, refused or on
         /// failure.
         /// </summary>
         public async Task<bool> RejectFriendShip()
@@ -39,7 +39,9 @@ namespace JalnoTo.ViewModels
             try
             {
                 bool values = await _restUserService.RemoveFriend(Notification.Id);
-                response = true;
+                response = values;
+                if (!values)
+                    MostrarError(Properties.Resources.NoData);
             }
             catch (Exception ex)
             {

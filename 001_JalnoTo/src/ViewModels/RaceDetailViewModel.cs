@@ -539,9 +539,11 @@ namespace JalnoTo.ViewModels
                 try
                 {
                     var results = await _userService.RemoveToScheduler(Id);
-                    // Returns the service result on success; on failure the catch below returns
-                    // false after showing the error.
+                    // Returns the service result; a refused removal, like a failure in the catch
+                    // below, returns false after showing the error.
                     competed = results;
+                    if (!competed)
+                        MostrarError(Properties.Resources.NoRemovedRace);
 
                 }
                 catch (Exception)

@@ -270,7 +270,8 @@ namespace JalnoTo.ViewModels
             try
             {
                 SetToken();
-                await _userService.RemoveResult(clasificationId);
+                if (!await _userService.RemoveResult(clasificationId))
+                    throw new InvalidOperationException();
                 MyResults.Remove(MyResults.FirstOrDefault(r => r.ClasificationId == clasificationId));
                 if (MyResults.Count == 0)
                 {

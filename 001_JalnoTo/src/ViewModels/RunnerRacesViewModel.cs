@@ -163,7 +163,8 @@ namespace JalnoTo.ViewModels
             try
             {
                 SetToken();
-                await _userService.RemoveFriend(IdRunner);
+                if (!await _userService.RemoveFriend(IdRunner))
+                    MostrarError(Resources.NoData);
             }
             catch (Exception)
             {

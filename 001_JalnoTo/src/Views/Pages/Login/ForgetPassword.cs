@@ -140,9 +140,11 @@ namespace JalnoTo.Views.Pages.Login
             // Only null or empty text is rejected; an e-mail made of spaces passes.
             if (!string.IsNullOrEmpty(_emailEntry.Text))
             {
-                // The alert and the navigation below follow Execute directly, whatever the
-                // command's result.
-                ViewModel.SendEmailCommand.Execute(0);
+                // The alert and the navigation below follow only a send that succeeded; a
+                // failure shows the view model's error.
+                await ViewModel.SendEmail();
+                if (ViewModel.ShowError)
+                    return;
 
                 //Mostramos el mensaje de que se le ha enviado el Email.
                 DisplayAlert(JalnoTo.Properties.Resources.SendPassword,

@@ -44,7 +44,12 @@ namespace JalnoTo.Xamls.Pages.Login
             ErrorMessageStackLayout.IsVisible = false;
             if (!string.IsNullOrEmpty(EmailEntry.Text))
             {
-                viewModel.SendEmailCommand.Execute(0);
+                await viewModel.SendEmail();
+                if (viewModel.ShowError)
+                {
+                    MostrarError(viewModel.ErrorMessage);
+                    return;
+                }
 
                 await DisplayAlert(Properties.Resources.SendPassword, Properties.Resources.SendPasswordMessage, Properties.Resources.Ok);
 
