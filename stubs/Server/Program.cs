@@ -142,7 +142,7 @@ sealed class Api(Store S)
     static bool Eq(string? a, string? b) => N(a) == N(b);
 
     /// <summary>A name path segment: ASP.NET Core decodes it all but an escaped "/" (%2F).</summary>
-    static string Seg(string s) => s.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase).Trim();
+    static string Seg(string s) => s.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase);
 
     User? Me(HttpContext c)
     {
@@ -212,8 +212,7 @@ sealed class Api(Store S)
         string Q(string k) => q[k].ToString().Trim();
         var pageInQuery = q.ContainsKey("page") || seg == null;
         int page = 0; string text = "";
-        // The route keeps an escaped "/" (%2F) of the search text as it came.
-        if (pageInQuery) { int.TryParse(Q("page"), out page); text = seg?.Replace("%2F", "/", StringComparison.OrdinalIgnoreCase) ?? ""; }
+        if (pageInQuery) { int.TryParse(Q("page"), out page); text = seg == null ? "" : Seg(seg); }
         else if (!int.TryParse(seg, out page)) text = seg!;
         bool? cal = bool.TryParse(Q("IsCalendar"), out var b) ? b : null;
         int? Dist(string k) => int.TryParse(Q(k), out var d) && d > 0 ? (d < 1000 ? d * 1000 : d) : null;
@@ -527,7 +526,7 @@ sealed class Api(Store S)
         });
         g.MapGet("results/{page:int}", (int page) => Page(ByRaceDateDesc(S.Results), page, ResultJ));
         g.MapGet("Results/search/{name}/{page:int}", (string name, int page) =>
-            Page(ByRaceDateDesc(S.Results.Where(x => N(x.Runner).Contains(N(Seg(name))))), page, ResultJ));
+            Page(ByRaceDateDesc(S.Results.Where(x => N(x.Runner).Contains(N(Seg(name).Trim())))), page, ResultJ));
         g.MapGet("Results/Statistics/{raceId:int}/{maxDetails:int}", (int raceId, int maxDetails) => Statistics(raceId, maxDetails));
 
         // ---- RunnerService (N1, N2): registered users, the caller left out
@@ -535,6 +534,6 @@ sealed class Api(Store S)
             .Where(x => x.Id != Me(c)?.Id && (text == "" || N(x.DisplayName).Contains(text) || N(x.FullName).Contains(text)))
             .OrderBy(x => N(x.FullName)).ThenBy(x => x.Id);
         g.MapGet("Runners/{page:int}", (HttpContext c, int page) => Page(Runners(c, ""), page, x => RunnerJ(x, Me(c))));
-        g.MapGet("Runners/{name}/{page:int}", (HttpContext c, string name, int page) => Page(Runners(c, N(Seg(name))), page, x => RunnerJ(x, Me(c))));
+        g.MapGet("Runners/{name}/{page:int}", (HttpContext c, string name, int page) => Page(Runners(c, N(Seg(name).Trim())), page, x => RunnerJ(x, Me(c))));
     }
 }
