@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android (Android.* and Java.Lang): only the types and members 002_Droid calls, acting as
+// Stand-in for Mono.Android (Android.* and Java.Lang): only the types and members JalnoTo.Droid calls, acting as
 // the device. Started Intents go to Android.Phone (printed and kept); LocationManager reports the position in
 // the setting JALNOTO_DEVICE_LOCATION ("lat,lon") through a "gps" provider, and has no such provider without it.
 using System;
