@@ -1,19 +1,19 @@
 // Stand-in for the JalnoTo app's REST server, not the real one: a small ASP.NET Core server that
-// answers every call the app's client makes (../shared/api.md §2, mounted under /api/) plus the
-// password-recovery form post /funcs/f-auth-recovery.php. Data lives in memory, loaded at start from
+// answers every call the app's client makes (mounted under /api/) plus the password-recovery
+// form post /funcs/f-auth-recovery.php. Data lives in memory, loaded at start from
 // data.json; every reply is computed from that store and the request. Listens on 127.0.0.1:5080
 // unless --urls (or ASPNETCORE_URLS) says otherwise; --data <file> loads another data file.
 // From a test: `var app = ServerApp.Start("http://127.0.0.1:0"); var url = ServerApp.Address(app);`
 // then `await app.StopAsync()`; `app.Services.GetRequiredService<Store>()` is the live store.
 //
-// Rules of api.md §1/§4: success is exactly 200 with a non-empty JSON body (`true` when nothing else
+// Rules: success is exactly 200 with a non-empty JSON body (`true` when nothing else
 // is meaningful); lists are bare arrays, `[]` when empty; paths match case-insensitively, with or
 // without a trailing slash; bodies are read raw (form text labelled JSON, plain text, bare ids, empty
 // bodies); a missing/empty/unknown bearer is anonymous: 401 on routes that need a user, ignored on
 // the others. Output keeps the declared (PascalCase) names and does not escape & or ' (the client
 // un-escapes "&#039;" in the raw reply text of comments).
 //
-// Choices of api.md §7:
+// Choices this stand-in makes:
 //  1. `url` is BaseUrl: the token request is POST /api/token. /runedia/... is not served.
 //  2. Seed names are those of the app's Helpers/Data.cs: countries Spain, Andorra, France with the
 //     ids the app's country table gives them (2, 3, 4; 1 is its "All" row); their regions and
@@ -24,16 +24,17 @@
 //  4. "Today" is the server's local date; a race is upcoming when its date is today or later.
 //     IsCalendar=True: upcoming races, Date ascending (a Year filter lifts the from-today limit, a
 //     Month alone does not). IsCalendar=False: races with results, Date descending. No IsCalendar:
-//     no date limit, Date ascending for R4/R5 (page in the query); S2 (page in the path), the
-//     results tab's name search, answers like results/races/{page}: races with results, Date
-//     descending. Ties break on Id. Agenda and recommended lists are Date descending.
+//     no date limit, Date ascending for GetFiltredRaces/GetFiltredByText (page in the query);
+//     SearchResultByText (page in the path), the results tab's name search, answers like
+//     results/races/{page}: races with results, Date descending. Ties break on Id. Agenda and
+//     recommended lists are Date descending.
 //  5. Near-by: upcoming, not canceled races with coordinates, by great-circle distance from the point
 //     then Date; no radius.
 //  6. Recommended: up to 20 upcoming, not canceled races outside the caller's agenda, ranked by the
 //     profile's region (+4) and country (+2) and by the types of the caller's agenda/results (+1),
 //     then Date; returned Date descending.
-//  7. S4 editions: RaceModel array of the race's series (same race, other years), Date descending.
-//     S9 statistics: {RaceId, Runners, BestTime, LastTime, MeanTime, MedianTime, Details:[{From, To,
+//  7. Editions: RaceModel array of the race's series (same race, other years), Date descending.
+//     Statistics: {RaceId, Runners, BestTime, LastTime, MeanTime, MedianTime, Details:[{From, To,
 //     Number, Value}]} over parseable times; maxDetails equal-width buckets, Value = % (1 decimal).
 //  8. Extras: ResultModel.Position (rank in its race), ImportId = RaceId (int), Year int,
 //     ResultModel.Date "dd/MM/yyyy"; RunnerModel.Date = registration date (ISO); CommentModel Id,
@@ -156,7 +157,7 @@ sealed class Api(Store S)
 
     User? ByEmail(string? e) => string.IsNullOrWhiteSpace(e) ? null : S.Users.FirstOrDefault(u => Eq(u.Email, e.Trim()));
 
-    // ---- reply shapes (api.md §5)
+    // ---- reply shapes
     object RaceJ(Race r) => new
     {
         r.Id, r.Name, Area = r.Region, r.Country, r.Canceled, r.Date, r.Distance, r.Editions, r.Place, r.Type,
@@ -205,7 +206,8 @@ sealed class Api(Store S)
     static IOrderedEnumerable<Race> Desc(IEnumerable<Race> rs) => rs.OrderByDescending(r => r.Date).ThenBy(r => r.Id);
     static bool Upcoming(Race r) => r.Date >= Store.Today;
 
-    // ---- race search: R4, R5, S2, S6, C2 (api.md §4 item 7, §6.3)
+    // ---- race search: GetFiltredRaces, GetFiltredByText, SearchResultByText,
+    // GetRaceResultsFiltredByText, GetCalendarFilter
     IResult Search(HttpContext c, string? seg)
     {
         var q = c.Request.Query;
@@ -234,7 +236,7 @@ sealed class Api(Store S)
         return Page(withResults ? Desc(rs) : Asc(rs), page, RaceJ);
     }
 
-    // ---- statistics (S9)
+    // ---- statistics
     static string Hms(double secs)
     {
         var t = TimeSpan.FromSeconds(Math.Round(secs));
@@ -259,7 +261,7 @@ sealed class Api(Store S)
         return J(new { RaceId = raceId, Runners = ts.Count, BestTime = Hms(best), LastTime = Hms(last), MeanTime = Hms(ts.Average()), MedianTime = Hms(median), Details = details });
     }
 
-    // ---- recommended races (U8, §7 choice 6)
+    // ---- recommended races (choice 6 above)
     IResult Recommended(User u)
     {
         var types = u.Agenda.Select(S.Race).Concat(u.Results.Select(id => S.Results.FirstOrDefault(x => x.Id == id) is { } x ? S.Race(x.RaceId) : null))
@@ -284,7 +286,7 @@ sealed class Api(Store S)
     {
         var g = app.MapGroup("/api");
 
-        // ---- UserService: login, registration, profile (U1, U2, U3/U4, U10)
+        // ---- UserService: login, registration, profile
         g.MapPost("token", async (HttpContext c) =>
         {
             var f = Form(await Text(c));
@@ -305,9 +307,9 @@ sealed class Api(Store S)
         g.MapPost("user", async (HttpContext c) =>
         {
             var text = await Text(c);
-            if ((c.Request.ContentType ?? "").StartsWith("text/plain", StringComparison.OrdinalIgnoreCase)) // U4 ExistsUser
+            if ((c.Request.ContentType ?? "").StartsWith("text/plain", StringComparison.OrdinalIgnoreCase)) // ExistsUser
                 return S.Users.Any(x => Eq(x.Email, text.Trim()) || Eq(x.DisplayName, text.Trim())) ? Ok : Results.NotFound();
-            return Auth(c, u => // U3 SaveProfile: null members (Id, Picture, Region in practice) are left as they are
+            return Auth(c, u => // SaveProfile: null members (Id, Picture, Region in practice) are left as they are
             {
                 if (Obj(text) is not { } o) return Results.BadRequest();
                 var dn = Str(o, "DisplayName")?.Trim(); var em = Str(o, "Email")?.Trim();
@@ -331,7 +333,7 @@ sealed class Api(Store S)
             return J(1);
         });
 
-        // ---- passwords (U15, U22, U23, U16)
+        // ---- passwords
         g.MapPost("User/Password", async (HttpContext c) =>
         {
             var pass = await Text(c);
@@ -360,7 +362,7 @@ sealed class Api(Store S)
             return Ok;
         });
 
-        // ---- agenda, recommended, my results (U5, U6, U7, U8, U11, U13, U14)
+        // ---- agenda, recommended, my results
         g.MapGet("user/agenda", (HttpContext c) => Auth(c, u => J(Desc(u.Agenda.Select(S.Race).OfType<Race>()).Select(RaceJ).ToList())));
         g.MapPost("user/agenda/{raceId:int}", (HttpContext c, int raceId) => Auth(c, u =>
         {
@@ -385,7 +387,7 @@ sealed class Api(Store S)
         g.MapDelete("User/Result/{id:int}", (HttpContext c, int id) => Auth(c, u => { u.Results.Remove(id); return Ok; }));
         g.MapPost("User/AppRated", (HttpContext c) => Auth(c, u => { u.AppRated = true; return Ok; }));
 
-        // ---- friends and their notifications (U9, U12, U17, U18, U19, U20, U21)
+        // ---- friends and their notifications
         g.MapGet("user/friends", (HttpContext c) => Auth(c, u => J(S.Users.Where(x => x.Id != u.Id && S.AreFriends(u.Id, x.Id))
             .OrderBy(x => N(x.FullName)).ThenBy(x => x.Id).Select(x => RunnerJ(x, u)).ToList())));
         g.MapPost("User/Friends/{userId:int}", (HttpContext c, int userId) => Auth(c, u =>
@@ -423,7 +425,7 @@ sealed class Api(Store S)
             });
         });
 
-        // ---- private messages (U24 .. U28)
+        // ---- private messages
         g.MapPost("User/PrivateMessages", (HttpContext c) => Auth(c, u => J(S.Messages.Where(m => m.Receiver == u.Id && !m.DeletedByReceiver)
             .OrderByDescending(m => m.Date).ThenByDescending(m => m.Id).Select(MessageJ).ToList())));
         g.MapPost("User/PrivateMessages/New", async (HttpContext c) =>
@@ -457,12 +459,12 @@ sealed class Api(Store S)
         }));
         g.MapGet("User/PrivateMessages/Check", (HttpContext c) => Auth(c, u => J(S.Messages.Count(m => m.Receiver == u.Id && !m.IsRead && !m.DeletedByReceiver))));
 
-        // ---- RaceService (R1 .. R9) and CalendarService (C1, C2, C3)
+        // ---- RaceService and CalendarService
         g.MapGet("Races/Near/{lat}/{lon}/{page:int}", (string lat, string lon, int page) =>
         {
-            if (!double.TryParse(lat, NumberStyles.Float, Inv, out var a) || !double.TryParse(lon, NumberStyles.Float, Inv, out var o)) return Results.BadRequest();
+            if (!double.TryParse(lat, NumberStyles.Float, Inv, out var latitude) || !double.TryParse(lon, NumberStyles.Float, Inv, out var longitude)) return Results.BadRequest();
             return Page(S.Races.Where(r => Upcoming(r) && !r.Canceled && r.Lat != null && r.Lon != null)
-                .OrderBy(r => Km(a, o, r.Lat!.Value, r.Lon!.Value)).ThenBy(r => r.Date).ThenBy(r => r.Id), page, RaceJ);
+                .OrderBy(r => Km(latitude, longitude, r.Lat!.Value, r.Lon!.Value)).ThenBy(r => r.Date).ThenBy(r => r.Id), page, RaceJ);
         });
         g.MapGet("Races", (HttpContext c) => Page(Asc(S.Races), int.TryParse(c.Request.Query["page"], out var p) ? p : 0, RaceJ));
         g.MapGet("Races/{id:int}", (int id) => S.Race(id) is { } r ? J(RaceJ(r)) : Results.NotFound());
@@ -512,7 +514,7 @@ sealed class Api(Store S)
             });
         });
 
-        // ---- ResultService (S1, S3 .. S5, S7 .. S9; S2 and S6 are the race search above)
+        // ---- ResultService (SearchResultByText and GetRaceResultsFiltredByText are the race search above)
         g.MapGet("results/races/{page:int}", (int page) => Page(Desc(S.Races.Where(S.HasResults)), page, RaceJ));
         g.MapGet("results/races/{raceId:int}/{page:int}", (int raceId, int page) =>
             Page(S.Results.Where(x => x.RaceId == raceId).OrderBy(x => x.Position), page, ResultJ));
@@ -529,7 +531,7 @@ sealed class Api(Store S)
             Page(ByRaceDateDesc(S.Results.Where(x => N(x.Runner).Contains(N(Seg(name).Trim())))), page, ResultJ));
         g.MapGet("Results/Statistics/{raceId:int}/{maxDetails:int}", (int raceId, int maxDetails) => Statistics(raceId, maxDetails));
 
-        // ---- RunnerService (N1, N2): registered users, the caller left out
+        // ---- RunnerService: registered users, the caller left out
         IEnumerable<User> Runners(HttpContext c, string text) => S.Users
             .Where(x => x.Id != Me(c)?.Id && (text == "" || N(x.DisplayName).Contains(text) || N(x.FullName).Contains(text)))
             .OrderBy(x => N(x.FullName)).ThenBy(x => x.Id);

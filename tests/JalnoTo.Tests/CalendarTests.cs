@@ -15,7 +15,7 @@ using static JalnoTo.Tests.UserActions;
 namespace JalnoTo.Tests
 {
     /// <summary>
-    /// The calendar tab and the race detail (issue 6), as a runner uses them.
+    /// The calendar tab and the race detail, as a runner uses them.
     /// </summary>
     [Collection("App")]
     public class CalendarTests

@@ -15,7 +15,7 @@ using R = JalnoTo.Properties.Resources;
 namespace JalnoTo.Tests
 {
     /// <summary>
-    /// The login screen's jobs (issue 5), from the login page as it opens over the tabs when no
+    /// The login screen, from the login page as it opens over the tabs when no
     /// session is stored, against the server stand-in.
     /// </summary>
     [Collection("App")]
@@ -188,7 +188,7 @@ namespace JalnoTo.Tests
             }
         }
 
-        /// <summary>One launch (issue 14): after a log in the agenda and my results show the runner's
+        /// <summary>One launch: after a log in the agenda and my results show the runner's
         /// own; after a log out a guest sees the login notice on both and nobody's results.</summary>
         [Fact]
         public void AgendaAndMyResultsFollowALogInAndALogOutInOneLaunch()
@@ -249,7 +249,7 @@ namespace JalnoTo.Tests
                 Assert.Equal("fb-77", marta.FacebookId);
                 Assert.False(string.IsNullOrEmpty(new DralelorDatabase().GetUser().AccessToken));
 
-                // The same launch (issue 20): the menu's switch is on, and off once she logs out.
+                // The same launch: the menu's switch is on, and off once she logs out.
                 var tabs = (IndexPage)((NavigationPage)Application.Current.MainPage).RootPage;
                 tabs.CurrentPage = tabs.Children[4];
                 var facebook = MenuTests.Cells.OfType<MenuSwitchCell>().Single().ConnectSwitch;

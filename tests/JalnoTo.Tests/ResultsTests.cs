@@ -19,7 +19,7 @@ using R = JalnoTo.Properties.Resources;
 namespace JalnoTo.Tests
 {
     /// <summary>
-    /// The Results tab (jobs J25-J33): results by race with its filter and a race's classification,
+    /// The Results tab: results by race with its filter and a race's classification,
     /// results by runner, and my results, acted on as a user does.
     /// </summary>
     [Collection("App")]

@@ -18,7 +18,7 @@ using R = JalnoTo.Properties.Resources;
 namespace JalnoTo.Tests
 {
     /// <summary>
-    /// The agenda tab (issue 7): my agenda, recommended races and races near me.
+    /// The agenda tab: my agenda, recommended races and races near me.
     /// </summary>
     [Collection("App")]
     public class SchedulerTests

@@ -15,7 +15,7 @@ using R = JalnoTo.Properties.Resources;
 namespace JalnoTo.Tests
 {
     /// <summary>
-    /// The app's start (issue 11), launched through MainActivity as the phone does.
+    /// The app's start, launched through MainActivity as the phone does.
     /// </summary>
     [Collection("App")]
     public class StartTests

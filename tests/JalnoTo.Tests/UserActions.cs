@@ -75,7 +75,7 @@ namespace JalnoTo.Tests
         /// <summary>Types into the entry (or editor, or search bar) found by placeholder or name.</summary>
         public static void Type(string field, string text)
         {
-            var view = Find<InputView>(field, null) as Element ?? throw new InvalidOperationException(field);
+            var view = Find<InputView>(field, null) ?? throw new InvalidOperationException(field);
             switch (view)
             {
                 case Entry e: e.Text = text; break;
