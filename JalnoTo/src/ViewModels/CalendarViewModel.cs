@@ -96,7 +96,6 @@ namespace JalnoTo.ViewModels
             Races = new ObservableCollection<RaceModel>();
             _restService = DependencyService.Get<ICalendarService>();
             Database = new DralelorDatabase();
-            var user = UserModel.Instance.User.id;
             this.Filter = Database.GetFilterToUser(UserModel.Instance.UserName);
             this.FilterSearch = false;
             this.YearList = new List<int>();
@@ -113,11 +112,11 @@ namespace JalnoTo.ViewModels
 
             }
             // If the current year is Y, the list runs from Y-5 to Y+4, which is ten entries.
-            var a = DateTime.Now.AddYears(-5).Year;
-            while (a < DateTime.Now.AddYears(5).Year)
+            var year = DateTime.Now.AddYears(-5).Year;
+            while (year < DateTime.Now.AddYears(5).Year)
             {
-                this.YearList.Add(a);
-                a++;
+                this.YearList.Add(year);
+                year++;
             }
             // Logout drops the name, filter and loaded pages so that RefreshData fetches the
             // unfiltered first page and paging restarts from it.
@@ -135,7 +134,6 @@ namespace JalnoTo.ViewModels
             // After login, the user's saved filter is loaded before refreshing.
             MessagingCenter.Subscribe<Page>(this, "LoginChangeFilter", (sender) =>
             {
-                var t = UserModel.Instance;
                 this.Filter = Database.GetFilterToUser(UserModel.Instance.UserName);
                 RefreshData();
 
@@ -244,9 +242,7 @@ namespace JalnoTo.ViewModels
                         // list using RaceModelComparer. If it matches, for example 20 cached races
                         // and the same 20 from the service, nothing is added, so no duplicates
                         // appear. Otherwise the list is replaced.
-                        var a = Races.Take(races.Count()).SequenceEqual(races, new RaceModelComparer());
-
-                        if (!a)
+                        if (!Races.Take(races.Count()).SequenceEqual(races, new RaceModelComparer()))
                             Races.Clear();
                         else
                             races = new List<RaceModel>();
@@ -336,9 +332,7 @@ namespace JalnoTo.ViewModels
                     //compruebo si los registros estan repetidos por si no habia conexion y hay algunos en la bbdd
                     if (Races.Count > 0)
                     {
-                        var a = Races.Take(racesPage1.Count()).SequenceEqual(racesPage1, new RaceModelComparer());
-
-                        if (!a)
+                        if (!Races.Take(racesPage1.Count()).SequenceEqual(racesPage1, new RaceModelComparer()))
                         {
                             Races.Clear();
                             // The list was replaced by page 0, so paging restarts and the next

@@ -63,7 +63,6 @@ namespace JalnoTo.ViewModels
       
         internal void LoginWithFacebook()
         {
-            var instance = UserModel.Instance;
             var facebookApiService = DependencyService.Get<IFacebookApiServices>();
             facebookApiService.LoginFacebook();
         }
@@ -91,8 +90,6 @@ namespace JalnoTo.ViewModels
                 IsBusy = true;
 
                 var SerializedToken = await _userService.Login(UserModel.Instance.Email, "", "facebook",UserModel.Instance.FacebookID);
-
-                var instance = UserModel.Instance;
 
                 if (!string.IsNullOrEmpty(SerializedToken))
                 {

@@ -111,7 +111,7 @@ namespace JalnoTo.ViewModels
                 // A null picture leaves the previous value in place rather than clearing it.
                 if (value != null)
                 {
-                    Profile.Picture = value.ToString();
+                    Profile.Picture = value;
                     OnPropertyChanged("ImageUrl");
                 }
             }
@@ -222,8 +222,7 @@ namespace JalnoTo.ViewModels
             try
             {
                 // A null response leaves the cached profile and database row untouched.
-                var user = await _restUserService.GetProfile<ProfileModel>();
-                var response = user;
+                var response = await _restUserService.GetProfile<ProfileModel>();
 
                 if (response != null)
                 {

@@ -38,9 +38,8 @@ namespace JalnoTo.ViewModels
             IsBusy = true;
             try
             {
-                bool values = await _restUserService.RemoveFriend(Notification.Id);
-                response = values;
-                if (!values)
+                response = await _restUserService.RemoveFriend(Notification.Id);
+                if (!response)
                     MostrarError(Properties.Resources.NoData);
             }
             catch (Exception ex)

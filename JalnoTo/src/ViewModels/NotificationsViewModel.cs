@@ -122,7 +122,7 @@ namespace JalnoTo.ViewModels
                     {
                         // Picture arrives as an extension and leaves as a full URL. For example,
                         // Id 42 with Picture "jpg" becomes ".../img_runn/42.jpg".
-                        img = "http://www.images.example/img/img_runn/" + petition.Id + "." + petition.Picture+"";
+                        img = "http://www.images.example/img/img_runn/" + petition.Id + "." + petition.Picture;
                     }
                     else 
                     {
@@ -180,14 +180,14 @@ namespace JalnoTo.ViewModels
         {
             NoNotifications = false;
             var list = new List<NotificationsModel>();
-            foreach (NotificationsModel type in this.Notifications)
+            foreach (NotificationsModel notification in this.Notifications)
             {
-                list.Add(type);
+                list.Add(notification);
             }
             this.Notifications.Clear();
-            foreach (NotificationsModel type in list)
+            foreach (NotificationsModel notification in list)
             {
-                this.Notifications.Add(type);
+                this.Notifications.Add(notification);
             }
             if (this.Notifications.Count == 0)
             {

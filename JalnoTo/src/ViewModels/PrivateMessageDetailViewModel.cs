@@ -160,7 +160,7 @@ namespace JalnoTo.ViewModels
             {
                 SetToken();
 
-                var response = await _userService.ReadMessage(PrivateMessage.Id);
+                await _userService.ReadMessage(PrivateMessage.Id);
             }
             catch (Exception)
             {

@@ -21,8 +21,8 @@ namespace JalnoTo.ViewModels
 
         ProfileModel _profileData;
 
-        public const string IsBusy2PropertyName = "IsBusy2";
-        bool _isBusy2;
+        public const string IsBusyResultsPropertyName = "IsBusyResults";
+        bool _isBusyResults;
 
         bool _loadMoreVisibility;
         public ProfileModel ProfileToSave { get; set; }
@@ -40,10 +40,10 @@ namespace JalnoTo.ViewModels
             ProfileRacesResults= new ObservableCollection<ResultModel>();
         }
 
-        public bool IsBusy2
+        public bool IsBusyResults
         {
-            get { return _isBusy2; }
-            set { SetProperty(ref _isBusy2, value, IsBusy2PropertyName); }
+            get { return _isBusyResults; }
+            set { SetProperty(ref _isBusyResults, value, IsBusyResultsPropertyName); }
         }
 
         public int Id
@@ -339,10 +339,10 @@ namespace JalnoTo.ViewModels
             EsconderError();
 
             /* Guarda anti-múltiple-llamadas */
-            if (IsBusy2)
+            if (IsBusyResults)
                 return;
 
-            IsBusy2 = true;
+            IsBusyResults = true;
 
             try
             {
@@ -359,9 +359,9 @@ namespace JalnoTo.ViewModels
                 if (ResultsData != null)
                 {
                     int cont = 0;
-                    foreach (ResultModel a in ResultsData)
+                    foreach (ResultModel result in ResultsData)
                     {
-                        ProfileRacesResults.Add(a);
+                        ProfileRacesResults.Add(result);
                         cont = cont + 1;
                     }
 
@@ -398,7 +398,7 @@ namespace JalnoTo.ViewModels
             }
             finally
             {
-                IsBusy2 = false;
+                IsBusyResults = false;
             }
         }
 
@@ -411,10 +411,10 @@ namespace JalnoTo.ViewModels
             EsconderError();
 
             /* Guarda anti-múltiple-llamadas */
-            if (IsBusy2)
+            if (IsBusyResults)
                 return resultOk;
 
-            IsBusy2 = true;
+            IsBusyResults = true;
 
             try
             {
@@ -422,9 +422,7 @@ namespace JalnoTo.ViewModels
                 SetToken();
 
                 //Llamamos al servicio
-                var result = await _restService.RemoveResult(id);
-
-                resultOk = result;
+                resultOk = await _restService.RemoveResult(id);
             }
             catch (Exception ex)
             {
@@ -433,7 +431,7 @@ namespace JalnoTo.ViewModels
             }
             finally
             {
-                IsBusy2 = false;
+                IsBusyResults = false;
             }
 
             // Returns false when the call was skipped because another results operation was
@@ -446,7 +444,7 @@ namespace JalnoTo.ViewModels
         public Command NextPage { get { return new Command(async () => await NextResultsPage()); } }
         async Task NextResultsPage()
         {
-            if (IsBusy2)
+            if (IsBusyResults)
                 return;
             //Aumentanmos la página
             _currentPage += 1;
@@ -476,9 +474,9 @@ namespace JalnoTo.ViewModels
             EsconderError();
         }
 
-        public void MostrarErrorView(string p)
+        public void MostrarErrorView(string message)
         {
-            MostrarError(p);
+            MostrarError(message);
         }
 
         public async Task<bool> SavePassword(string newPass)
@@ -499,9 +497,7 @@ namespace JalnoTo.ViewModels
                 SetToken();
 
                 //Llamamos al servicio
-                var result = await _restService.ChangePassword(newPass);
-
-                okPass = result;
+                okPass = await _restService.ChangePassword(newPass);
             }
             catch (Exception ex)
             {

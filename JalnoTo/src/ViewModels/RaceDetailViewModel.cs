@@ -351,7 +351,7 @@ namespace JalnoTo.ViewModels
             get
             {
                 return _loadData ??
-                    (_loadData = new Command(async () => await LoadResults()));
+                    (_loadData = new Command(async () => await LoadRaceDetail()));
 
             }
         }
@@ -359,7 +359,7 @@ namespace JalnoTo.ViewModels
         /// <summary>
         /// Método encargado de cargar los datos de la carrera en la vista
         /// </summary>
-        async Task LoadResults()
+        async Task LoadRaceDetail()
         {
             EsconderError();
             // A load is skipped while another busy operation runs, so a second tap does not start
@@ -371,8 +371,7 @@ namespace JalnoTo.ViewModels
                 {
                     try
                     {
-                        var results = await _restService.GetRace<RaceModel>(Id);
-                        var raceDetail = results as RaceModel;
+                        var raceDetail = await _restService.GetRace<RaceModel>(Id);
                         if (raceDetail != null)
                         {
                             // The fetched model replaces the backing object first, so the setters
@@ -538,10 +537,9 @@ namespace JalnoTo.ViewModels
 
                 try
                 {
-                    var results = await _userService.RemoveToScheduler(Id);
                     // Returns the service result; a refused removal, like a failure in the catch
                     // below, returns false after showing the error.
-                    competed = results;
+                    competed = await _userService.RemoveToScheduler(Id);
                     if (!competed)
                         MostrarError(Properties.Resources.NoRemovedRace);
 
@@ -586,8 +584,7 @@ namespace JalnoTo.ViewModels
                 SetToken();
 
                 // Only the length of the returned list is used, to update the comments counter.
-                var results = await _restService.GetComments<IEnumerable<CommentModel>>(this.Id, 0);
-                var comments = results as IEnumerable<CommentModel>;
+                var comments = await _restService.GetComments<IEnumerable<CommentModel>>(this.Id, 0);
 
                 if (comments != null)
                 {
@@ -631,8 +628,7 @@ namespace JalnoTo.ViewModels
                 Valoration = new ValorationModel() { AvgValorations = 0, Persons = 0 };
                 SetToken();
 
-                var results = await _restService.GetValoration<ValorationModel>(this.Id);
-                var valorations = results as ValorationModel;
+                var valorations = await _restService.GetValoration<ValorationModel>(this.Id);
 
                 if (valorations != null)
                 {
@@ -668,8 +664,6 @@ namespace JalnoTo.ViewModels
 
         public void PostOnFacebook(string url, string body)
         {
-            var user = UserModel.Instance;
-
             var facebook = DependencyService.Get<IFacebookApiServices>();
 
             // Set busy for the whole publish; it is cleared by the message handlers below.
@@ -729,8 +723,6 @@ namespace JalnoTo.ViewModels
         {
             // Unsubscribe from the event.
             UserModel.Instance.FacebookChanged -= SecondTryPost;
-
-            var user = UserModel.Instance;
 
             var facebook = DependencyService.Get<IFacebookApiServices>();
 

@@ -46,7 +46,7 @@ namespace JalnoTo.ViewModels
 
         public async Task<bool> AssingResult()
         {
-            var shared = false;
+            var added = false;
             EsconderError();
 
             // A call made while another is running returns false without touching the service; the
@@ -61,18 +61,18 @@ namespace JalnoTo.ViewModels
                     _restService.AddResult<ResultModel>
                     (Result);
 
-                shared = true;
+                added = true;
             }
             catch (Exception)
             {
                 MostrarError(Resources.NoAddResult);
-                shared = false;
+                added = false;
             }
 
             // Reached on success and on failure, so IsBusy is reset either way; the result is true
             // only when AddResult completed without throwing.
             IsBusy = false;
-            return shared;
+            return added;
         }
 
         /// <summary>
@@ -126,7 +126,6 @@ namespace JalnoTo.ViewModels
 
         public void PostOnFacebook(string url, string body)
         {
-            var user = UserModel.Instance;
             var facebook = DependencyService.Get<IFacebookApiServices>();
             IsBusy = true;
 
@@ -165,7 +164,6 @@ namespace JalnoTo.ViewModels
         void SecondTryPost(object s, EventArgs a)
         {
             UserModel.Instance.FacebookChanged -= SecondTryPost;
-            var user = UserModel.Instance;
             var facebook = DependencyService.Get<IFacebookApiServices>();
 
             MessagingCenter.Subscribe<IFacebookApiServices, SocialEnums.FacebookMessageStatus>(this,

@@ -93,9 +93,9 @@ namespace JalnoTo.ViewModels
             Database = new DralelorDatabase();
             // If the current year is Y, the list runs from Y-5 to Y+4; the search page keeps those
             // up to Y.
-            for (var a = DateTime.Now.AddYears(-5).Year; a < DateTime.Now.AddYears(5).Year; a++)
+            for (var year = DateTime.Now.AddYears(-5).Year; year < DateTime.Now.AddYears(5).Year; year++)
             {
-                YearList.Add(a);
+                YearList.Add(year);
             }
             // A log out leaves nobody's results on the list.
             MessagingCenter.Subscribe<Page>(this, "Logout", (sender) => MyResults.Clear());

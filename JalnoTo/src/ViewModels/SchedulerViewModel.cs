@@ -450,9 +450,7 @@ namespace JalnoTo.ViewModels
             var geoLocator = DependencyService.Get<IGeolocatorService>();
             var isGeolocationAvailable = geoLocator.IsGeolocationAvailable;
             var isGeolocationEnabled = geoLocator.IsGeolocationEnabled;
-            var position = await geoLocator.GetPositionAsync();
-			
-			return position;
+            return await geoLocator.GetPositionAsync();
         }
 
         /// <summary>

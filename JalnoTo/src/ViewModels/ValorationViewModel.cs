@@ -32,7 +32,7 @@ namespace JalnoTo.ViewModels
         }
         public void SetToken()
         {
-            ((IAuthService)_restRaceService).SetToken(UserModel.Instance.User.AccessToken);
+            _restRaceService.SetToken(UserModel.Instance.User.AccessToken);
         }
 
 
@@ -75,8 +75,7 @@ namespace JalnoTo.ViewModels
 
         public async Task AddValoration()
         {
-            // The service is cast to IAuthService, so the registered IRaceService must also
-            // implement it or this throws before the try block catches anything.
+            // The token is set before the try block, so a failure there is not caught here.
             SetToken();
 
             try
