@@ -91,7 +91,7 @@ namespace JalnoTo.Views.Pages {
 
         private void LoadLogin()
         {
-            var checkPresentLogin = new Action(() =>
+            var presentLogin = new Action(() =>
             {
                 UserModel.Instance.IsLogin = false;
                 Navigation.PushModalAsync(new LoginPage());
@@ -111,7 +111,7 @@ namespace JalnoTo.Views.Pages {
                     UserModel.Instance.IsLogin = false;
                     Navigation.PushModalAsync(new LoginPage());
                 },
-                checkPresentLogin).Invoke();
+                presentLogin).Invoke();
         }
 
         #region Constructor

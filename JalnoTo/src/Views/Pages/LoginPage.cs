@@ -532,14 +532,12 @@ namespace JalnoTo.Views.Pages
                 MessagingCenter.Send<Page>(this, "LoginChangeFilter");
                 UserModel.Instance.IsLogin = true;
 
-                Action pop = null, popToRootIos = null, popModalIos = null;
+                Action pop = null, popToRootIos = null, popModalAndroid = null;
                 if (pop == null)
                     pop = () =>
                 {
                     Navigation.PopModalAsync();
                 };
-
-                System.Action popToRoot = pop;
 
                 if (popToRootIos == null)
                     popToRootIos = () =>
@@ -547,8 +545,8 @@ namespace JalnoTo.Views.Pages
                     Navigation.PopToRootAsync(true);
                 };
 
-                if (popModalIos == null)
-                    popModalIos = () =>
+                if (popModalAndroid == null)
+                    popModalAndroid = () =>
                 {
                     Navigation.PopModalAsync();
                 };
@@ -558,8 +556,8 @@ namespace JalnoTo.Views.Pages
                 // OnPlatform<Action>, which returns this platform's action; it is then run.
                 Device.OnPlatform(
                     popToRootIos,
-                    popModalIos,
-                    popToRoot
+                    popModalAndroid,
+                    pop
                 ).Invoke();
             }
 

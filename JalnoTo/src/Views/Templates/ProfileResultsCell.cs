@@ -12,7 +12,7 @@ namespace JalnoTo.Views.Templates
     {
         public ProfileResultsCell()
         {
-            Label race, firsttime, time, distance, date;
+            Label race, time, place, distance, date;
             date = new Label
             {
                 Font = Helpers.Styles.List.Title,
@@ -29,12 +29,12 @@ namespace JalnoTo.Views.Templates
             };
             race.SetBinding(Label.TextProperty, new Binding("Race", converter: new RaceConverter()));
 
-            firsttime = new Label
+            time = new Label
             {
                 Font = Helpers.Styles.List.Title,
                 TextColor = Color.Black
             };
-            firsttime.SetBinding(Label.TextProperty, "Time");
+            time.SetBinding(Label.TextProperty, "Time");
 
             distance = new Label
             {
@@ -44,14 +44,13 @@ namespace JalnoTo.Views.Templates
             };
             distance.SetBinding(Label.TextProperty, new Binding("Distance", converter: new DistanceMToKmConverter()));
 
-            time = new Label
+            place = new Label
             {
                 Font = Helpers.Styles.List.Title,
                 TextColor = Helpers.Styles.List.GrisOscuro
             };
-            // The label is named "time", but it shows Place through the tablet/phone string
-            // converter.
-            time.SetBinding(Label.TextProperty, new Binding("Place", converter: new StringConverterTabletPhone()));
+            // Place is shown through the tablet/phone string converter.
+            place.SetBinding(Label.TextProperty, new Binding("Place", converter: new StringConverterTabletPhone()));
 
             // Star widths of 0.5, 0.2 and 0.3 split the row into 50%, 20% and 30% for place,
             // distance and date.
@@ -70,7 +69,7 @@ namespace JalnoTo.Views.Templates
                 }
             };
 
-            contenido.Children.Add(time,0,1,0,1);
+            contenido.Children.Add(place,0,1,0,1);
             contenido.Children.Add(distance,1,2,0,1);
             contenido.Children.Add(date,2,3,0,1);
             contenido.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -86,7 +85,7 @@ namespace JalnoTo.Views.Templates
             {
                 Orientation= StackOrientation.Horizontal,
                 HorizontalOptions = LayoutOptions.End,
-                Children = { firsttime }
+                Children = { time }
             };
 
             // The Auto column holds the race name at its natural width, and the star column takes

@@ -22,15 +22,15 @@ namespace JalnoTo.Views.Templates
             // "{0:d}" is the short date pattern of the current culture.
             date.SetBinding(Label.TextProperty, new Binding("Date", BindingMode.OneWay, null, null, "{0:d}"));
 
-            Label o = new Label();
-            o.Text = "|";
-            o.TextColor = Color.FromRgb(251, 56, 0);
+            Label separator = new Label();
+            separator.Text = "|";
+            separator.TextColor = Color.FromRgb(251, 56, 0);
 
             Label place = new Label();
             // Formatting with "{0}" turns a non-string Place into text.
             place.SetBinding(Label.TextProperty, new Binding("Place", BindingMode.OneWay, null, null, "{0}"));
 
-            StackLayout uno = new StackLayout
+            StackLayout nameLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Children = { name },
@@ -38,25 +38,23 @@ namespace JalnoTo.Views.Templates
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
 
-            StackLayout tres = new StackLayout
+            StackLayout detailsLayout = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
-                Children = { distance, o, date }
+                Children = { distance, separator, date }
             };
 
             StackLayout center = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
-                Children = {uno,tres,place}
+                Children = {nameLayout,detailsLayout,place}
             };
 
-            StackLayout yeah = new StackLayout
+            View = new StackLayout
             {
                 Children = { center },
                 Orientation=StackOrientation.Horizontal
             };
-
-            View = yeah;
         }
     }
 }

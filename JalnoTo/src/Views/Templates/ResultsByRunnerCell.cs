@@ -39,10 +39,10 @@ namespace JalnoTo.Views.Templates
 			rightLayout.HorizontalOptions = LayoutOptions.End;
 			rightLayout.Children.Add (LabelProva);
 
-			StackLayout newLayout2 = new StackLayout ();
-			newLayout2.Orientation = StackOrientation.Horizontal;
-			newLayout2.Children.Add (LabellRace);
-			newLayout2.Padding = new Thickness (0, 0, 0, 5);
+			StackLayout raceLayout = new StackLayout ();
+			raceLayout.Orientation = StackOrientation.Horizontal;
+			raceLayout.Children.Add (LabellRace);
+			raceLayout.Padding = new Thickness (0, 0, 0, 5);
 
 			// The first column is sized to the runner text and the star column takes the rest, so
 			// the time lands at the right end.
@@ -60,10 +60,10 @@ namespace JalnoTo.Views.Templates
 			StackLayout.Orientation = StackOrientation.Vertical;
 			StackLayout.VerticalOptions = LayoutOptions.CenterAndExpand;
 			// Zero spacing keeps the race line tight under the runner row; the only gap is the
-			// 5-unit bottom padding of newLayout2.
+			// 5-unit bottom padding of raceLayout.
 			StackLayout.Spacing = 0d;
 			StackLayout.Children.Add (FinalGrid);
-			StackLayout.Children.Add (newLayout2);
+			StackLayout.Children.Add (raceLayout);
 
 			// Added last so the divider always sits below the race line.
 			Device.OnPlatform (WinPhone: () => {

@@ -46,7 +46,7 @@ namespace JalnoTo.Views.Pages.Menu {
             _progress.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
             // Type 0 is treated as a friend request; every other type gets the open-inscription
             // title and no accept or reject actions.
-            if (ViewModel.Notification.Type == 0)
+            if (ViewModel.Notification.Type == NotificationType.Friend)
             {
                 Title = Properties.Resources.FriendShipPetition;
             }
@@ -78,7 +78,7 @@ namespace JalnoTo.Views.Pages.Menu {
             };
             _aceptar = new ButtonDralelor(Properties.Resources.Accept);
             _rechazar = new ButtonDralelor(Properties.Resources.Reject);
-            var aceptarStack = new StackLayout
+            var nameAndDateStack = new StackLayout
             {
                 Orientation = StackOrientation.Vertical,
                 Children = 
@@ -96,7 +96,7 @@ namespace JalnoTo.Views.Pages.Menu {
                 Children = 
                 {
                     _mainImage,
-                    aceptarStack,
+                    nameAndDateStack,
                 },
                  Padding = new Thickness(15, 5, 15, 5),
                  VerticalOptions = LayoutOptions.StartAndExpand,
@@ -124,7 +124,7 @@ namespace JalnoTo.Views.Pages.Menu {
                  HorizontalOptions = LayoutOptions.FillAndExpand,
                  VerticalOptions = LayoutOptions.FillAndExpand,
             };
-            if (ViewModel.Notification.Type == 0)
+            if (ViewModel.Notification.Type == NotificationType.Friend)
             {
                 buttonsStack.IsVisible = true;
             }
@@ -151,7 +151,7 @@ namespace JalnoTo.Views.Pages.Menu {
                 null,null,
                 ()=>
                     {
-                        if (ViewModel.Notification.Type == 0)
+                        if (ViewModel.Notification.Type == NotificationType.Friend)
                         {
                             // Toolbar items are added only for friend requests; other notification
                             // types show no actions on this platform.

@@ -222,14 +222,12 @@ namespace JalnoTo.Views.Pages.Profile
 				TextColor = Color.Black
 			};
 
-			var entryLabel = new StackLayout
+			return new StackLayout
 			{
 				Children = { label, entry },
 				HorizontalOptions = LayoutOptions.FillAndExpand
 
 			};
-
-			return entryLabel;
 		}
 
 		private void LoadMessageErrorDisplays()

@@ -636,11 +636,11 @@ namespace JalnoTo.Views.Pages.Results
         /// the tapped result.
         /// Any other choice, including cancel, only clears the selection.
         /// </summary>
-        async void ItemTapped(object sender, ItemTappedEventArgs a)
+        async void ItemTapped(object sender, ItemTappedEventArgs e)
         {
 
             // This direct cast throws if the list ever holds items that are not ResultModel.
-            var result = (ResultModel)a.Item;
+            var result = (ResultModel)e.Item;
             var showOptionsResult = await DisplayActionSheet(JalnoTo.Properties.Resources.WhatDoYouDo, JalnoTo.Properties.Resources.Cancel, null, JalnoTo.Properties.Resources.DeleteResult, JalnoTo.Properties.Resources.OtherShare, JalnoTo.Properties.Resources.PostOnFacebook);
             if (showOptionsResult == JalnoTo.Properties.Resources.DeleteResult)
             {
@@ -808,10 +808,10 @@ namespace JalnoTo.Views.Pages.Results
             {
                 if (ViewModel.LoadMoreRunnersVisibility)
                 {
-                    var race = (ResultModel)args.Item;
-                    var _lastRace = ViewModel.Runners.Last();
+                    var result = (ResultModel)args.Item;
+                    var lastResult = ViewModel.Runners.Last();
 
-                    if (race == _lastRace) // LAST CELL 
+                    if (result == lastResult) // LAST CELL 
                     {
                         ViewModel.NextPageRunnersResults.Execute(0);
 
@@ -823,10 +823,10 @@ namespace JalnoTo.Views.Pages.Results
             {
                 if (ViewModel.LoadMoreMyResultsVisibility)
                 {
-                    var race = (ResultModel)args.Item;
-                    var _lastRace = ViewModel.MyResults.Last();
+                    var result = (ResultModel)args.Item;
+                    var lastResult = ViewModel.MyResults.Last();
 
-                    if (race == _lastRace) // LAST CELL 
+                    if (result == lastResult) // LAST CELL 
                     {
                         // Paging for personal results is gated by its own
                         // LoadMoreMyResultsVisibility flag.

@@ -154,20 +154,20 @@ namespace JalnoTo.Views.Pages.Runners
                 },
                 WinPhone: () =>
                 {
-                    ToolbarItem deleteItem;
+                    ToolbarItem friendItem;
 
                     if (_origen == Selected.Friends)
                     {
-                        deleteItem = new ToolbarItem(Properties.Resources.UnFollow, "Resources/eliminar.png", ()=>FriendsGestion(), 0, 0);
+                        friendItem = new ToolbarItem(Properties.Resources.UnFollow, "Resources/eliminar.png", ()=>FriendsGestion(), 0, 0);
                         var sendMessageItem = new ToolbarItem(Properties.Resources.PrivateMessageMainHeader, "Resources/sendEmail.png", () => SendMessage(), 0, 0);
                         ToolbarItems.Add(sendMessageItem);
                     }
                     else
                     {
-                        deleteItem = new ToolbarItem(Properties.Resources.Follow, "Resources/add.png", () => FriendsGestion(), 0, 0);
+                        friendItem = new ToolbarItem(Properties.Resources.Follow, "Resources/add.png", () => FriendsGestion(), 0, 0);
                     }
 
-                    ToolbarItems.Add(deleteItem);
+                    ToolbarItems.Add(friendItem);
                 }
                 );
 

@@ -110,12 +110,12 @@ namespace JalnoTo.Views.Pages.Scheduler
                     // paging will stop early or keep asking.
                     if (ViewModel.RacesNear.Count() % 20 == 0)
                     {
-                        var itemAux = (Models.RaceModel)args.Item;
+                        var currentItem = (Models.RaceModel)args.Item;
                         var lastItem = ViewModel.RacesNear.Last();
                         // The next page is requested only when the last item scrolls into view.
                         // Any other item appearing does nothing, so one scroll to the bottom
                         // triggers one request for the current count.
-                        if (itemAux == lastItem)
+                        if (currentItem == lastItem)
                         {
                             ViewModel.LoadNearDataNextPage.Execute(0);
                         }
@@ -425,7 +425,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 			var loginLayout = new LoginRequired(Properties.Resources.Scheduler);
 
-			var NewStackLayout = new StackLayout
+			return new StackLayout
 			{
 				Children =
 					{
@@ -434,8 +434,6 @@ namespace JalnoTo.Views.Pages.Scheduler
 					},
 				Spacing = 0
 			};
-
-			return NewStackLayout;
 		}
 
 		private void ReloadSchedule()
