@@ -27,7 +27,6 @@ namespace JalnoTo
             _database.CreateAllTables();
             CargarDatos();
             LoadProfile();
-            var x = UserModel.Instance;
             return GetMainPage();
         }
 
@@ -153,12 +152,12 @@ namespace JalnoTo
             if (!province.Any())
             {
                 var listProvince = new List<ProvinceModel>();
-                foreach (var province1 in Data.Provinces)
+                foreach (var seedProvince in Data.Provinces)
                 {
                     // First throws if a province names a region that is not in the table, which
                     // would stop the seeding.
-                    var idccaa = ccaa.First(x => x.Name.Equals(province1.NameCcaa)).ID;
-                    listProvince.Add(new ProvinceModel { Name = province1.Name, IdCcaa = idccaa, Area = province1.Area });
+                    var idccaa = ccaa.First(x => x.Name.Equals(seedProvince.NameCcaa)).ID;
+                    listProvince.Add(new ProvinceModel { Name = seedProvince.Name, IdCcaa = idccaa, Area = seedProvince.Area });
                 }
                 _database.SaveData(listProvince);
                 province = _database.GetProvinceItems();

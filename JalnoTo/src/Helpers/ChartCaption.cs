@@ -99,13 +99,13 @@ namespace JalnoTo.Helpers
                 });
 
             Children.Clear();
-            Action setColumnAndroid = null;
-            Action setColumniOS = null;
+            Action setColumnWinPhone = null;
+            Action setColumnDefault = null;
             for (var i = 0; i < COLUMNSNUMBER; i++)
             {
                 // The lambdas run inside the same pass, so they see the current i. Column 1 takes
                 // three star shares; columns 0 and 2 size to their content.
-                setColumnAndroid = () =>
+                setColumnWinPhone = () =>
                 {
                     if (i == 1)
                     {
@@ -116,7 +116,7 @@ namespace JalnoTo.Helpers
                         ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
                     }
                 };
-                setColumniOS = () =>
+                setColumnDefault = () =>
                 {
                     if (i == 1)
                     {
@@ -130,8 +130,8 @@ namespace JalnoTo.Helpers
                 Device.OnPlatform(
                     null,
                     null,
-                    setColumnAndroid,
-                    setColumniOS);
+                    setColumnWinPhone,
+                    setColumnDefault);
             }
 
             // Adds one row per value, after the empty first row.
@@ -175,9 +175,8 @@ namespace JalnoTo.Helpers
                 // up the value is cut to an integer, e.g. 12.9 becomes "12".
                 if (variable.Value < 10)
                 {
-                    var value = variable.Value;
                     valuepercent =
-                        value.ToString().Substring(0, Math.Min(3, variable.Value.ToString().Length));
+                        variable.Value.ToString().Substring(0, Math.Min(3, variable.Value.ToString().Length));
                 }
                 else
                 {

@@ -254,8 +254,7 @@ namespace JalnoTo.Helpers
             // Windows finds the image under the Resources folder, while iOS and Android look it up
             // by file name.
             var uwp = "Resources/icon_tipus_" + value + ".png";
-            var text = Device.OnPlatform(ios, and, uwp);
-            return text;
+            return Device.OnPlatform(ios, and, uwp);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -339,19 +338,19 @@ namespace JalnoTo.Helpers
             var lastPos = 0;
             foreach (var serverElem in server)
             {
-                var c = false;
-                // c stops the scan after the first insert, so each server race is added at most
+                var inserted = false;
+                // inserted stops the scan after the first insert, so each server race is added at most
                 // once. A race with the same date as a local one goes after it.
-                for (var i = lastPos; i < local.Count() && !c; i++)
+                for (var i = lastPos; i < local.Count() && !inserted; i++)
                 {
                     if (serverElem.Date < local.ElementAt(i).Date)
                     {
                         local.Insert(i, serverElem);
                         lastPos = i;
-                        c = true;
+                        inserted = true;
                     }
                 }
-                if (!c) local.Add(serverElem);
+                if (!inserted) local.Add(serverElem);
             }
         }
 

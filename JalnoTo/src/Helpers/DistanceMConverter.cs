@@ -15,9 +15,7 @@ namespace JalnoTo.Helpers
 		
 			// N0 groups thousands using the current culture, e.g. 10000 may read "10.000" or
 			// "10,000".
-			string result = Resources.BarSpaced + distance.ToString("N0") + Resources.M; 
-
-			return result;
+			return Resources.BarSpaced + distance.ToString("N0") + Resources.M;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -17,9 +17,7 @@ namespace JalnoTo.Helpers
 			// is shown as "42 Km".
 			double km = distance / 1000;
 
-			string result = km.ToString("N0") + Resources.Space + Resources.Km;
-
-			return result;
+			return km.ToString("N0") + Resources.Space + Resources.Km;
 		}
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -4,7 +4,6 @@ namespace JalnoTo.Helpers.Styles
 {
     public static class PrinotorBaseColors
     {
-        // Same accent as the hex colour in Title.
         public static readonly Color Accent = Color.FromHex("#E7511E");
         public static readonly Color BlancoRoto = Color.FromHex("#F7F5F2");
         public static readonly Color DarkGrey = Color.FromHex("#5A5A5A");

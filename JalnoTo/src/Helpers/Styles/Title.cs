@@ -3,12 +3,10 @@ using Xamarin.Forms;
 namespace JalnoTo.Helpers.Styles
 {
     /// <summary>
-    /// Large centred title label in the fixed accent hex colour.
+    /// Large centred title label in the accent colour.
     /// </summary>
     public class Title : Label
     {
-        private const string AcentColor = "#E7511E";
-
         public Title(string text)
         {
             Text = text;
@@ -16,7 +14,7 @@ namespace JalnoTo.Helpers.Styles
             // All three platform arguments are identical, so every platform gets the same large
             // system font.
             Font = Device.OnPlatform(Font.SystemFontOfSize(NamedSize.Large), Font.SystemFontOfSize(NamedSize.Large), Font.SystemFontOfSize(NamedSize.Large));
-            TextColor = Device.OnPlatform(Color.FromHex(AcentColor), Color.FromHex(AcentColor), Color.FromHex(AcentColor));
+            TextColor = Device.OnPlatform(PrinotorBaseColors.Accent, PrinotorBaseColors.Accent, PrinotorBaseColors.Accent);
         }
 
         /// <summary>
@@ -26,7 +24,7 @@ namespace JalnoTo.Helpers.Styles
         {
             HorizontalOptions = LayoutOptions.Center;
             Font = Device.OnPlatform(Font.SystemFontOfSize(NamedSize.Large), Font.SystemFontOfSize(NamedSize.Large), Font.SystemFontOfSize(NamedSize.Large));
-            TextColor = Device.OnPlatform(Color.FromHex(AcentColor), Color.FromHex(AcentColor), Color.FromHex(AcentColor));
+            TextColor = Device.OnPlatform(PrinotorBaseColors.Accent, PrinotorBaseColors.Accent, PrinotorBaseColors.Accent);
         }
 
     }

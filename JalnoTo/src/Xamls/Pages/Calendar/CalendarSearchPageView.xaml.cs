@@ -72,18 +72,18 @@ namespace JalnoTo.Xamls.Pages.Calendar
         {
             // Rebuilt on every country change, so regions from a previously chosen country never
             // remain in the picker.
-            var item = this.FindByName<ListPicker>("CcaaPicker");
+            var ccaaPicker = this.FindByName<ListPicker>("CcaaPicker");
             var ccaaItemsName = new ObservableCollection<string>();
 
             // Choosing "all countries" leaves the region picker with the single "all" entry.
             if (country != Properties.Resources.All)
             {
                 var countries = _database.GetCountryItems();
-                var id = countries.FirstOrDefault(x => x.Name == country);
+                var countryModel = countries.FirstOrDefault(x => x.Name == country);
                 // A country name with no match in the database leaves the region picker as it was.
-                if (id != null)
+                if (countryModel != null)
                 {
-                    var results = _database.GetCcaaItemsFromIdCountry(id.ID).Select(x => x.Name);
+                    var results = _database.GetCcaaItemsFromIdCountry(countryModel.ID).Select(x => x.Name);
                     foreach (var result in results.DefaultIfEmpty(Properties.Resources.All))
                     {
                         ccaaItemsName.Add(result);
@@ -92,13 +92,13 @@ namespace JalnoTo.Xamls.Pages.Calendar
                     // The first slot always reads Resources.All, written over the first region
                     // name returned for the country (a country with no regions gets only it).
                     ccaaItemsName[0] = Properties.Resources.All;
-                    item.ItemsSource = ccaaItemsName;
+                    ccaaPicker.ItemsSource = ccaaItemsName;
                 }
             }
             else
             {
                 ccaaItemsName.Add(Properties.Resources.All);
-                item.ItemsSource = ccaaItemsName;
+                ccaaPicker.ItemsSource = ccaaItemsName;
             }
         }
 

@@ -20,7 +20,7 @@ namespace JalnoTo.Xamls.Pages.Login
             BindingContext = viewModel;
         }
 
-        private void CancelConditionsButton_OnClicked(object sender, EventArgs e)
+        private void CancelButton_OnClicked(object sender, EventArgs e)
         {
             GoToLogin();
         }
@@ -30,7 +30,7 @@ namespace JalnoTo.Xamls.Pages.Login
             Navigation.PopModalAsync();
         }
 
-        private void AcceptConditionsButton_OnClicked(object sender, EventArgs e)
+        private void SendPasswordButton_OnClicked(object sender, EventArgs e)
         {
             SendForgetPasswordEmail();
         }

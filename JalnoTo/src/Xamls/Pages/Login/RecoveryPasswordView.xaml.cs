@@ -28,8 +28,7 @@ namespace JalnoTo.Xamls.Pages.Login
         {
             // The user is returned to login only when the change reports success; on failure the
             // page stays open.
-            var res = await viewModel.ModifyPassowrd();
-            if (res)
+            if (await viewModel.ModifyPassowrd())
             {
                 BackToLogin();
             }
@@ -61,15 +60,14 @@ namespace JalnoTo.Xamls.Pages.Login
             Navigation.PopModalAsync();
         }
 
-        private void AcceptConditionsButton_OnClicked(object sender, EventArgs e)
+        private void SendPasswordButton_OnClicked(object sender, EventArgs e)
         {
             SendForgetPasswordEmail();
         }
 
         private async void SendForgetPasswordEmail()
         {
-            var res = await viewModel.SendEmail();
-            if (res)
+            if (await viewModel.SendEmail())
             {
                 // The page advances to step 2 only after the alert is dismissed and only when
                 // sending succeeded.

@@ -159,9 +159,9 @@ namespace JalnoTo.Xamls.Pages.Results
             {
                 // Last throws on an empty sequence; an item appearing implies at least one result
                 // is present.
-                var sticky = vm.ResultsTimes.Last();
+                var lastResult = vm.ResultsTimes.Last();
                 // Reference comparison: only the final loaded row triggers loading the next page.
-                if (sticky == item)
+                if (lastResult == item)
                 {
                     vm.NextPage.Execute(0);
                 }
