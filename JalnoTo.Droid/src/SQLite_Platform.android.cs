@@ -20,10 +20,9 @@ public class SQLite_Android : ISQLite
         var path = Path.Combine(documentsPath, sqliteFilename);
 
         var platform = new SQLitePlatformAndroid();
-        var connection = new SQLite.Net.SQLiteConnection(platform, path);
 
         // Return the database connection 
         
-        return connection;
+        return new SQLite.Net.SQLiteConnection(platform, path);
     }
 }

@@ -332,8 +332,7 @@ namespace JalnoTo.Services
             {
                 // Calendar comes back oldest date first, while the scheduler and recommended lists
                 // come back newest date first.
-                var calendar = _database.Table<DBCalendar>().OrderBy(x => x.Date);
-                return calendar.ToList();
+                return _database.Table<DBCalendar>().OrderBy(x => x.Date).ToList();
             }
         }
 
@@ -372,8 +371,7 @@ namespace JalnoTo.Services
         {
             lock (Locker)
             {
-                var calendar = _database.Table<DBScheduler>().OrderByDescending(x => x.Date);
-                return calendar.ToList();
+                return _database.Table<DBScheduler>().OrderByDescending(x => x.Date).ToList();
             }
         }
 
@@ -412,8 +410,7 @@ namespace JalnoTo.Services
         {
             lock (Locker)
             {
-                var calendar = _database.Table<DBRecommended>().OrderByDescending(x => x.Date);
-                return calendar.ToList();
+                return _database.Table<DBRecommended>().OrderByDescending(x => x.Date).ToList();
             }
         }
 
@@ -502,7 +499,7 @@ namespace JalnoTo.Services
             }
         }
 
-        public async Task SetMyFriends(IEnumerable<RunnerModel> races)
+        public async Task SetMyFriends(IEnumerable<RunnerModel> friends)
         {
             lock (Locker)
             {
@@ -512,7 +509,7 @@ namespace JalnoTo.Services
 
                 var contadorId = 0;
 
-                foreach (RunnerModel item in races)
+                foreach (RunnerModel item in friends)
                 {
                     dbList.Add(new DBMyFriends
                     {

@@ -57,8 +57,7 @@ namespace JalnoTo.Services
                 var reply = await client.PostAsync(BaseUrl + "token", content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
-                    var json = await reply.Content.ReadAsStringAsync();
-                    return json;
+                    return await reply.Content.ReadAsStringAsync();
                 }
             }
             return "";
@@ -95,8 +94,7 @@ namespace JalnoTo.Services
                 var reply = await client.PostAsync(BaseUrl + "user", content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
-                    var json = await reply.Content.ReadAsStringAsync();
-                    response = json;
+                    response = await reply.Content.ReadAsStringAsync();
                 }
             }
             return response;
@@ -113,8 +111,7 @@ namespace JalnoTo.Services
                 var reply = await client.PostAsync(BaseUrl + "user/agenda/" + id, content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
-                    var json = await reply.Content.ReadAsStringAsync();
-                    response = json;
+                    response = await reply.Content.ReadAsStringAsync();
                 }
             }
             return response;
@@ -138,8 +135,7 @@ namespace JalnoTo.Services
                 var reply = await client.PostAsync(BaseUrl + "user/add", content);
                 if (reply.StatusCode == HttpStatusCode.OK)
                 {
-                    var json = await reply.Content.ReadAsStringAsync();
-                    r = json;
+                    r = await reply.Content.ReadAsStringAsync();
                 }
             }
             // A non-OK reply leaves r empty and reports 0, not registered; a body that is not a
@@ -158,8 +154,7 @@ namespace JalnoTo.Services
                 // Unlike the other posts here, any 2xx status counts as success, not only 200.
                 if (reply.IsSuccessStatusCode == true)
                 {
-                    var json = await reply.Content.ReadAsStringAsync();
-                    response = json;
+                    response = await reply.Content.ReadAsStringAsync();
                 }
             }
             return response;

@@ -13,13 +13,13 @@ namespace JalnoTo.Droid.CustomRenders
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.ListView> e)
         {
             base.OnElementChanged(e);
-            var carlist = Control;
+            var listView = Control;
             // Create the native list only when none exists yet, so repeated element changes reuse
             // the same Android ListView.
-            if (carlist == null)
+            if (listView == null)
             {
-                carlist = new Android.Widget.ListView(Context);
-                SetNativeControl(carlist);
+                listView = new Android.Widget.ListView(Context);
+                SetNativeControl(listView);
             }          
         }
     }

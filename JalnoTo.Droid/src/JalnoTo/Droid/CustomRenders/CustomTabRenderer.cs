@@ -35,11 +35,11 @@ namespace JalnoTo.Droid.CustomRenders
             MessagingCenter.Subscribe<UserModel, int>(this, MessageCenterEnum.Notifications.ToString(), NewNotifications);
         }
 
-        private void NewNotifications(UserModel arg1, int arg2)
+        private void NewNotifications(UserModel sender, int count)
         {
             // Any positive count shows the notification icons; zero or a negative count restores
             // the settings icons.
-            if (arg2 > 0)
+            if (count > 0)
             {
                 _icons = new int[]
                 {

@@ -45,7 +45,7 @@ namespace JalnoTo.Droid.Social
            authorizeUrl: new Uri("https://m.facebook.com/dialog/oauth/"),
            redirectUrl: new Uri("http://www.facebook.com/connect/login_success.html"));
 
-            auth.Error += (object IntentSender, AuthenticatorErrorEventArgs args) =>
+            auth.Error += (object sender, AuthenticatorErrorEventArgs args) =>
             {
               
             };
@@ -72,10 +72,9 @@ namespace JalnoTo.Droid.Social
                     // The catch handles only synchronous failures and reports Error. Faults of the
                     // posting task itself go to the continuation instead.
                     fb = new FacebookClient(UserModel.Instance.FacebookToken);
-                    var description = data;
                     fb.PostTaskAsync("me/feed", new
                     {
-                        message = description,
+                        message = data,
                         link =RedirectUrl
                     }).ContinueWith(t =>
                     {

@@ -15,7 +15,7 @@ namespace JalnoTo.Droid.Social
 {
     public class OtherShareService : IOtherShareService
     {
-        static int PICK_CONTACT_REQUEST = 1;
+        static int RATE_APP_REQUEST = 1;
 
         public void OtherShare(string title,string details,string url)
         {
@@ -43,7 +43,7 @@ namespace JalnoTo.Droid.Social
             var sendIntent = new Intent();
             sendIntent.SetAction(Intent.ActionView);
             sendIntent.SetData(Android.Net.Uri.Parse("market://details?id=com.quatadex.runedia"));
-            activity.StartActivityForResult(sendIntent, PICK_CONTACT_REQUEST);
+            activity.StartActivityForResult(sendIntent, RATE_APP_REQUEST);
             }
     }
 }
