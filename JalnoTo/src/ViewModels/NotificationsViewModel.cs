@@ -21,10 +21,10 @@ namespace JalnoTo.ViewModels
         /// The name passed to OnPropertyChanged must keep this exact spelling, because bindings
         /// match on the property name string.
         /// </summary>
-        public bool LoadMoreVisibiity
+        public bool LoadMoreVisibility
         {
             get { return _loadMoreVisibility; }
-            set { _loadMoreVisibility = value; OnPropertyChanged("LoadMoreVisibiity"); }
+            set { _loadMoreVisibility = value; OnPropertyChanged("LoadMoreVisibility"); }
         }
 
         private bool _noNotifications;
@@ -49,7 +49,7 @@ namespace JalnoTo.ViewModels
             Notifications = new ObservableCollection<NotificationsModel>();
             _restUserService = DependencyService.Get<IUserService>();
 
-            LoadMoreVisibiity = false;
+            LoadMoreVisibility = false;
             NoNotifications = false;
         }
 

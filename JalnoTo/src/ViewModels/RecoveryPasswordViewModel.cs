@@ -245,7 +245,7 @@ namespace JalnoTo.ViewModels
         /// Returns true only when the server accepted the reset; every validation failure or
         /// exception shows an error and returns false.
         /// </summary>
-        public async Task<bool> ModifyPassowrd()
+        public async Task<bool> ModifyPassword()
         {
             this.EsconderError();
             var resultado = false;

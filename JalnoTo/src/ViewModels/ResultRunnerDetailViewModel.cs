@@ -44,7 +44,7 @@ namespace JalnoTo.ViewModels
             UserIsLogin = UserModel.Instance.IsLogin;
         }
 
-        public async Task<bool> AssingResult()
+        public async Task<bool> AssignResult()
         {
             var added = false;
             EsconderError();

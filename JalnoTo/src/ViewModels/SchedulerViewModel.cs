@@ -576,10 +576,10 @@ namespace JalnoTo.ViewModels
 		}
 
 		public bool _isVisibleCancelLocation { get; set; }
-        public void CancelLocaltion()
+        public void CancelLocation()
         {
             var geoLocator = DependencyService.Get<IGeolocatorService>();
-            geoLocator.CancelLocaltion();
+            geoLocator.CancelLocation();
         }
     }
 }

@@ -13,7 +13,7 @@ namespace JalnoTo.Services.Geolocation
 
         Task<Position> GetPositionAsync();
 
-        void CancelLocaltion();
+        void CancelLocation();
 
     }
 }

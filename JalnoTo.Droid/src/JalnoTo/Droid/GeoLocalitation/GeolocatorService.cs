@@ -102,7 +102,7 @@ namespace JalnoTo.Droid.GeoLocalitation
 
         public double DesiredAccuracy { get; set; }
 
-        public void CancelLocaltion()
+        public void CancelLocation()
         {
             singleListener?.Cancel();
         }

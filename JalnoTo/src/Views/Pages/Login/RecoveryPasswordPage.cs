@@ -73,7 +73,7 @@ namespace JalnoTo.Views.Pages.Login
                 MostrarError(Properties.Resources.PassMatch);
                 return;
             }
-            var result = await ViewModel.ModifyPassowrd();
+            var result = await ViewModel.ModifyPassword();
 
             // On a false result the page stays open; any message comes from the view model's
             // ErrorMessage and ShowError bindings.

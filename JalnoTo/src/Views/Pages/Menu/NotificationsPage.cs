@@ -67,7 +67,7 @@ namespace JalnoTo.Views.Pages.Menu
 
             _notificationsListView.ItemAppearing += (sender, args) =>
             {
-                if (ViewModel.LoadMoreVisibiity && args.Item == ViewModel.Notifications.Last())
+                if (ViewModel.LoadMoreVisibility && args.Item == ViewModel.Notifications.Last())
                     ViewModel.NextPage.Execute(null);
             };
 

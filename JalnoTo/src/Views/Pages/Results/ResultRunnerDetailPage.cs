@@ -43,7 +43,7 @@ namespace JalnoTo.Views.Pages.Results
             addButton.SetBinding(IsVisibleProperty, "UserIsLogin");
             addButton.Clicked += async (s, e) =>
             {
-                if (await ViewModel.AssingResult())
+                if (await ViewModel.AssignResult())
                 {
                     // The results tab adds it to its list of my results.
                     MessagingCenter.Send(this, "AddMyResults", ViewModel.Result);

@@ -96,7 +96,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 
 			tapGestureRecognizerNearLocation.Tapped += (s, e) =>
 			{
-				ViewModel.CancelLocaltion();
+				ViewModel.CancelLocation();
 			};
 			_nearLocationLabel.GestureRecognizers.Add(tapGestureRecognizerNearLocation);
 
@@ -317,11 +317,11 @@ namespace JalnoTo.Views.Pages.Scheduler
 			_progresScheduler.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
 
 			// List View
-			var dataSchdeduleTemplate = new DataTemplate(typeof(CalendarTemplate));
+			var dataScheduleTemplate = new DataTemplate(typeof(CalendarTemplate));
 			_schedulerListView = new ListView
 			{
 				ItemsSource = ViewModel.RacesScheduler,
-				ItemTemplate = dataSchdeduleTemplate,
+				ItemTemplate = dataScheduleTemplate,
 				BackgroundColor = Color.White,
 				RowHeight = TemplateDralelor.HeightRequestListView,
 			};
@@ -347,7 +347,7 @@ namespace JalnoTo.Views.Pages.Scheduler
 			_recomendedListView = new ListView
 			{
 				ItemsSource = ViewModel.RacesScheduler,
-				ItemTemplate = dataSchdeduleTemplate,
+				ItemTemplate = dataScheduleTemplate,
 				BackgroundColor = Color.White,
 				RowHeight = TemplateDralelor.HeightRequestListView,
 			};
@@ -370,12 +370,12 @@ namespace JalnoTo.Views.Pages.Scheduler
 			_nearListView = new ListView
 			{
 				ItemsSource = ViewModel.RacesScheduler,
-				ItemTemplate = dataSchdeduleTemplate,
+				ItemTemplate = dataScheduleTemplate,
 				BackgroundColor = Color.White,
 				RowHeight = TemplateDralelor.HeightRequestListView,
 			};
 			// On Android the label also carries the LocationCancel text. Tapping this label calls
-			// CancelLocaltion on every platform, though.
+			// CancelLocation on every platform, though.
 			var text = Device.OnPlatform(
 				Properties.Resources.SchedulerNearCurrentLocation,
 				Properties.Resources.SchedulerNearCurrentLocation + Properties.Resources.LocationCancel,

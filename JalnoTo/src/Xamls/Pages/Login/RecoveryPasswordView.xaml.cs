@@ -28,7 +28,7 @@ namespace JalnoTo.Xamls.Pages.Login
         {
             // The user is returned to login only when the change reports success; on failure the
             // page stays open.
-            if (await viewModel.ModifyPassowrd())
+            if (await viewModel.ModifyPassword())
             {
                 BackToLogin();
             }
