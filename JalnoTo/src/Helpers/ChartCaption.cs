@@ -82,8 +82,8 @@ namespace JalnoTo.Helpers
             RowDefinitions = new RowDefinitionCollection {new RowDefinition()};
             GridLength l = GridLength.Auto;
             double fontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label));
-            // These settings apply to the listed platforms. Column widths are set only for Android
-            // and iOS.
+            // These settings apply to the listed platforms. The column widths below are set on every
+            // platform: WinPhone has its own action, the others take Default.
             Device.OnPlatform(
                 Default: () =>
                 {
